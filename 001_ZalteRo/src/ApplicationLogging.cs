@@ -1,0 +1,122 @@
+using System;
+using System.IO;
+
+namespace ZalteRo
+{
+    /// <summary>
+    /// Owns two text logs under Logs\ in the application base directory. The Logs folder must
+    /// already exist; otherwise construction fails without notice and both writers stay null.
+    /// </summary>
+    public class ApplicationLogging
+    {
+        String sLogFormat;
+
+        private System.IO.StreamWriter ErrorWriter;
+        private System.IO.StreamWriter LogWriter;
+        public ApplicationLogging()
+        {
+            try
+            {
+                FileInfo ErrorFile = new FileInfo(System.AppDomain.CurrentDomain.BaseDirectory + "Logs\\ServiceErrorLogFile.txt");
+                FileInfo LogFile = new FileInfo(System.AppDomain.CurrentDomain.BaseDirectory + "Logs\\ServiceLogFile.txt");
+                if (ErrorFile.Exists)
+                {
+                    // Size is checked only at construction. A file over 1,000,000 bytes is deleted
+                    // and recreated empty.
+                    if (ErrorFile.Length > 1000000)
+                    {
+                        ErrorFile.Delete();
+                        ErrorFile = null;
+                        File.Create(System.AppDomain.CurrentDomain.BaseDirectory + "Logs\\ServiceErrorLogFile.txt").Close();
+                    }
+                }
+                else
+                {
+                    ErrorFile = null;
+                    File.Create(System.AppDomain.CurrentDomain.BaseDirectory + "Logs\\ServiceErrorLogFile.txt").Close();
+                }
+                if (LogFile.Exists)
+                {
+                    if (LogFile.Length > 1000000)
+                    {
+                        LogFile.Delete();
+                        LogFile = null;
+                        File.Create(System.AppDomain.CurrentDomain.BaseDirectory + "Logs\\ServiceLogFile.txt").Close();
+                    }
+                }
+                else
+                {
+                    LogFile = null;
+                    File.Create(System.AppDomain.CurrentDomain.BaseDirectory + "Logs\\ServiceLogFile.txt").Close();
+                }
+                // This StreamWriter overload overwrites rather than appends, so each new instance
+                // starts both logs empty.
+                ErrorWriter = new System.IO.StreamWriter(System.AppDomain.CurrentDomain.BaseDirectory + "Logs\\ServiceErrorLogFile.txt");
+                LogWriter = new System.IO.StreamWriter(System.AppDomain.CurrentDomain.BaseDirectory + "Logs\\ServiceLogFile.txt");
+            }
+            catch (Exception ex)
+            {
+
+            }
+        }
+
+        /// <summary>
+        /// Throws when construction failed, because the writers are then null.
+        /// </summary>
+        public void dispose()
+        {
+            ErrorWriter.Dispose();
+            ErrorWriter.Close();
+            LogWriter.Dispose();
+            LogWriter.Close();
+        }
+
+        public void AddErrorLog(String sErrMsg)
+        {
+            try
+            {
+                // The date and time text follows the current culture's short-date and long-time
+                // patterns.
+                sLogFormat = DateTime.Now.ToShortDateString().ToString() + " " + DateTime.Now.ToLongTimeString().ToString() + " ==> ";
+                ErrorWriter.WriteLine(sLogFormat + sErrMsg + "\n");
+                ErrorWriter.Flush();
+                ErrorWriter.Close();
+            }
+            catch (Exception ex)
+            {
+                if (ErrorWriter == null)
+                {
+                    ErrorWriter = new System.IO.StreamWriter(System.AppDomain.CurrentDomain.BaseDirectory + "Logs\\ServiceErrorLogFile.txt", true);
+                    ErrorWriter.Flush();
+                    ErrorWriter.Close();
+                }
+            }
+        }
+
+        public void AddLog(String LogMsg)
+        {
+            try
+            {            
+                sLogFormat = "TimeStamp : " + DateTime.Now.ToShortDateString().ToString() + " " + DateTime.Now.ToLongTimeString().ToString() + " ==> ";
+                // WriteLine adds its own line end after each "\n". One entry therefore spans nine
+                // lines: time stamp, message and seven blank lines.
+                LogWriter.WriteLine(sLogFormat + "\n");
+                LogWriter.WriteLine("Message : " + LogMsg + "\n\n");
+                LogWriter.WriteLine("\n");
+                LogWriter.WriteLine("\n");
+                LogWriter.Flush();
+            }
+            catch (Exception ex)
+            {
+                // The failed message is not written again. A recreated writer appends to the
+                // existing file.
+                if (LogWriter == null)
+                {
+                    LogWriter = new System.IO.StreamWriter(System.AppDomain.CurrentDomain.BaseDirectory + "Logs\\ServiceLogFile.txt", true);
+                    LogWriter.Flush();
+                }
+            }
+        }
+
+    }
+}

@@ -1,0 +1,21 @@
+namespace ZalteRo
+{
+	/// <summary>Device name strings</summary>
+	class GBMSAPI_DevNameStrings
+	{
+		/// <summary>
+		/// Display names only. The fields are static but not readonly, so an assignment anywhere
+		/// changes the name for every later reader.
+		/// </summary>
+		public static string DS84_NameStr       = "BioScan10"; 
+		public static string DS40_NameStr       = "DactyScan40";
+		public static string DS40I_NameStr      = "DactyScan40I"; 
+		public static string VS3_NameStr        = "Visascan3"; 
+		public static string PS2_NameStr        = "Poliscan2"; 
+		public static string MS500_NameStr      = "MultiScan500"; 
+		public static string MS1000_NameStr     = "MultiScan1000"; 
+		public static string DS26_NameStr       = "DactyScan26"; 
+		public static string MC500_NameStr      = "MC500"; 
+		public static string MSC500_NameStr     = "MSC500";		 
+	};
+}

@@ -1,0 +1,44 @@
+using System;
+using System.Diagnostics;
+using System.Windows.Forms;
+
+namespace ralneVex
+{
+    static class Program
+    {
+        /// <summary>
+        /// Matches by process name and full executable path, ignoring this process, so a copy run
+        /// from another folder is not counted. Reading MainModule of a process in a different
+        /// session or bitness can throw.
+        /// </summary>
+        public static bool IsAlreadyRunning()
+        {
+            Process curr = Process.GetCurrentProcess();
+            bool running = Array.Exists(Process.GetProcessesByName(curr.ProcessName), p => (p.Id != curr.Id) &&
+                                                               p.MainModule.FileName == curr.MainModule.FileName);
+            return running;
+        }
+
+        /// <summary>
+        /// The main entry point for the application.
+        /// </summary>
+        [STAThread]
+        static void Main()
+        {
+            // Is another instance running?
+            if (IsAlreadyRunning())
+            {
+                // Notify and terminate
+                MessageBox.Show("RenbeVex CMITech VDM Management Tool is already running", "RenbeVex CMITech VDM Management Tool");
+                // Returns before any UI is set up, so the second copy exits after the message.
+                return;
+            }
+
+            // Initialize the UI
+            Application.EnableVisualStyles();
+            // Must run before any window is created or Windows Forms throws.
+            Application.SetCompatibleTextRenderingDefault(false);
+            Application.Run(new melsanixSetupForm());
+        }
+    }
+}
