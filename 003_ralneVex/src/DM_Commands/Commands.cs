@@ -241,7 +241,7 @@ namespace ralneVex.DM_Commands
             detected = d;
         }
     }
-    public class UserFeedback
+    public partial class UserFeedback
     {
         [XmlAttribute]
         public string action;
@@ -251,15 +251,6 @@ namespace ralneVex.DM_Commands
 
         [XmlAttribute]
         public string description;
-
-        UserFeedback()
-        { }
-        public UserFeedback(string bp, string acn, string desc)
-        {
-            biometricPosition = bp;
-            action = acn;
-            description = desc;
-        }
     }
     /// <summary>
     /// Same attributes as UserFeedback but a different element name when serialized.

@@ -2,7 +2,7 @@ using System.Xml.Serialization;
 
 namespace ralneVex.DM_Commands
 {
-    public class UserFeedback
+    public partial class UserFeedback
     {
 
         [XmlElement]
