@@ -9,7 +9,7 @@ using System.Runtime.InteropServices;
 using System.Threading;
 using System.Xml;
 using System.Xml.Serialization;
-using renbevex.winservices;
+using EventCategory = ralneVex.EventCategory;
 using System.Collections.Concurrent;
 using System.Diagnostics;
 using System.DirectoryServices.Protocols;
@@ -189,8 +189,9 @@ namespace melsanix
                     {
                         var server = new TcpListener(new IPAddress(0x0100007fL), port);
                         // Force an Address In Use exception if another process is already listening
-                        // on the same port
-                        server.ExclusiveAddressUse = true;
+                        // on the same port; here (Linux) SO_REUSEADDR does that while still letting a
+                        // new Device listen again when connections it closed are in TIME_WAIT
+                        server.Server.SetSocketOption(SocketOptionLevel.Socket, SocketOptionName.ReuseAddress, true);
                         server.Start(1);
                         this.server = server;
                         Logger.WriteEntry(DateTime.Now + ": Device ... is listening for " + StreamType + " on " + server.LocalEndpoint);

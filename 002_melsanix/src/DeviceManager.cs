@@ -319,7 +319,9 @@ namespace melsanix
                         {
                             // Connect is sent before reading starts, so the connect response is
                             // the first reply ProcessResponse sees. That reply starts the ping
-                            // timer and the CMI event thread.
+                            // timer and the CMI event thread. Requests left from an earlier connection
+                            // will never be answered, so they are dropped first.
+                            this.pendingCommands.Clear();
                             SendConnect();
                             RunRead();
                         }
@@ -433,10 +435,11 @@ namespace melsanix
         }
 
         /// <summary>
-        /// placeholder in case we need to do something when the loop ends; don't think we need it
+        /// Ends the CMI DM event loop of this connection, which then disposes its devices and cmiIris
         /// </summary>
         void StopReadDmEvents()
         {
+            this.cmiIris?.CancelPendingReadDMEvent();
         }
 
         /// <summary>

@@ -647,7 +647,7 @@ namespace ralneVex
 
                 // Only arrivals with this vdmName are listed. Removals are applied whatever their
                 // source.
-                if (request.Arrival.vdmName == "RenbeVex AlraTo Iris")
+                if (request.Arrival.vdmName == "RenbeVex CMITech Iris")
                 {
                     Invoke(OnDeviceArrival ?? (OnDeviceArrival = () =>
                     {
@@ -757,6 +757,8 @@ namespace ralneVex
                     {
                         if ( stream != null )
                         {
+                            // Requests of an earlier connection will never be answered.
+                            pendingCommands.Clear();
                             SendConnect();
                             RunRead();
                         }

@@ -4,12 +4,11 @@ using System.Xml.Serialization;
 namespace melsanix.DM_Commands
 {
     /// <summary>
-    /// Items are written as repeated Encoding elements; the default lists only RawImage.
+    /// Items are written as repeated SampleFormat elements; the default lists the one ISO 19794-6 format.
     /// </summary>
     public class SampleFormats
     {
-        [XmlArrayItem("Encoding", IsNullable = false)]
         [XmlElement]
-        public String[] Encoding = new String[] { "RawImage" };
+        public SampleFormat[] SampleFormat = new SampleFormat[] { new SampleFormat() };
     }
 }
