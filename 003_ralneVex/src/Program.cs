@@ -8,13 +8,15 @@ namespace ralneVex
     {
         /// <summary>
         /// Matches by process name and full executable path, ignoring this process, so a copy run
-        /// from another folder is not counted. Reading MainModule of a process in a different
-        /// session or bitness can throw.
+        /// from another folder is not counted. The name is taken from the executable file, as the
+        /// system names the other processes (Mono names its own process otherwise). Reading
+        /// MainModule of a process in a different session or bitness can throw.
         /// </summary>
         public static bool IsAlreadyRunning()
         {
             Process curr = Process.GetCurrentProcess();
-            bool running = Array.Exists(Process.GetProcessesByName(curr.ProcessName), p => (p.Id != curr.Id) &&
+            string name = System.IO.Path.GetFileNameWithoutExtension(curr.MainModule.FileName);
+            bool running = Array.Exists(Process.GetProcessesByName(name), p => (p.Id != curr.Id) &&
                                                                p.MainModule.FileName == curr.MainModule.FileName);
             return running;
         }
