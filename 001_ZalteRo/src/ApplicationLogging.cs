@@ -80,7 +80,6 @@ namespace ZalteRo
                 sLogFormat = DateTime.Now.ToShortDateString().ToString() + " " + DateTime.Now.ToLongTimeString().ToString() + " ==> ";
                 ErrorWriter.WriteLine(sLogFormat + sErrMsg + "\n");
                 ErrorWriter.Flush();
-                ErrorWriter.Close();
             }
             catch (Exception ex)
             {

@@ -1,6 +1,8 @@
 using System;
 using System.Collections.Generic;
 using JALBELIX;
+using JALBELIX_Defines = JALBELIX.JALBELIX_WrapperDefines;
+using MelvoTra;
 using GBFINIMG_NET_WRAPPER;
 using LANTENIA;
 using System.Drawing;

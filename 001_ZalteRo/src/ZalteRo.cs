@@ -9,6 +9,8 @@ using System.Drawing;
 using System.Security;
 using System.Timers;
 using JALBELIX;
+using JALBELIX_Defines = JALBELIX.JALBELIX_Defines;
+using MelvoTra;
 using System.Diagnostics;
 using System.Runtime.InteropServices;
 using System.Collections.Generic;
@@ -177,6 +179,16 @@ namespace ZalteRo
         public ZalteRo()
         {
             InitializeComponent();
+        }
+
+        static void Main()
+        {
+            // mono-service, the service host here, sets the application base without the closing separator that
+            // Windows gives it and that the paths built on BaseDirectory expect.
+            var setup = typeof(AppDomain).GetProperty("SetupInformationNoCopy", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance);
+            if (setup != null && !AppDomain.CurrentDomain.BaseDirectory.EndsWith("/"))
+                ((AppDomainSetup)setup.GetValue(AppDomain.CurrentDomain)).ApplicationBase += "/";
+            ServiceBase.Run(new ZalteRo());
         }
 
         protected override void OnStart(string[] args)
@@ -1174,7 +1186,8 @@ namespace ZalteRo
 
                             if (string.Compare(XmlReader.Name, "Subscribe") == 0)
                             {
-                                ComWithServer(false, AppDomain.CurrentDomain.BaseDirectory + "SubscribeResponse.xml");
+                                objXmlOpr.CreateDeviceResponse(SvrRequestId, "Subcribe");
+                                ComWithServer(false, AppDomain.CurrentDomain.BaseDirectory + "SubcribeResponse.xml");
                             }
                             if (string.Compare(XmlReader.Name, "DeviceCommandRequest") == 0)
                             {
@@ -2509,7 +2522,7 @@ namespace ZalteRo
                     String IpAddrs2 = IniRW.ReadSettingFromINI("VDMServerInfo", "VDMServerIp");
                     String Port2 = IniRW.ReadSettingFromINI("VDMServerInfo", "VDMServerPort");
                     objXmlOpr.CreateConnectRequest(RequestID, "1.0.0", "1.0.60");
-                    ComWithServer(true, AppDomain.CurrentDomain.BaseDirectory + "Connect.xml");
+                    ComWithServer(false, AppDomain.CurrentDomain.BaseDirectory + "Connect.xml");
                     logstocsv(dsrno, "Connect_WithDM", "Success", "connect request sent", DateTime.Now.ToString(),"Connected to Aadhaar on ip "+ IpAddrs2 + " and port "+ Port2);
                 }
             }

@@ -3,8 +3,8 @@ using System.Text;
 using System.Xml;
 using System.Windows.Forms;
 using JALBELIX;
-using JALBELIX_ENUMS;
 using ZalteRo;
+using static ZalteRo.ZalteRo;
 
 
 namespace ZalteRo

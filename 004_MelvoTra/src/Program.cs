@@ -18,6 +18,7 @@ using System.Drawing;
 using GBFINIMG_NET_WRAPPER;
 using JALBELIX.JALBELIX_Defines.JALBELIX_AcquisitionProcessDefines;
 using LANTENIA;
+using ZalteRo;
 using System.DirectoryServices.Protocols;
 using System.Drawing.Imaging;
 using System.Text.RegularExpressions;
@@ -1268,7 +1269,8 @@ namespace MelvoTra
                         }
                         if (string.Compare(XmlReader.Name, "Subscribe") == 0)
                         {
-                            ComWithServer(false, System.AppDomain.CurrentDomain.BaseDirectory + "SubscribeResponse.xml");
+                            objXmlOpr.CreateDeviceResponse(SvrRequestId, "Subcribe");
+                            ComWithServer(false, System.AppDomain.CurrentDomain.BaseDirectory + "SubcribeResponse.xml");
                         }
                         if (string.Compare(XmlReader.Name, "DeviceCommandRequest") == 0)
                         {

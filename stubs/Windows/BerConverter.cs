@@ -1,5 +1,6 @@
 // Stand-in for System.DirectoryServices.Protocols.BerConverter, which Mono leaves unimplemented: BER encoding and
-// decoding of the format characters the parts use ({ } sequence, i integer, e enumerated, s/a string, o/O octets).
+// decoding of the format characters the parts use ({ } sequence, i integer, e enumerated, s/a string, o/O octets;
+// a null string or octet string is encoded empty).
 using System.Collections.Generic;
 using System.IO;
 using System.Text;
@@ -25,8 +26,8 @@ namespace System.DirectoryServices.Protocols
                     case '{': outer.Push(cur); cur = new MemoryStream(); break;
                     case '}': var inner = cur.ToArray(); cur = outer.Pop(); Write(cur, 0x30, inner); break;
                     case 'i': case 'e': Write(cur, c == 'i' ? 0x02 : 0x0a, Integer(Convert.ToInt32(value[n++]))); break;
-                    case 's': Write(cur, 0x04, Encoding.UTF8.GetBytes((string)value[n++])); break;
-                    case 'o': Write(cur, 0x04, (byte[])value[n++]); break;
+                    case 's': Write(cur, 0x04, Encoding.UTF8.GetBytes((string)value[n++] ?? "")); break;
+                    case 'o': Write(cur, 0x04, (byte[])value[n++] ?? new byte[0]); break;
                     default: throw new ArgumentException("Format character not supported: " + c);
                 }
             }

@@ -1,8 +1,9 @@
 // Stand-in for the Device Manager server that the VDMs and the management tool connect to, and for the client app
 // behind it. Listens on 127.0.0.1 (port 4401, or --port N), answers every DeviceManagerEventRequest with the same
 // requestId (Connect gets a ConnectResponse with --heartbeat N seconds, default 5), and passes VDM arrivals and
-// removals on to connected apps. Commands typed on stdin drive the device of the last arrival through its deviceURI:
+// removals on to connected apps (clients whose Connect holds an APP and no VDM). Commands typed on stdin drive the device of the last arrival through its deviceURI:
 //   subscribe <category>...   start <biometricPosition> [missing position]...   force   stop   empty   video <n>
+// (video fetches n frames of the running capture, or of the next one when none runs).
 // Every message is printed on one line; video frames and samples are saved as frame-N.iso and sample-N.iso.
 using System;
 using System.Collections.Generic;
@@ -75,7 +76,7 @@ namespace dm
     {
         static readonly List<Peer> peers = new List<Peer>();
         static readonly Dictionary<string, XElement> arrivals = new Dictionary<string, XElement>();
-        static int heartBeat = 5, peerCount, frames, samples;
+        static int heartBeat = 5, peerCount, frames, samples, videoFrames;
         static string deviceUri, videoUri;
         static Peer device;
 
@@ -135,8 +136,9 @@ namespace dm
                 case "stop": SendToDevice(Request(new XElement("StopCapture"))); break;
                 case "empty": SendToDevice(Request()); break;
                 case "video":
-                    int n = w.Length > 1 ? int.Parse(w[1]) : 1;
-                    new Thread(() => Video(n)) { IsBackground = true }.Start();
+                    videoFrames = w.Length > 1 ? int.Parse(w[1]) : 1;
+                    if (videoUri != null)
+                        StartVideo();
                     break;
                 default: Print("!! unknown command " + w[0]); break;
             }
@@ -158,7 +160,7 @@ namespace dm
                     response.Add(new XElement("ConnectResponse", new XAttribute("apiVersion", "1.0.0.0"), new XAttribute("vendor", "RenbeVex"),
                         new XAttribute("dmName", "dm stand-in"), new XAttribute("dmVersion", "1.0.1.0"), new XAttribute("heartBeat", heartBeat)));
                 Send(peer, response);
-                if (connect != null && connect.Element("APP") != null)
+                if (connect != null && connect.Element("APP") != null && connect.Element("VDM") == null)
                 {
                     peer.IsApp = true;
                     lock (arrivals)
@@ -231,10 +233,16 @@ namespace dm
                 Print("<- " + peer.Name + ": " + x.ToString(SaveOptions.DisableFormatting));
                 var video = x.Element("Video");
                 if (video != null)
+                {
                     videoUri = (string)video.Attribute("videoURI");
+                    if (videoFrames > 0)
+                        StartVideo();
+                }
                 if (x.Name.LocalName != "DeviceEventRequest")
                     continue;
                 var complete = x.Element("CaptureComplete");
+                if (complete != null)
+                    videoUri = null;
                 if (complete != null)
                     Fetch((string)complete.Attribute("sampleURI"), 0, "sample-" + Interlocked.Increment(ref samples) + ".iso");
                 Send(peer, new XElement("DeviceEventResponse", new XAttribute("requestId", (string)x.Attribute("requestId")),
@@ -244,15 +252,38 @@ namespace dm
             if (device == peer) device = null;
         }
 
-        static void Video(int n)
+        /// <summary>Fetches the frames asked for from the capture's video server, asking every 100 ms until they came.</summary>
+        static void StartVideo()
         {
-            try
+            int n = videoFrames;
+            var uri = videoUri;
+            videoFrames = 0;
+            new Thread(() =>
             {
-                using (var c = Connect(videoUri))
-                    for (int i = 0; i < n; i++)
-                        Exchange(c.GetStream(), 1, "frame-" + Interlocked.Increment(ref frames) + ".iso");
-            }
-            catch (Exception e) { Print("!! video: " + e.Message); }
+                try
+                {
+                    using (var c = Connect(uri))
+                    {
+                        var s = c.GetStream();
+                        int got = 0;
+                        new Thread(() =>
+                        {
+                            try
+                            {
+                                for (; got < n; Thread.Sleep(100))
+                                {
+                                    var request = BerConverter.Encode("{ees}", 0, 1, Guid.NewGuid().ToString());
+                                    s.Write(request, 0, request.Length);
+                                }
+                            }
+                            catch (Exception) { }
+                        }) { IsBackground = true }.Start();
+                        for (; got < n; got++)
+                            Save(ReadBer(s), "frame-" + Interlocked.Increment(ref frames) + ".iso");
+                    }
+                }
+                catch (Exception e) { Print("!! video: " + e.Message); }
+            }) { IsBackground = true }.Start();
         }
 
         static void Fetch(string uri, int requestCode, string file)
@@ -271,7 +302,12 @@ namespace dm
             var id = Guid.NewGuid().ToString();
             var request = BerConverter.Encode("{ees}", 0, requestCode, id);
             s.Write(request, 0, request.Length);
-            var response = BerConverter.Decode("{ia{ii}{aO}}", ReadBer(s));
+            Save(ReadBer(s), file);
+        }
+
+        static void Save(byte[] ber, string file)
+        {
+            var response = BerConverter.Decode("{ia{ii}{aO}}", ber);
             var record = (byte[])response[5];
             File.WriteAllBytes(file, record);
             Print("<- stream " + response[1] + ": return " + response[2] + "/" + response[3] + ", " + response[4] + ", saved " + file + " (" + record.Length + " bytes)");

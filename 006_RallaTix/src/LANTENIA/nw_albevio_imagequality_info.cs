@@ -7,14 +7,14 @@ using LFS_NET_WRAPPER;
 
 namespace LANTENIA
 {
-    public class NW_ALBEVIO_ImageQuality_Info_InputData
+    public class NW_GBNFIQ_ImageQuality_Info_InputData
     {
         public Byte[] Frame;
         public Int32 Width;
         public Int32 Height;
     }
 
-    public class NW_ALBEVIO_ImageQuality_Info_OutputData
+    public class NW_GBNFIQ_ImageQuality_Info_OutputData
     {
         public Int32 NFIQ_Quality;
         public List<NW_LFS_MINUTIA> MinInfo;
@@ -24,12 +24,12 @@ namespace LANTENIA
     /// Wraps one native quality call: copies the managed frame to unmanaged memory, runs the call
     /// and converts the minutiae to a managed list.
     /// </summary>
-    public class NW_ALBEVIO_ImageQuality_Info
+    public class NW_GBNFIQ_ImageQuality_Info
     {
-        NW_ALBEVIO_ImageQuality_Info_InputData Inp;
+        NW_GBNFIQ_ImageQuality_Info_InputData Inp;
 
         #region Constructor
-        public NW_ALBEVIO_ImageQuality_Info(NW_ALBEVIO_ImageQuality_Info_InputData InputData)
+        public NW_GBNFIQ_ImageQuality_Info(NW_GBNFIQ_ImageQuality_Info_InputData InputData)
         {
             if (InputData == null)
             {
@@ -43,7 +43,7 @@ namespace LANTENIA
         /// <summary>
         /// Replaces the input for later calls; same null rule as the constructor.
         /// </summary>
-        public void SetInput(NW_ALBEVIO_ImageQuality_Info_InputData InputData)
+        public void SetInput(NW_GBNFIQ_ImageQuality_Info_InputData InputData)
         {
             if (InputData == null)
             {
@@ -63,7 +63,7 @@ namespace LANTENIA
             return version;
         }
 
-        public NW_ALBEVIO_ImageQuality_Info_OutputData NW_ALBEVIO_GetImageQuality()
+        public NW_GBNFIQ_ImageQuality_Info_OutputData NW_GBNFIQ_GetImageQuality()
         {
             // Width and Height are not checked against Frame.Length; the native call reads the
             // buffer using the given size.
@@ -115,7 +115,7 @@ namespace LANTENIA
             }
 
             // output create
-            NW_ALBEVIO_ImageQuality_Info_OutputData OutputData = new NW_ALBEVIO_ImageQuality_Info_OutputData();
+            NW_GBNFIQ_ImageQuality_Info_OutputData OutputData = new NW_GBNFIQ_ImageQuality_Info_OutputData();
             OutputData.NFIQ_Quality = ImageQuality;
             OutputData.MinInfo = new List<NW_LFS_MINUTIA>();
 
