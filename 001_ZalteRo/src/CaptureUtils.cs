@@ -321,10 +321,6 @@ namespace ZalteRo
                                 case 5: ISOQ = 20; break;
                             }
 
-                            // These flags are set before the contrast and size reads. A failure in
-                            // those reads still leaves the acquisition marked as ended.
-                            CaptureGlobals.AcquisitionEnded = true;
-                            ZalteRo.AcqStarted = false;
                             // The final record carries the mapped quality score, while live frames
                             // pass 0. Its length decides SendSample in the same way that SendVideo
                             // is decided for live frames.
@@ -337,6 +333,12 @@ namespace ZalteRo
                             {
                                 ZalteRo.SendSample = false;
                             }
+                            // These flags are set once the final record stands, since the capture
+                            // is then reported complete and its sample fetched, and before the
+                            // contrast and size reads. A failure in those reads still leaves the
+                            // acquisition marked as ended.
+                            CaptureGlobals.AcquisitionEnded = true;
+                            ZalteRo.AcqStarted = false;
 
                             CaptureGlobals.LastDiagnosticValue = GB_Diagnostic;
                             int retVal = JALBELIX_LibraryFunctions.JALBELIX_ValidFrameAcquiredRoutines.JALBELIX_GetFingerprintContrast(out CaptureGlobals.ImageContrast);

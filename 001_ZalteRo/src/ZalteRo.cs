@@ -183,12 +183,19 @@ namespace ZalteRo
 
         static void Main()
         {
-            // mono-service, the service host here, sets the application base without the closing separator that
-            // Windows gives it and that the paths built on BaseDirectory expect.
+            EndBaseDirectoryWithSeparator();
+            ServiceBase.Run(new ZalteRo());
+        }
+
+        /// <summary>
+        /// mono-service, the service host here, sets the application base without the closing separator that
+        /// Windows gives it and that the paths built on BaseDirectory expect.
+        /// </summary>
+        internal static void EndBaseDirectoryWithSeparator()
+        {
             var setup = typeof(AppDomain).GetProperty("SetupInformationNoCopy", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance);
             if (setup != null && !AppDomain.CurrentDomain.BaseDirectory.EndsWith("/"))
                 ((AppDomainSetup)setup.GetValue(AppDomain.CurrentDomain)).ApplicationBase += "/";
-            ServiceBase.Run(new ZalteRo());
         }
 
         protected override void OnStart(string[] args)

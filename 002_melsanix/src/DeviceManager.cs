@@ -435,11 +435,12 @@ namespace melsanix
         }
 
         /// <summary>
-        /// Ends the CMI DM event loop of this connection, which then disposes its devices and cmiIris
+        /// Ends the CMI DM event loop of this connection and waits while it disposes its devices and cmiIris
         /// </summary>
         void StopReadDmEvents()
         {
             this.cmiIris?.CancelPendingReadDMEvent();
+            this.threadCmiDM?.Join();
         }
 
         /// <summary>

@@ -276,9 +276,6 @@ namespace MelvoTra
                                 finalQuality = 20;
                             }
 
-                            // Set before the record is built, so later detected impressions in
-                            // this session take the streaming branch instead of stopping.
-                            CaptureGlobals.AcquisitionEnded = true;
                             // The final record carries the quality that was just computed, and
                             // SendSample follows the same length rule as live frames.
                             Program.LastFrame = ImageISOData.GetISOData(Program.CurrentFrame, FrameSizeX, FrameSizeY, Program.FingerPosition, finalQuality);
@@ -291,6 +288,10 @@ namespace MelvoTra
                             {
                                 Program.SendSample = false;
                             }
+                            // Set once the final record stands, since the capture is then reported
+                            // complete and its sample fetched; later detected impressions in this
+                            // session take the streaming branch instead of stopping.
+                            CaptureGlobals.AcquisitionEnded = true;
                             
 
 

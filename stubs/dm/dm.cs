@@ -1,9 +1,11 @@
 // Stand-in for the Device Manager server that the VDMs and the management tool connect to, and for the client app
 // behind it. Listens on 127.0.0.1 (port 4401, or --port N), answers every DeviceManagerEventRequest with the same
 // requestId (Connect gets a ConnectResponse with --heartbeat N seconds, default 5), and passes VDM arrivals and
-// removals on to connected apps (clients whose Connect holds an APP and no VDM). Commands typed on stdin drive the device of the last arrival through its deviceURI:
+// removals on to connected apps (clients whose Connect holds an APP and no VDM), closing its link to a removed
+// device. Commands typed on stdin drive the device of the last arrival through its deviceURI:
 //   subscribe <category>...   start <biometricPosition> [missing position]...   force   stop   empty   video <n>
-// (video fetches n frames of the running capture, or of the next one when none runs).
+// (video fetches n frames of the running capture, or of the next one when none runs, until the capture completes or
+// is stopped).
 // Every message is printed on one line; video frames and samples are saved as frame-N.iso and sample-N.iso.
 using System;
 using System.Collections.Generic;
@@ -77,8 +79,9 @@ namespace dm
         static readonly List<Peer> peers = new List<Peer>();
         static readonly Dictionary<string, XElement> arrivals = new Dictionary<string, XElement>();
         static int heartBeat = 5, peerCount, frames, samples, videoFrames;
-        static string deviceUri, videoUri;
+        static string deviceUri, videoUri, stopId;
         static Peer device;
+        static TcpClient videoClient;
 
         public static void Print(string s)
         {
@@ -95,6 +98,7 @@ namespace dm
                 else if (args[i] == "--heartbeat") heartBeat = int.Parse(args[i + 1]);
             }
             var listener = new TcpListener(IPAddress.Loopback, port);
+            listener.Server.SetSocketOption(SocketOptionLevel.Socket, SocketOptionName.ReuseAddress, true);
             listener.Start();
             Print("dm listening on " + listener.LocalEndpoint);
             new Thread(() =>
@@ -133,7 +137,11 @@ namespace dm
                         new XAttribute("videoFormatId", 1), new XAttribute("sampleFormatId", 1), missing.Count > 0 ? new XElement("MissingBiometrics", missing) : null)));
                     break;
                 case "force": SendToDevice(Request(new XElement("ForceCapture"))); break;
-                case "stop": SendToDevice(Request(new XElement("StopCapture"))); break;
+                case "stop":
+                    var stop = Request(new XElement("StopCapture"));
+                    stopId = (string)stop.Attribute("requestId");
+                    SendToDevice(stop);
+                    break;
                 case "empty": SendToDevice(Request()); break;
                 case "video":
                     videoFrames = w.Length > 1 ? int.Parse(w[1]) : 1;
@@ -178,18 +186,24 @@ namespace dm
                 }
                 else if (removal != null)
                 {
-                    lock (arrivals) arrivals.Remove((string)removal.Attribute("deviceURI"));
                     peer.DeviceUris.Remove((string)removal.Attribute("deviceURI"));
-                    ToApps(removal);
+                    Removed((string)removal.Attribute("deviceURI"));
                 }
             }
             Print("** " + peer.Name + " disconnected");
             lock (peers) peers.Remove(peer);
             foreach (var uri in peer.DeviceUris)
-            {
-                lock (arrivals) arrivals.Remove(uri);
-                ToApps(new XElement("Removal", new XAttribute("deviceURI", uri)));
-            }
+                Removed(uri);
+        }
+
+        /// <summary>A device is gone: the apps are told, and the link to it is closed.</summary>
+        static void Removed(string uri)
+        {
+            lock (arrivals) arrivals.Remove(uri);
+            ToApps(new XElement("Removal", new XAttribute("deviceURI", uri)));
+            var d = device;
+            if (d != null && d.Name == "device " + uri)
+                d.Close();
         }
 
         static void Send(Peer peer, XElement x)
@@ -231,6 +245,8 @@ namespace dm
             foreach (var x in peer.Messages())
             {
                 Print("<- " + peer.Name + ": " + x.ToString(SaveOptions.DisableFormatting));
+                if ((string)x.Attribute("requestId") == stopId)
+                    videoClient?.Close();
                 var video = x.Element("Video");
                 if (video != null)
                 {
@@ -242,7 +258,10 @@ namespace dm
                     continue;
                 var complete = x.Element("CaptureComplete");
                 if (complete != null)
+                {
                     videoUri = null;
+                    videoClient?.Close();
+                }
                 if (complete != null)
                     Fetch((string)complete.Attribute("sampleURI"), 0, "sample-" + Interlocked.Increment(ref samples) + ".iso");
                 Send(peer, new XElement("DeviceEventResponse", new XAttribute("requestId", (string)x.Attribute("requestId")),
@@ -262,7 +281,7 @@ namespace dm
             {
                 try
                 {
-                    using (var c = Connect(uri))
+                    using (var c = videoClient = Connect(uri))
                     {
                         var s = c.GetStream();
                         int got = 0;

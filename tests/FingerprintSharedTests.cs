@@ -1,0 +1,81 @@
+extern alias zalte;
+using System;
+using System.DirectoryServices.Protocols;
+using System.Linq;
+using System.Reflection;
+using MelvoTra;
+using Xunit;
+
+/// <summary>The classes the two fingerprint VDMs share.</summary>
+public class FingerprintSharedTests
+{
+    static readonly Assembly zalteRo = typeof(zalte::ZalteRo.ZalteRo).Assembly;
+
+    static int BigEndian(byte[] b, int at, int size)
+    {
+        int v = 0;
+        for (int k = 0; k < size; k++) v = v << 8 | b[at + k];
+        return v;
+    }
+
+    [Fact]
+    public void IsoRecordHoldsTheHeadersAndThePixels()
+    {
+        var pixels = new byte[] { 1, 2, 3, 4, 5, 6 };
+        var record = ImageISOData.GetISOData(pixels, 3, 2, 7, 80);
+        Assert.Equal(6 + 46, record.Length);
+        Assert.Equal("FIR\0" + "010\0", System.Text.Encoding.ASCII.GetString(record, 0, 8));
+        Assert.Equal(record.Length, BigEndian(record, 8, 6));
+        Assert.Equal(1, record[18]);
+        Assert.Equal(500, BigEndian(record, 20, 2));
+        Assert.Equal(8, record[28]);
+        Assert.Equal(6 + 14, BigEndian(record, 32, 4));
+        Assert.Equal(new byte[] { 7, 1, 1, 80 }, new[] { record[36], record[37], record[38], record[39] });
+        Assert.Equal(3, BigEndian(record, 41, 2));
+        Assert.Equal(2, BigEndian(record, 43, 2));
+        Assert.Equal(pixels, new ArraySegment<byte>(record, 46, 6));
+    }
+
+    [Fact]
+    public void StreamResponseIsReadBackWithTheRequestId()
+    {
+        var request = Activator.CreateInstance(zalteRo.GetType("ZalteRo.ImageBERRequest"));
+        request.GetType().GetMethod("Deserialize").Invoke(request, new object[] { BerConverter.Encode("{ees}", 0, 1, "id-1").Concat(new byte[10]).ToArray() });
+        var id = (string)request.GetType().GetProperty("RequestId").GetValue(request);
+        Assert.Equal("id-1", id);
+
+        var response = Activator.CreateInstance(zalteRo.GetType("ZalteRo.ImageBERResponse"));
+        var ret = Activator.CreateInstance(zalteRo.GetType("ZalteRo.ImageBERReturn"));
+        ret.GetType().GetProperty("ReturnValue").SetValue(ret, 1);
+        var sample = Activator.CreateInstance(zalteRo.GetType("ZalteRo.ImageBERBiometricSample"));
+        sample.GetType().GetProperty("Format").SetValue(sample, "ISO_IEC_19794_4_2005");
+        sample.GetType().GetProperty("Data").SetValue(sample, new byte[] { 9, 8, 7 });
+        response.GetType().GetProperty("RequestId").SetValue(response, id);
+        response.GetType().GetProperty("Return").SetValue(response, ret);
+        response.GetType().GetProperty("BiometricSample").SetValue(response, sample);
+        var encoded = (byte[])response.GetType().GetMethod("Serialize").Invoke(response, null);
+
+        var decoded = Activator.CreateInstance(response.GetType());
+        Assert.True((bool)decoded.GetType().GetMethod("Deserialize").Invoke(decoded, new object[] { encoded }));
+        Assert.Equal("id-1", decoded.GetType().GetProperty("RequestId").GetValue(decoded));
+        Assert.Equal(1, ret.GetType().GetProperty("ReturnValue").GetValue(decoded.GetType().GetProperty("Return").GetValue(decoded)));
+        Assert.Equal(new byte[] { 9, 8, 7 }, sample.GetType().GetProperty("Data").GetValue(decoded.GetType().GetProperty("BiometricSample").GetValue(decoded)));
+        Assert.False((bool)decoded.GetType().GetMethod("Deserialize").Invoke(decoded, new object[] { new byte[] { 0x30, 0x01, 0x02 } }));
+    }
+
+    [Fact]
+    public void DiagnosticMaskGivesEachMessageInOrder()
+    {
+        Assert.Equal(DiagnosticStrings.ScannerSurfaceNotNormalDiagMessString + DiagnosticStrings.FingerOutOfRegionLeftDiagMessString + DiagnosticStrings.TooNarrowRollDiagMessString,
+            CaptureGlobals.GetDiagStringsFromDiagMask(0x1 | 0x20 | 0x80000));
+        Assert.Equal("", CaptureGlobals.GetDiagStringsFromDiagMask(0));
+    }
+
+    [Fact]
+    public void DeviceNamesComeFromTheDeviceId()
+    {
+        var name = zalteRo.GetType("ZalteRo.GBMSAPI_Util").GetMethod("GBMSAPI_GetDevNameFromDevID");
+        Assert.Equal("MultiScan500", name.Invoke(null, new object[] { (byte)2 }));
+        Assert.Equal("Unknown device 99", name.Invoke(null, new object[] { (byte)99 }));
+    }
+}
