@@ -19,7 +19,7 @@ public class MelsanixDeviceTests : IDisposable
 
     public MelsanixDeviceTests()
     {
-        service = MelsanixServiceTests.Start(dm, out var vdm);
+        service = MelsanixServiceTests.Start(dm, out var vdm, 30);
         MelsanixServiceTests.Expect(vdm, "Arrival");
         new Thread(() => { try { while (true) MelsanixServiceTests.Expect(vdm, "-"); } catch (Exception) { } }) { IsBackground = true }.Start();
         device = XmlPeer.Connect(4411);
@@ -28,7 +28,7 @@ public class MelsanixDeviceTests : IDisposable
     public void Dispose()
     {
         device.Dispose();
-        Priv.Call(service, "OnStop");
+        MelsanixServiceTests.Stop(service);
         dm.Dispose();
     }
 

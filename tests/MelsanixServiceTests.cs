@@ -30,6 +30,13 @@ public class MelsanixServiceTests
         return service;
     }
 
+    /// <summary>Stops the service as OnStop does; its power event watcher, which outlives it here, stops too.</summary>
+    internal static void Stop(DeviceManagerService service)
+    {
+        Priv.Call(service, "OnStop");
+        Priv.Get<ManagementEventWatcher>(Priv.Get<DeviceManager>(service, "dm"), "managementEventWatcher").Stop();
+    }
+
     [Fact]
     public void ConnectsPingsAnnouncesTheCameraAndDisconnectsOnStop()
     {
@@ -42,7 +49,7 @@ public class MelsanixServiceTests
             Assert.Equal("CMI20-000417", arrival.Attribute("serialNumber").Value);
             Expect(vdm, "Ping");
             Expect(vdm, "Ping");
-            Priv.Call(service, "OnStop");
+            Stop(service);
             Assert.True(vdm.Closed(5));
         }
     }
@@ -61,7 +68,7 @@ public class MelsanixServiceTests
             }
             finally { File.Delete(cmirisLib.RemovedMarker); }
             Expect(vdm, "Arrival");
-            Priv.Call(service, "OnStop");
+            Stop(service);
         }
     }
 
@@ -76,7 +83,7 @@ public class MelsanixServiceTests
             Expect(second, "Connect", 1);
             for (var until = System.DateTime.Now.AddSeconds(2); System.DateTime.Now < until;)
                 FakeDm.Answer(second, Assert.IsType<XElement>(second.Next()), 1);
-            Priv.Call(service, "OnStop");
+            Stop(service);
         }
     }
 
@@ -90,7 +97,7 @@ public class MelsanixServiceTests
             File.WriteAllText(ManagementEventWatcher.MarkerFile, "7");
             Assert.True(first.Closed(10));
             Expect(dm.Accept(), "Connect");
-            Priv.Call(service, "OnStop");
+            Stop(service);
         }
     }
 }
