@@ -72,6 +72,15 @@ public class FingerprintSharedTests
     }
 
     [Fact]
+    public void QualityOfAPrintIsAClassAndOfABlankImageAFailure()
+    {
+        var print = new byte[64 * 64];
+        for (int i = 0; i < print.Length; i++) print[i] = (byte)((i / 3 + i / 64) % 2 == 0 ? 40 : 210);
+        Assert.InRange(zalte::ZalteRo.CaptureUtils.GetNFIQQuality(print, 64, 64), 1, 5);
+        Assert.Equal(255, zalte::ZalteRo.CaptureUtils.GetNFIQQuality(new byte[64 * 64], 64, 64));
+    }
+
+    [Fact]
     public void DeviceNamesComeFromTheDeviceId()
     {
         var name = zalteRo.GetType("ZalteRo.GBMSAPI_Util").GetMethod("GBMSAPI_GetDevNameFromDevID");

@@ -246,7 +246,7 @@ namespace dm
             {
                 Print("<- " + peer.Name + ": " + x.ToString(SaveOptions.DisableFormatting));
                 if ((string)x.Attribute("requestId") == stopId)
-                    videoClient?.Close();
+                    CloseVideo();
                 var video = x.Element("Video");
                 if (video != null)
                 {
@@ -260,7 +260,7 @@ namespace dm
                 if (complete != null)
                 {
                     videoUri = null;
-                    videoClient?.Close();
+                    CloseVideo();
                 }
                 if (complete != null)
                     Fetch((string)complete.Attribute("sampleURI"), 0, "sample-" + Interlocked.Increment(ref samples) + ".iso");
@@ -301,8 +301,15 @@ namespace dm
                             Save(ReadBer(s), "frame-" + Interlocked.Increment(ref frames) + ".iso");
                     }
                 }
-                catch (Exception e) { Print("!! video: " + e.Message); }
+                catch (Exception e) { Print(videoClient == null ? "** video link closed" : "!! video: " + e.Message); }
             }) { IsBackground = true }.Start();
+        }
+
+        static void CloseVideo()
+        {
+            var c = videoClient;
+            videoClient = null;
+            c?.Close();
         }
 
         static void Fetch(string uri, int requestCode, string file)
