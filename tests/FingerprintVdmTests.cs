@@ -155,6 +155,14 @@ public abstract class FingerprintVdmTests<T> where T : FingerprintVdm
 
     /// <summary>A stopped capture ends on the scanner's next frame; a StartCapture before that is dropped.</summary>
     static void Settle() => Thread.Sleep(1000);
+
+    protected void SingleFinger(string finger, int position)
+    {
+        vdm.Dm.Send("start " + finger);
+        var record = Records.Read(vdm.Dm.Sample());
+        Assert.Equal((position, 80, 1), (record.position, record.quality, record.prints));
+        Assert.True(record.width < 400);
+    }
 }
 
 public class ZalteRoTests : FingerprintVdmTests<ZalteRoService>, IClassFixture<ZalteRoService>
@@ -162,13 +170,7 @@ public class ZalteRoTests : FingerprintVdmTests<ZalteRoService>, IClassFixture<Z
     public ZalteRoTests(ZalteRoService vdm) : base(vdm) { }
 
     [Fact]
-    public void SingleFingerIsSegmentedAndCropped()
-    {
-        vdm.Dm.Send("start RightIndex");
-        var record = Records.Read(vdm.Dm.Sample());
-        Assert.Equal((2, 80, 1), (record.position, record.quality, record.prints));
-        Assert.True(record.width < 400);
-    }
+    public void SingleFingerIsSegmentedAndCropped() => SingleFinger("RightIndex", 2);
 
     [Fact]
     public void SubscribeIsAnswered()
@@ -183,13 +185,7 @@ public class MelvoTraTests : FingerprintVdmTests<MelvoTraConsole>, IClassFixture
     public MelvoTraTests(MelvoTraConsole vdm) : base(vdm) { }
 
     [Fact]
-    public void SingleFingerIsSegmentedAndCropped()
-    {
-        vdm.Dm.Send("start LeftMiddle");
-        var record = Records.Read(vdm.Dm.Sample());
-        Assert.Equal((8, 1), (record.position, record.prints));
-        Assert.True(record.width < 400);
-    }
+    public void SingleFingerIsSegmentedAndCropped() => SingleFinger("LeftMiddle", 8);
 
     [Fact]
     public void LogsGoToTheConsoleLogFiles()
