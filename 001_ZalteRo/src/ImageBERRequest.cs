@@ -3,12 +3,10 @@ using System.DirectoryServices.Protocols;
 namespace ZalteRo
 {
 	/// <summary>
-	/// A stream request {eea}: message type, request code and the request ID that the response echoes.
+	/// A stream request {eea}: message type, request code, and the request ID that the response echoes.
 	/// </summary>
 	class ImageBERRequest
 	{
-		public int MessageType { get; set; }
-		public int RequestCode { get; set; }
 		public string RequestId { get; set; }
 
 		/// <summary>
@@ -16,10 +14,7 @@ namespace ZalteRo
 		/// </summary>
 		public void Deserialize(byte[] encodedData)
 		{
-			object[] objects = BerConverter.Decode("{eea}", encodedData);
-			MessageType = (int)objects[0];
-			RequestCode = (int)objects[1];
-			RequestId = (string)objects[2];
+			RequestId = (string)BerConverter.Decode("{eea}", encodedData)[2];
 		}
 	}
 
