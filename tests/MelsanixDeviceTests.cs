@@ -82,6 +82,7 @@ public class MelsanixDeviceTests : IDisposable
         var response = Command("<Subscribe><Event eventCategory=\"Detection\"/><Event eventCategory=\"UserFeedback\"/></Subscribe>");
         Assert.Equal("Success Success", Result(response));
         Assert.NotNull(response.Element("State"));
+        Assert.Equal("Success Success", Result(Command("<Subscribe/>")));
         device.Send("<DeviceCommandRequest requestId=\"" + Guid.NewGuid() + "\"><Subscribe><Event eventCategory=\"Bogus\"/></Subscribe></DeviceCommandRequest>");
         Assert.True(device.Closed(5));
     }
@@ -196,6 +197,15 @@ public class MelsanixDeviceTests : IDisposable
             Assert.Equal(both.Length, both[8] << 24 | both[9] << 16 | both[10] << 8 | both[11]);
             Assert.Equal(new byte[] { 2, 2, 10, 1 }, new[] { both[14], both[45], both[20], both[59] });
             Assert.Equal(new byte[] { 1, 2 }, new[] { both[64], both[45 + 20 + 14] });
+            var fromIir = typeof(Device).Assembly.GetType("UidEnrollPoC.ISO19794").GetMethod("FromIir");
+            var h = GCHandle.Alloc(both, GCHandleType.Pinned);
+            try
+            {
+                var images = ((System.Collections.IEnumerable)fromIir.Invoke(null, new object[] { h.AddrOfPinnedObject(), both.Length }))
+                    .Cast<UidEnrollPoC.IrisImage>().Select(im => new[] { im.Eye, im.Width, im.Height, im.ImageLength, Marshal.ReadByte(im.pixels) }).ToArray();
+                Assert.Equal(new[] { new[] { 2, 3, 2, 6, 1 }, new[] { 1, 3, 2, 6, 2 } }, images);
+            }
+            finally { h.Free(); }
             var right1 = record(WhichEye.RightIris);
             Assert.Equal(45 + 3 + 11 + 6, right1.Length);
             Assert.Equal(new byte[] { 1, 1, 2 }, new[] { right1[14], right1[45], right1[59] });

@@ -30,11 +30,11 @@ public class MelsanixServiceTests
         return service;
     }
 
-    /// <summary>Stops the service as OnStop does; its power event watcher, which outlives it here, stops too.</summary>
+    /// <summary>Stops the service as OnStop does, then disposes it, which stops its power event watcher.</summary>
     internal static void Stop(DeviceManagerService service)
     {
         Priv.Call(service, "OnStop");
-        Priv.Get<ManagementEventWatcher>(Priv.Get<DeviceManager>(service, "dm"), "managementEventWatcher").Stop();
+        service.Dispose();
     }
 
     [Fact]
@@ -98,6 +98,22 @@ public class MelsanixServiceTests
             Assert.True(first.Closed(10));
             Expect(dm.Accept(), "Connect");
             Stop(service);
+            File.WriteAllText(ManagementEventWatcher.MarkerFile, "7");
+            Thread.Sleep(1500);
+            Assert.True(File.Exists(ManagementEventWatcher.MarkerFile), "a disposed service still takes power events");
+            File.Delete(ManagementEventWatcher.MarkerFile);
         }
     }
+
+    [Fact]
+    public void MessagesKeepTextOutsideAscii()
+    {
+        var ms = new MemoryStream();
+        using (var w = new XmlFragmentTextWriter(ms))
+            w.WriteElementString("Message", "Gerät");
+        Assert.Equal("<Message>Gerät</Message>", System.Text.Encoding.UTF8.GetString(ms.ToArray()));
+    }
+
+    [Fact]
+    public void AnIrisWrapperWithoutAHandleDisposes() => new CmiIris().Dispose();
 }

@@ -29,6 +29,7 @@ namespace melsanix
             catch(COMException e)
             {
             Console.WriteLine("COMException in cmi_getBufferSize: " + e.Message + " ErrorCode= " + e.ErrorCode);
+            throw;
             }
         }
         /// <summary>
@@ -130,8 +131,9 @@ namespace melsanix
                 }
                 Logger.WriteEntry(DateTime.Now.ToString() + ": hCmi.Dispose() in CmiIris.Dispose");
                 // Runs only when components is non-null, so the handle is released on the
-                // disposing path alone.
-                cmiHandle.Dispose();
+                // disposing path alone; there is no handle after the parameterless constructor or
+                // a failed creation.
+                cmiHandle?.Dispose();
             }
             base.Dispose(disposing);
         }
@@ -141,12 +143,13 @@ namespace melsanix
         {
             try
             {
-                // A COMException is swallowed and leaves cmiHandle unset, so later calls fail
+                // A COMException is logged and leaves cmiHandle unset, so later calls fail
                 // instead of this constructor.
                 cmiHandle = cmirisLib.cmi_createCMIris(DeviceModel.CMI_BMT_MODEL);
             }
-            catch (COMException)
+            catch (COMException e)
             {
+                Logger.WriteEntry(DateTime.Now.ToString() + ": COMException in cmi_createCMIris: " + e.Message + " (ErrorCode=" + e.ErrorCode + ")");
             }
         }
 
@@ -202,6 +205,7 @@ namespace melsanix
             catch (COMException e)
             {
                 Logger.WriteEntry(DateTime.Now.ToString() + "PPPPPP Open Device" + e.ToString());
+                throw;
             }
         }
 
@@ -245,9 +249,8 @@ namespace melsanix
                 cmirisLib.cmi_setWhichEye(cmiHandle, whichEye);
                 try
                 {
-                    // buffers must be non-null here, which holds only after a successful
-                    // OpenDevice; otherwise this throws a NullReferenceException that is not
-                    // caught.
+                    // buffers is non-null here, because OpenDevice throws when it cannot open the
+                    // device or size its buffer.
                     cmirisLib.cmi_startCapture(cmiHandle, (int)buffers.ByteLength,buffers);
                 }
                 catch (COMException e)

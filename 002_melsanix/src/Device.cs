@@ -344,8 +344,9 @@ namespace melsanix
             private VideoStreamReader srVideo;
             private CaptureStreamReader srCapture;
 
-            private Dictionary<Guid, melsanix.DM_Commands.DeviceEventRequest> pendingRequests =
-                new Dictionary<Guid, melsanix.DM_Commands.DeviceEventRequest>();
+            // The device event thread adds to it while the XML thread matches and removes replies.
+            private ConcurrentDictionary<Guid, melsanix.DM_Commands.DeviceEventRequest> pendingRequests =
+                new ConcurrentDictionary<Guid, melsanix.DM_Commands.DeviceEventRequest>();
 
             public EventCategory SubsribedEventCategory
             {
@@ -500,7 +501,7 @@ namespace melsanix
                                   ": Command | " +
                                   command.requestId + " | " +
                                   (command.Subscribe != null ?
-                                    "\n\t Subscribe: " + command.Subscribe.Event[0].eventCategory : "") +
+                                    "\n\t Subscribe: " + command.Subscribe.Event?.FirstOrDefault()?.eventCategory : "") +
                                   (command.StartCapture != null ?
                                     "\n\t StartCapture: " +
                                     command.StartCapture.biometricPosition + "," +
@@ -670,9 +671,9 @@ namespace melsanix
 
             public void SendDeviceEventRequest(melsanix.DM_Commands.DeviceEventRequest request)
             {
-                // The request is recorded before it is sent, so a fast reply can be matched. A
-                // requestId that is already present makes Add throw.
-                pendingRequests.Add(request.requestId, request);
+                // The request is recorded before it is sent, so a fast reply can be matched. Each
+                // request has a new requestId.
+                pendingRequests.TryAdd(request.requestId, request);
                 using (var ss = new StringWriter())
                 {
                     DeviceEventRequestSerializer.Serialize(new XmlFragmentTextWriter(ss), request, ns);
@@ -712,9 +713,9 @@ namespace melsanix
                 }
                 // The reply is removed once it has been matched. A CaptureComplete reply means the
                 // client has the capture URI, so both servers are shut down.
-                response.Return.value = "Success";
+                if (response.Return != null) response.Return.value = "Success";
                 var request = pendingRequests[response.requestId];
-                pendingRequests.Remove(response.requestId);
+                pendingRequests.TryRemove(response.requestId, out _);
 
                 if (request.CaptureComplete != null)
                 {

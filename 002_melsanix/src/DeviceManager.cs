@@ -1,6 +1,7 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
+using System.Collections.Concurrent;
 using System.Linq;
 
 using System.IO;
@@ -100,9 +101,10 @@ namespace melsanix
         private object streamWriteLock = new object();
 
         /// <summary>
-        /// Dictionary of pending requests that have been sent to CMI DM
+        /// Dictionary of pending requests that have been sent to CMI DM; the ping timer, the read thread and the
+        /// CMI DM event thread all use it
         /// </summary>
-        Dictionary<Guid, melsanix.DM_Commands.DeviceManagerEventRequest> pendingCommands = new Dictionary<Guid, melsanix.DM_Commands.DeviceManagerEventRequest>();
+        ConcurrentDictionary<Guid, melsanix.DM_Commands.DeviceManagerEventRequest> pendingCommands = new ConcurrentDictionary<Guid, melsanix.DM_Commands.DeviceManagerEventRequest>();
 
         /// <summary>
         /// ManagementEventWatcher object for watching power management events
@@ -156,6 +158,8 @@ namespace melsanix
             if (disposing && (components != null))
             {
                 components.Dispose();
+                managementEventWatcher.Stop();
+                managementEventWatcher.Dispose();
             }
             base.Dispose(disposing);
         }
@@ -182,11 +186,10 @@ namespace melsanix
         {
             foreach (PropertyData pd in e.NewEvent.Properties)
             {
-                if ((pd != null) && (pd.Value != null))
+                if ((pd != null) && (pd.Value is ushort))
                 {
-                    // The property value is cast to ushort both here and in the switch, so every
-                    // non-null property on the event must hold a ushort or the cast throws on the
-                    // WMI callback thread.
+                    // Only ushort properties (the event type) are taken; others, such as the
+                    // event's timestamp, are skipped.
                     Logger.WriteEntry("{0} {1}", pd.Value, (ushort)pd.Value);
 
                     switch ((ushort)pd.Value)
@@ -466,10 +469,10 @@ namespace melsanix
         /// </summary>
         void ProcessResponse(melsanix.DM_Commands.DeviceManagerEventResponse response)
         {
-            var cmd = this.pendingCommands[response.requestId];
+            this.pendingCommands.TryGetValue(response.requestId, out var cmd);
 
             // Pings are not logged, to keep the heartbeat traffic out of the log.
-            if (cmd.Ping == null)
+            if (cmd?.Ping == null)
             {
                 using (var writer = new StringWriter())
                 {
@@ -496,7 +499,7 @@ namespace melsanix
 
             // The request is removed before dispatch, so a second response with the same id takes
             // the ContainsKey branch above and closes the client.
-            this.pendingCommands.Remove(response.requestId);
+            this.pendingCommands.TryRemove(response.requestId, out _);
 
             // look to see if it is a cmd we're interested in
             if (cmd.Connect != null)
@@ -588,7 +591,7 @@ namespace melsanix
                                 }
                                 try
                                 {
-                                    using (var device = devices.Single(x => (true)))
+                                    using (var device = devices.Single(x => x.Info.serialNumber == dmEvent.deviceInfo.serialNumber))
                                     {
                                         Logger.WriteEntry(DateTime.Now.ToString() + "PPPPP : DEVICE_REMOVAL for inside using (Device device" + dmEvent.deviceInfo.ToString() + " in DeviceManager.ReadCmiDMEvents()");
                                         devices.Remove(device);
@@ -629,7 +632,7 @@ namespace melsanix
                 Logger.WriteEntry(DateTime.Now.ToString() + ": DisposeDevices() in DeviceManager.ReadCmiDMEvents");
                 DisposeDevices();
                 Logger.WriteEntry(DateTime.Now.ToString() + ": DisposeCmiIris() in DeviceManager.ReadCmiDMEvents");
-                DisposeCmiIris();
+                DisposeCmiIris()?.Dispose();
             }
         }
 
@@ -654,7 +657,7 @@ namespace melsanix
         {
             // Every request, pings included, is recorded before sending. This is what the ping
             // timer counts and what ProcessResponse looks up by requestId.
-            pendingCommands.Add(cmd.requestId, cmd);
+            pendingCommands.TryAdd(cmd.requestId, cmd);
 
             if (cmd.Ping == null)
             {
@@ -760,13 +763,6 @@ namespace melsanix
             // More than five unanswered pings still in pendingCommands means the DM has stopped
             // replying. Closing the client makes the blocked read in RunRead fail, and
             // RunConnectRead then starts a fresh connection attempt while IsRunning is still 1.
-            if (pendingCommands.Where<KeyValuePair<Guid, melsanix.DM_Commands.DeviceManagerEventRequest>>((cmd) => (cmd.Value.Ping != null)).Count() > 5)
-            {
-                CloseClient();
-            }
-
-            SendPing();
-
             if (pendingCommands.Where<KeyValuePair<Guid, melsanix.DM_Commands.DeviceManagerEventRequest>>((cmd) => (cmd.Value.Ping != null)).Count() > 5)
             {
                 CloseClient();

@@ -71,21 +71,21 @@ namespace melsanix
 
         }
         #endregion
-        /// <summary>
-        /// The firewall exception is added when the installer is constructed, so it happens on
-        /// uninstall runs too, not only on install.
-        /// </summary>
         public DeviceManagerInstaller()
         {
             // This call is required by the Designer.
             InitializeComponent();
-            // Failures are logged inside FireWall and never stop the installer from being built.
-            FireWall();
 
         }
+        /// <summary>
+        /// The firewall exception is added on install runs only, not when an uninstall constructs
+        /// the installer.
+        /// </summary>
         public override void Install(IDictionary stateSaver)
         {
             Logger.WriteEntry(DateTime.Now.ToString() + ": DeviceManagerInstaller.Install");
+            // Failures are logged inside FireWall and never stop the install.
+            FireWall();
             base.Install(stateSaver);
         }
 
@@ -161,14 +161,14 @@ namespace melsanix
                     {
                         // Start the service, and wait until its status is "Running".
                         service.Start();
-                        // WaitForStatus has no timeout here, so the installer blocks until the
-                        // service reports Running.
-                        service.WaitForStatus(ServiceControllerStatus.Running);
+                        // A service that fails during its start never reports Running, so the
+                        // wait gives up after 30 seconds.
+                        service.WaitForStatus(ServiceControllerStatus.Running, TimeSpan.FromSeconds(30));
 
                         // Display the current service status.
                         Logger.WriteEntry(DateTime.Now.ToString() + ": The " + service.ServiceName + " service status is now set to {0}.", service.Status.ToString());
                     }
-                    catch (InvalidOperationException)
+                    catch (Exception e) when (e is InvalidOperationException || e is System.ServiceProcess.TimeoutException)
                     {
                         Logger.WriteEntry(DateTime.Now.ToString() + ": Could not start the " + service.ServiceName + " service.");
                     }
@@ -209,7 +209,7 @@ namespace melsanix
         }
         /// <summary>
         /// Registers the executing assembly as an authorized application in the current firewall
-        /// profile, open to all scopes.
+        /// profile, open to the local subnet only.
         /// </summary>
         private void FireWall()
         {
@@ -226,7 +226,7 @@ namespace melsanix
                 // The path is the assembly that holds this installer, which is the service
                 // executable.
                 auth.ProcessImageFileName = Assembly.GetExecutingAssembly().Location;
-                auth.Scope = NET_FW_SCOPE_.NET_FW_SCOPE_ALL;
+                auth.Scope = NET_FW_SCOPE_.NET_FW_SCOPE_LOCAL_SUBNET;
 
                 fwMgr.LocalPolicy.CurrentProfile.AuthorizedApplications.Add(auth);
             }

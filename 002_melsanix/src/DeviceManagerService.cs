@@ -43,12 +43,18 @@ namespace melsanix
             var all = System.Diagnostics.Process.GetProcessesByName(currentProcess.ProcessName);
             foreach (var process in all)
             {
-                // MainModule can throw for processes this account cannot inspect, which would
-                // abort OnStart.
-                if (process.Id != currentProcess.Id &&
-                  process.MainModule.FileName == currentProcess.MainModule.FileName)
+                // MainModule throws for processes this account cannot inspect; those are left
+                // running.
+                try
                 {
-                    process.Kill();
+                    if (process.Id != currentProcess.Id &&
+                      process.MainModule.FileName == currentProcess.MainModule.FileName)
+                    {
+                        process.Kill();
+                    }
+                }
+                catch (System.ComponentModel.Win32Exception)
+                {
                 }
             }
 

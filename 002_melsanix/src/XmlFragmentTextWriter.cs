@@ -16,10 +16,11 @@ namespace melsanix
         /// </summary>
         /// <param name="s">The stream to write to.</param>
         public XmlFragmentTextWriter(Stream s)
-            : base(s, Encoding.ASCII)
+            : base(s, new UTF8Encoding(false))
         {
-            // The stream constructor fixes ASCII output; characters outside ASCII are written as
-            // character references.
+            // The stream constructor writes UTF-8 without a byte order mark, which is what the
+            // reader assumes for a fragment with no declaration; characters outside ASCII arrive
+            // intact.
             Formatting = System.Xml.Formatting.Indented;
         }
 

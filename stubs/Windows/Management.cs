@@ -1,5 +1,6 @@
 // Stand-in for System.Management (WMI), which Mono leaves unimplemented. A watcher delivers a power management
-// event on demand: write its EventType number (7 = resume) into the file "power-event" in the program folder.
+// event on demand: write its EventType number (7 = resume) into the file "power-event" in the program folder; the
+// event also carries its TIME_CREATED timestamp.
 using System.Collections;
 using System.Collections.Generic;
 using System.IO;
@@ -41,7 +42,7 @@ namespace System.Management
 
     public delegate void EventArrivedEventHandler(object sender, EventArrivedEventArgs e);
 
-    public class ManagementEventWatcher
+    public class ManagementEventWatcher : IDisposable
     {
         public static readonly string MarkerFile = Path.Combine(Path.GetDirectoryName(typeof(ManagementEventWatcher).Assembly.Location), "power-event");
         public event EventArrivedEventHandler EventArrived;
@@ -59,6 +60,8 @@ namespace System.Management
             timer?.Dispose();
         }
 
+        public void Dispose() => Stop();
+
         void Poll()
         {
             ushort type;
@@ -67,6 +70,7 @@ namespace System.Management
             File.Delete(MarkerFile);
             var ev = new ManagementBaseObject();
             ev.Properties.Items.Add(new PropertyData { Name = "EventType", Value = type });
+            ev.Properties.Items.Add(new PropertyData { Name = "TIME_CREATED", Value = (ulong)DateTime.UtcNow.ToFileTimeUtc() });
             EventArrived?.Invoke(this, new EventArrivedEventArgs { NewEvent = ev });
         }
     }

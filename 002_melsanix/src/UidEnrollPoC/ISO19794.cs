@@ -111,9 +111,8 @@ namespace UidEnrollPoC
 		}
 
 		/// <summary>
-		/// Unlike FirRecordHeader, these fields are plain host-order integers. PtrToStructure
-		/// therefore yields byte-swapped values on little-endian hosts, while GetBytes writes
-		/// big-endian through BigEndianBinaryWriter.
+		/// As in FirRecordHeader, the fields are held big-endian, so PtrToStructure reads a record
+		/// that GetBytes wrote big-endian through BigEndianBinaryWriter.
 		/// </summary>
 		[StructLayout(LayoutKind.Sequential, Pack = 1)]
 		public class IirRecordHeader : RecordHeader {
@@ -139,18 +138,18 @@ namespace UidEnrollPoC
 				bew.Write(enc.GetBytes(UniqueDeviceID.PadRight(16, '\0')));
 				return ms.ToArray();
 			}
-			public int RecordLength;
-			public ushort CaptureDeviceId;
+			public IntBigEndian RecordLength;
+			public UShortBigEndian CaptureDeviceId;
 			public byte NumEyes;
 			/// <summary>
 			/// Defaults to the marshalled size, which FromIir requires to match exactly.
 			/// </summary>
-			public ushort RecordHeaderLength = (ushort)Marshal.SizeOf(typeof(IirRecordHeader));
-			public ushort IrisProperties;
-			public ushort IrisDiameter;
-			public ushort ImageFormat;
-			public ushort Width;
-			public ushort Height;
+			public UShortBigEndian RecordHeaderLength = (ushort)Marshal.SizeOf(typeof(IirRecordHeader));
+			public UShortBigEndian IrisProperties;
+			public UShortBigEndian IrisDiameter;
+			public UShortBigEndian ImageFormat;
+			public UShortBigEndian Width;
+			public UShortBigEndian Height;
 			public byte IntensityDepth;
 			public byte ImageTranform;
 			[MarshalAs(UnmanagedType.ByValTStr, SizeConst = 16)]
@@ -164,7 +163,7 @@ namespace UidEnrollPoC
 		[StructLayout(LayoutKind.Sequential, Pack = 1)]
 		public class IirSubtypeHeader {
 			public byte Subtype;
-			public ushort NumberOfImages;
+			public UShortBigEndian NumberOfImages;
 			public byte[] GetBytes() {
 				MemoryStream ms = new MemoryStream();
 				BigEndianBinaryWriter bew = new BigEndianBinaryWriter(ms);
@@ -176,11 +175,11 @@ namespace UidEnrollPoC
 		
         [StructLayout(LayoutKind.Sequential, Pack = 1)]
 		public class IirImageHeader {
-			public short ImageNumber;
+			public ShortBigEndian ImageNumber;
 			public byte Quality;
-			public short Rotation;
-			public ushort RotationUncertainty;
-			public int ImageLength;
+			public ShortBigEndian Rotation;
+			public UShortBigEndian RotationUncertainty;
+			public IntBigEndian ImageLength;
 			public byte[] GetBytes() {
 				MemoryStream ms = new MemoryStream();
 				BigEndianBinaryWriter bew = new BigEndianBinaryWriter(ms);
