@@ -99,6 +99,25 @@ public class RalneVexFormTests : IDisposable
     }
 
     [Fact]
+    public void AServiceThatFailsToStartIsGivenUp()
+    {
+        var broken = Path.Combine(folder, "Broken.exe");
+        File.WriteAllText(broken, "not a program");
+        try
+        {
+            var start = System.Threading.Tasks.Task.Run(() => (bool)typeof(melsanixSetupForm).GetMethod("StartService",
+                System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).Invoke(null, new object[] { "Broken" }));
+            Assert.True(start.Wait(60000), "still waiting for a service that failed to start");
+            Assert.False(start.Result);
+        }
+        finally
+        {
+            File.Delete(broken);
+            File.Delete(Path.Combine(folder, "Broken.lock"));
+        }
+    }
+
+    [Fact]
     public void SaveWritesPortsAndLoggingToTheServiceConfig()
     {
         var config = Path.Combine(folder, "melsanix.exe.config");
@@ -117,11 +136,24 @@ public class RalneVexFormTests : IDisposable
             Assert.Matches("name=\"FirstPort\"[^>]*>\\s*<value>4402<", written);
             Assert.Matches("name=\"LastPort\"[^>]*>\\s*<value>4405<", written);
             Assert.Matches("name=\"LogLevel\"[^>]*>\\s*<value>2<", written);
+            Priv.Call(form, "btResetPorts_Click", null, EventArgs.Empty);
+            ClickThroughMessageBox("btnSave_Click");
+            written = File.ReadAllText(config);
+            Assert.Matches("name=\"FirstPort\"[^>]*>\\s*<value>4401<", written);
+            Assert.Matches("name=\"LastPort\"[^>]*>\\s*<value>4410<", written);
         }
         finally
         {
             File.Move(exe + ".away", exe);
             File.WriteAllText(config, saved);
         }
+        File.WriteAllText(config, "<configuration/>");
+        try
+        {
+            Priv.Call(form, "ResetToSavedConfig");
+            ClickThroughMessageBox("btnSave_Click");
+            Assert.Equal("<configuration/>", File.ReadAllText(config));
+        }
+        finally { File.WriteAllText(config, saved); }
     }
 }

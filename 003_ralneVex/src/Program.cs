@@ -9,15 +9,18 @@ namespace ralneVex
         /// <summary>
         /// Matches by process name and full executable path, ignoring this process, so a copy run
         /// from another folder is not counted. The name is taken from the executable file, as the
-        /// system names the other processes (Mono names its own process otherwise). Reading
-        /// MainModule of a process in a different session or bitness can throw.
+        /// system names the other processes (Mono names its own process otherwise). A process in a
+        /// different session or bitness, whose MainModule cannot be read, is not counted.
         /// </summary>
         public static bool IsAlreadyRunning()
         {
             Process curr = Process.GetCurrentProcess();
             string name = System.IO.Path.GetFileNameWithoutExtension(curr.MainModule.FileName);
-            bool running = Array.Exists(Process.GetProcessesByName(name), p => (p.Id != curr.Id) &&
-                                                               p.MainModule.FileName == curr.MainModule.FileName);
+            bool running = Array.Exists(Process.GetProcessesByName(name), p =>
+            {
+                try { return (p.Id != curr.Id) && p.MainModule.FileName == curr.MainModule.FileName; }
+                catch (System.ComponentModel.Win32Exception) { return false; }
+            });
             return running;
         }
 

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Collections.Concurrent;
 using System.ComponentModel;
 using System.Configuration;
 using System.Drawing;
@@ -45,9 +46,10 @@ namespace ralneVex
 
         /// <summary>
         /// Entries are keyed by requestId and stay until a response with the same id arrives. Pings
-        /// with no response pile up here.
+        /// with no response pile up here. The ping timer adds to it while the connect thread reads
+        /// and removes.
         /// </summary>
-        Dictionary<Guid, DeviceManagerEventRequest> pendingCommands = new Dictionary<Guid, DeviceManagerEventRequest>();
+        ConcurrentDictionary<Guid, DeviceManagerEventRequest> pendingCommands = new ConcurrentDictionary<Guid, DeviceManagerEventRequest>();
         Object streamWriteLock = new Object();
 
         string firstPort;
@@ -153,9 +155,10 @@ namespace ralneVex
             RestartService( true );
             } 
         
-            catch ( FormatException ) 
+            catch ( Exception ex ) when ( ex is FormatException || ex is NullReferenceException )
             { 
                 MessageBox.Show(this, "Save failed", Text, MessageBoxButtons.OK, MessageBoxIcon.Error); 
+                return;
             }
 
             MessageBox.Show(this, "Settings are saved and VDM restarted", this.Text);
@@ -194,8 +197,8 @@ namespace ralneVex
 
         private void btResetPorts_Click( object sender, EventArgs e )
         {
-            tbFirstPort.Text = defaultFirstPort;
-            tbLastPort.Text = defaultLastPort;
+            tbFirstPort.Text = firstPort = defaultFirstPort;
+            tbLastPort.Text = lastPort = defaultLastPort;
         }
 
         private void btStartStopVDM_Click( object sender, EventArgs e )
@@ -663,8 +666,9 @@ namespace ralneVex
                         lbDevices.Items.Remove(request.Removal.deviceURI);
                     }));
                 }
-            // The error icon stays on until exactly one device is listed.
-            errorProvider.SetError(lblConnectedDevices, lbDevices.Items.Count == 1 ? "" : "Exactly one device should be connected");
+            // The error icon stays on until exactly one device is listed; the list and the icon
+            // belong to the UI thread.
+            Invoke(new DeviceChange(() => errorProvider.SetError(lblConnectedDevices, lbDevices.Items.Count == 1 ? "" : "Exactly one device should be connected")));
 
             var response = new DeviceManagerEventResponse();
             response.requestId = request.requestId;
@@ -689,7 +693,7 @@ namespace ralneVex
                     CloseClient();
                 }
 
-                pendingCommands.Remove(response.requestId);
+                pendingCommands.TryRemove(response.requestId, out _);
 
                 // Only the response to Connect starts the ping timer and the version check.
                 if(req.Connect != null)
@@ -850,7 +854,7 @@ namespace ralneVex
         {
             // The command is registered before it is written, so a response that arrives quickly
             // can still find its request.
-            pendingCommands.Add( cmd.requestId, cmd );
+            pendingCommands.TryAdd( cmd.requestId, cmd );
             lock ( streamWriteLock )
             {
                 try
@@ -914,15 +918,15 @@ namespace ralneVex
                 try
                 {
                     svc.Start();
-                    // WaitForStatus has no timeout, so this blocks until the service reports
-                    // Running.
-                    svc.WaitForStatus(ServiceControllerStatus.Running);
+                    // A service that fails during its start never reports Running, so the wait
+                    // gives up after 30 seconds.
+                    svc.WaitForStatus(ServiceControllerStatus.Running, TimeSpan.FromSeconds(30));
 
                     // output the after action service status
                     Console.WriteLine(DateTime.Now.ToString() + ": The " + svc.ServiceName + " service status is now set to {0}.", svc.Status.ToString());
                     return true; // functionally successful
                 }
-                catch (InvalidOperationException)
+                catch (Exception e) when (e is InvalidOperationException || e is System.ServiceProcess.TimeoutException)
                 {
                     Console.WriteLine(DateTime.Now.ToString() + ": Could not start the " + svc.ServiceName + " service.");
                     return false; // not successful

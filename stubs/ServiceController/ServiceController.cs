@@ -1,6 +1,7 @@
 // Stand-in for System.ServiceProcess.ServiceController, which Mono leaves unimplemented. A service named X exists when
 // X.exe is in the program folder; it runs under mono-service with the lock file X.lock there, and it is Running while
-// the process whose id that file holds is alive. Stop sends it SIGTERM, so that its OnStop runs.
+// the process whose id that file holds is alive, after a first second that stands for its OnStart (StartPending: a
+// service that fails there is never Running). Stop sends it SIGTERM, so that its OnStop runs.
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
@@ -9,6 +10,11 @@ using System.Threading;
 namespace System.ServiceProcess
 {
     public enum ServiceControllerStatus { Stopped = 1, StartPending = 2, StopPending = 3, Running = 4, ContinuePending = 5, PausePending = 6, Paused = 7 }
+
+    public class TimeoutException : SystemException
+    {
+        public TimeoutException(string message) : base(message) { }
+    }
 
     public class ServiceController : IDisposable
     {
@@ -44,7 +50,14 @@ namespace System.ServiceProcess
         {
             get
             {
-                var running = Pid != 0;
+                int pid = Pid;
+                try
+                {
+                    if (pid != 0 && DateTime.Now - Process.GetProcessById(pid).StartTime < TimeSpan.FromSeconds(1))
+                        return ServiceControllerStatus.StartPending;
+                }
+                catch (ArgumentException) { pid = 0; }
+                var running = pid != 0;
                 if (pending == ServiceControllerStatus.StartPending && !running || pending == ServiceControllerStatus.StopPending && running)
                     return pending.Value;
                 pending = null;
@@ -77,6 +90,13 @@ namespace System.ServiceProcess
         {
             while (Status != desired)
                 Thread.Sleep(250);
+        }
+
+        public void WaitForStatus(ServiceControllerStatus desired, TimeSpan timeout)
+        {
+            for (var until = DateTime.Now + timeout; Status != desired; Thread.Sleep(250))
+                if (DateTime.Now > until)
+                    throw new TimeoutException("Time out has expired and the operation has not been completed.");
         }
 
         public void Refresh() { }
