@@ -12,11 +12,11 @@ public class DmProcess : IDisposable
     readonly BlockingCollection<string> lines = new BlockingCollection<string>();
     readonly ConcurrentQueue<string> transcript = new ConcurrentQueue<string>();
 
-    public DmProcess()
+    public DmProcess(string arguments = "")
     {
         Directory.CreateDirectory(Folder);
         var exe = Path.GetFullPath(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "..", "..", "bin", "dm"));
-        process = Process.Start(new ProcessStartInfo(exe) { WorkingDirectory = Folder, UseShellExecute = false, RedirectStandardInput = true, RedirectStandardOutput = true });
+        process = Process.Start(new ProcessStartInfo(exe, arguments) { WorkingDirectory = Folder, UseShellExecute = false, RedirectStandardInput = true, RedirectStandardOutput = true });
         process.OutputDataReceived += (s, e) => { if (e.Data != null) { lines.Add(e.Data); transcript.Enqueue(e.Data); } };
         process.BeginOutputReadLine();
         Expect("dm listening");

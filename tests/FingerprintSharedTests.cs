@@ -81,6 +81,23 @@ public class FingerprintSharedTests
     }
 
     [Fact]
+    public void ServiceLogsAreCreatedWhenMissingAndKeepEveryEntry()
+    {
+        zalteRo.GetType("ZalteRo.ZalteRo").GetMethod("EndBaseDirectoryWithSeparator", BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, null);
+        var logs = System.IO.Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Logs");
+        System.IO.Directory.Delete(logs, true);
+        var service = new zalte::ZalteRo.ApplicationLogging();
+        service.AddErrorLog("first entry");
+        service.dispose();
+        service = new zalte::ZalteRo.ApplicationLogging();
+        service.AddErrorLog("second entry");
+        service.AddErrorLog("third entry");
+        service.dispose();
+        var errors = System.IO.File.ReadAllText(System.IO.Path.Combine(logs, "ServiceErrorLogFile.txt"));
+        Assert.True(new[] { "first", "second", "third" }.All(e => errors.Contains(e + " entry")), errors);
+    }
+
+    [Fact]
     public void DeviceNamesComeFromTheDeviceId()
     {
         var name = zalteRo.GetType("ZalteRo.GBMSAPI_Util").GetMethod("GBMSAPI_GetDevNameFromDevID");

@@ -26,11 +26,13 @@ static class Records
     }
 }
 
-/// <summary>A fingerprint VDM started in-process, and dm driving it.</summary>
+/// <summary>A fingerprint VDM started in-process, and dm driving it from a port after the first of Settings.ini's range.</summary>
 public abstract class FingerprintVdm : IDisposable
 {
-    public readonly DmProcess Dm = new DmProcess();
+    public readonly DmProcess Dm;
     public string Connect, Arrival;
+
+    protected FingerprintVdm(int dmPort) { Dm = new DmProcess("--port " + dmPort); }
 
     /// <summary>The test host, like mono-service, gives the application base no closing separator.</summary>
     static FingerprintVdm() =>
@@ -59,7 +61,7 @@ public class ZalteRoService : FingerprintVdm
 {
     readonly zalte::ZalteRo.ZalteRo service = new zalte::ZalteRo.ZalteRo();
 
-    public ZalteRoService()
+    public ZalteRoService() : base(4402)
     {
         Priv.Call(service, "OnStart", (object)new string[0]);
         Linked();
@@ -80,8 +82,11 @@ public class MelvoTraConsole : FingerprintVdm
     readonly Keyboard keyboard = new Keyboard();
     readonly Thread main;
 
-    public MelvoTraConsole()
+    /// <summary>The console starts as on a fresh install, with no Logs folder.</summary>
+    public MelvoTraConsole() : base(4403)
     {
+        var logs = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Logs");
+        if (Directory.Exists(logs)) Directory.Delete(logs, true);
         Console.SetIn(keyboard);
         main = new Thread(() => typeof(MelvoTra.CaptureGlobals).Assembly.GetType("MelvoTra.Program").GetMethod("Main", BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, new object[] { new string[0] }));
         main.Start();
@@ -153,6 +158,24 @@ public abstract class FingerprintVdmTests<T> where T : FingerprintVdm
         Settle();
     }
 
+    [Fact]
+    public void AnotherClientOfTheDevicePortTakesNoRequests()
+    {
+        Action subscribe = () =>
+        {
+            vdm.Dm.Send("subscribe Detection");
+            var id = vdm.Dm.Expect(@"-> device .*<DeviceCommandRequest requestId=""([^""]+)""><Subscribe").Groups[1].Value;
+            vdm.Dm.Expect("<DeviceCommandResponse requestId=\"" + id + "\"><Return value=\"Success\"");
+        };
+        subscribe();
+        using (var other = new System.Net.Sockets.TcpClient("127.0.0.1", 4421))
+        {
+            Thread.Sleep(500);
+            subscribe();
+            subscribe();
+        }
+    }
+
     /// <summary>A stopped capture ends on the scanner's next frame; a StartCapture before that is dropped.</summary>
     static void Settle() => Thread.Sleep(1000);
 
@@ -186,6 +209,10 @@ public class MelvoTraTests : FingerprintVdmTests<MelvoTraConsole>, IClassFixture
 
     [Fact]
     public void SingleFingerIsSegmentedAndCropped() => SingleFinger("LeftMiddle", 8);
+
+    [Fact]
+    public void TheDevicePortListensOnItsConfiguredAddressOnly() =>
+        Assert.Throws<System.Net.Sockets.SocketException>(() => new System.Net.Sockets.TcpClient("127.0.0.2", 4421));
 
     [Fact]
     public void LogsGoToTheConsoleLogFiles()

@@ -4,8 +4,8 @@ using System.IO;
 namespace ZalteRo
 {
     /// <summary>
-    /// Owns two text logs under Logs\ in the application base directory. The Logs folder must
-    /// already exist; otherwise construction fails without notice and both writers stay null.
+    /// Owns two text logs under Logs\ in the application base directory, which is created when
+    /// missing.
     /// </summary>
     public class ApplicationLogging
     {
@@ -17,6 +17,7 @@ namespace ZalteRo
         {
             try
             {
+                Directory.CreateDirectory(System.AppDomain.CurrentDomain.BaseDirectory + "Logs");
                 FileInfo ErrorFile = new FileInfo(System.AppDomain.CurrentDomain.BaseDirectory + "Logs\\ServiceErrorLogFile.txt");
                 FileInfo LogFile = new FileInfo(System.AppDomain.CurrentDomain.BaseDirectory + "Logs\\ServiceLogFile.txt");
                 if (ErrorFile.Exists)
@@ -49,10 +50,10 @@ namespace ZalteRo
                     LogFile = null;
                     File.Create(System.AppDomain.CurrentDomain.BaseDirectory + "Logs\\ServiceLogFile.txt").Close();
                 }
-                // This StreamWriter overload overwrites rather than appends, so each new instance
-                // starts both logs empty.
-                ErrorWriter = new System.IO.StreamWriter(System.AppDomain.CurrentDomain.BaseDirectory + "Logs\\ServiceErrorLogFile.txt");
-                LogWriter = new System.IO.StreamWriter(System.AppDomain.CurrentDomain.BaseDirectory + "Logs\\ServiceLogFile.txt");
+                // Both logs are appended to, so each new instance keeps the history below the size
+                // limit.
+                ErrorWriter = new System.IO.StreamWriter(System.AppDomain.CurrentDomain.BaseDirectory + "Logs\\ServiceErrorLogFile.txt", true);
+                LogWriter = new System.IO.StreamWriter(System.AppDomain.CurrentDomain.BaseDirectory + "Logs\\ServiceLogFile.txt", true);
             }
             catch (Exception ex)
             {
@@ -61,14 +62,14 @@ namespace ZalteRo
         }
 
         /// <summary>
-        /// Throws when construction failed, because the writers are then null.
+        /// A writer that construction could not open is skipped.
         /// </summary>
         public void dispose()
         {
-            ErrorWriter.Dispose();
-            ErrorWriter.Close();
-            LogWriter.Dispose();
-            LogWriter.Close();
+            ErrorWriter?.Dispose();
+            ErrorWriter?.Close();
+            LogWriter?.Dispose();
+            LogWriter?.Close();
         }
 
         public void AddErrorLog(String sErrMsg)
@@ -83,11 +84,13 @@ namespace ZalteRo
             }
             catch (Exception ex)
             {
+                // A writer that construction could not open is opened here, in append mode, and the
+                // entry is written to it; it stays open for the entries that follow.
                 if (ErrorWriter == null)
                 {
                     ErrorWriter = new System.IO.StreamWriter(System.AppDomain.CurrentDomain.BaseDirectory + "Logs\\ServiceErrorLogFile.txt", true);
+                    ErrorWriter.WriteLine(sLogFormat + sErrMsg + "\n");
                     ErrorWriter.Flush();
-                    ErrorWriter.Close();
                 }
             }
         }

@@ -234,12 +234,11 @@ namespace ZalteRo
                                 if (CaptureGlobals.FairCount >= 1)
                                 {
                                     // Segmentation runs only while some objects are still missing.
-                                    // The frame is processed with fixed 1600 x 1500 dimensions,
-                                    // whatever FrameSizeX and FrameSizeY are.
+                                    // The frame is processed with its own FrameSizeX and FrameSizeY.
                                     if (ZalteRo.MissingObjectCount!=0)
                                     {
                                         
-                                        ZalteRo.objInputImg = new NW_GBFINIMG_InputData(ZalteRo.CurrentFrame, 1600, 1500, ZalteRo.ObjToComp, null, 0, 1600, 1500);
+                                        ZalteRo.objInputImg = new NW_GBFINIMG_InputData(ZalteRo.CurrentFrame, (uint)FrameSizeX, (uint)FrameSizeY, ZalteRo.ObjToComp, null, 0, (uint)FrameSizeX, (uint)FrameSizeY);
                                         ZalteRo.obj = new NW_GBFINIMG_ProcessImage(ZalteRo.objInputImg);
                                         // With exactly one object missing, capture stops on an
                                         // incomplete slap diagnostic. With more than one missing,
@@ -694,8 +693,9 @@ namespace ZalteRo
                                 FramePtr.CopyTo(ZalteRo.CurrentFrame, 0);
                             }
 
-                            // NFIQ maps to a score here too, but no ISO record is built from the
-                            // final image in this callback.
+                            // NFIQ maps to a score here too, and the final record is built from the
+                            // final image; a finger that segmentation then finds replaces it with
+                            // its clip.
                             int iNFIQ = GetNFIQQuality(FramePtr, FrameSizeX, FrameSizeY);
                             int ISOQ = 0;
                             switch (iNFIQ)
@@ -706,6 +706,8 @@ namespace ZalteRo
                                 case 4: ISOQ = 40; break;
                                 case 5: ISOQ = 20; break;
                             }
+                            ZalteRo.LastFrame = ImageISOData.GetISOData(ZalteRo.CurrentFrame, FrameSizeX, FrameSizeY, ZalteRo.FingerPosition, ISOQ);
+                            ZalteRo.SendSample = ZalteRo.LastFrame.Length == FrameSizeX * FrameSizeY + 46;
 
                             // AcquisitionEnded is set before the contrast and size reads, so it
                             // stays set even if they fail.

@@ -203,11 +203,13 @@ namespace ZalteRo
             try
             {
                 Process[] processes = Process.GetProcesses();
+                // A process that cannot be inspected or killed (another account's, or one that has
+                // just exited) is left, and the start goes on.
                 foreach (Process process in processes)
                 {
                     if (process.ProcessName.Equals("MelvoTra"))
                     {
-                        process.Kill();
+                        try { process.Kill(); } catch (Exception) { }
                     }
                 }
 
@@ -215,8 +217,12 @@ namespace ZalteRo
                 Process[] procs = Process.GetProcessesByName(proc.ProcessName);
                 foreach (Process p in procs)
                 {
-                    if (p.Id != proc.Id && p.MainModule.FileName == proc.MainModule.FileName)
-                        p.Kill();
+                    try
+                    {
+                        if (p.Id != proc.Id && p.MainModule.FileName == proc.MainModule.FileName)
+                            p.Kill();
+                    }
+                    catch (Exception) { }
                 }
                 
                 Logs = new ApplicationLogging();
@@ -603,7 +609,7 @@ namespace ZalteRo
 
                     if (objOutputData.Diag.NW_GBFINIMG_NET_WRAPPER_NO_DIAG == true && n == 0)
                     {
-                        if (objOutputData.Segment_List != null)
+                        if (objOutputData.Segment_List != null && objOutputData.Segment_List.Count > 0)
                         {
                             n = objOutputData.Segment_List.Count;
                             for (int i = 0; i < objOutputData.Segment_List.Count; i++)
@@ -971,10 +977,11 @@ namespace ZalteRo
         {
             try
             {
-                FileReader = new StreamReader(ComXmlPath);
-                string msg = FileReader.ReadToEnd();
-                SendMsg(Server, msg);
-                FileReader.Close();
+                using (FileReader = new StreamReader(ComXmlPath))
+                {
+                    string msg = FileReader.ReadToEnd();
+                    SendMsg(Server, msg);
+                }
             }
             catch (Exception ex)
             {
@@ -1010,8 +1017,10 @@ namespace ZalteRo
                         {
                             try
                             {
+                                StartClient(Ip, PortNo);
                                 clientStream.Write(buffer, 0, buffer.Length);
                                 clientStream.Flush();
+                                break;
                             }
                             catch (Exception e) { }
 
@@ -1026,9 +1035,16 @@ namespace ZalteRo
             {
                 logstocsv(dsrno, "SendMsg", "Fail", "Unable To write data", DateTime.Now.ToString(), e.Message);
                 Logs.AddErrorLog("Error in SendMsg() function : " + e.Message);
-                StartClient("127.0.0.1", 4401);
-                clientStream.Write(buffer, 0, buffer.Length);
-                clientStream.Flush();
+                // Only a message for the DM is sent again, on a new link to the DM of the settings.
+                if (Server == false)
+                {
+                    StartClient(IniRW.ReadSettingFromINI("DMServerInfo", "DMServerIp"), Convert.ToInt32(IniRW.ReadSettingFromINI("DMServerInfo", "DMServerStartPort")));
+                    if (IsConnectedToDM)
+                    {
+                        clientStream.Write(buffer, 0, buffer.Length);
+                        clientStream.Flush();
+                    }
+                }
                 DeleteAllxml();
             }
         }
@@ -1163,6 +1179,8 @@ namespace ZalteRo
         }
         public static void ReadXmlFromServer(Object path)
         {
+            // Each request is parsed on its own pool thread, with its own reader.
+            XmlTextReader XmlReader = null;
             try
             {
                 bool CaptureFlg = false;
@@ -1447,7 +1465,7 @@ namespace ZalteRo
             }
             catch (Exception ex)
             {
-                XmlReader.Close();
+                XmlReader?.Close();
                 logstocsv(dsrno, "ReadXmlFromServer", "Fail", "Error in Reading server request", DateTime.Now.ToString(), ex.Message);
                 Logs.AddErrorLog("Error in ReadXmlFromServer() Function : " + ex.Message);
                 DeleteAllxml();
@@ -2025,6 +2043,7 @@ namespace ZalteRo
             try
             {
                 System.Threading.Thread.Sleep(1200);
+                client?.Close();
                 client = new TcpClient();
                 serverEndPoint = new IPEndPoint(IPAddress.Parse(IpAddrs), Port);
                 logstocsv(dsrno, "StartClient", "Success", "Connected successfully with the client", DateTime.Now.ToString(), "connected on " + serverEndPoint);
@@ -2096,7 +2115,7 @@ namespace ZalteRo
 
                     try
                     {
-                        bytesread = ServerclientStream.Read(buffer, 0, 4096);
+                        bytesread = ((TcpClient)client).GetStream().Read(buffer, 0, 4096);
                     }
                     catch (Exception ex)
                     {
@@ -2121,6 +2140,8 @@ namespace ZalteRo
                     string msgrcvd = encoder.GetString(buffer, 0, bytesread);
                     logstocsv(dsrno, "HandleClientCommunication", "Success", "Message received from server", DateTime.Now.ToString(), msgrcvd);
                     Logs.AddLog(msgrcvd);
+                    // The answers go to the client that sent this request.
+                    ServerclientStream = ((TcpClient)client).GetStream();
                     UpdateMsg(true, msgrcvd);
                 }
             }
@@ -2128,6 +2149,10 @@ namespace ZalteRo
             {
                 logstocsv(dsrno, "HandleClientCommunication", "Fail", "", DateTime.Now.ToString(), ex.Message);
                 Logs.AddErrorLog("Error Occured in HandleClientComm() Function : " + ex.Message);
+            }
+            finally
+            {
+                ((TcpClient)client).Close();
             }
         }
         public static void StartSampleServer(int Port)
@@ -2215,7 +2240,7 @@ namespace ZalteRo
                             logstocsv(dsrno, "SampleHandleClientComm", "Success", "final sample of image sent to Aadhaar", DateTime.Now.ToString(), "");
                         }
                     
-                    for(int i = 0; i <LastFrame.Length ; i++)
+                    for(int i = 0; i < (LastFrame?.Length ?? 0) ; i++)
                     {
                         if(i >= 46)
                         {
@@ -2513,7 +2538,10 @@ namespace ZalteRo
                         {
                             StartClient(IpAddrs, PortNo);
                         }
-                        break;
+                        // StartClient reports a failed connect in IsConnectedToDM; the next port is
+                        // then tried.
+                        if (IsConnectedToDM)
+                            break;
                     }
                     catch (Exception X)
                     {
@@ -2674,6 +2702,7 @@ namespace ZalteRo
                         streamWriter.WriteLine(streamReader.ReadLine());
                 }
                 File.Copy(tempfile, filename, true);
+                File.Delete(tempfile);
             }
             catch (Exception ex)
             { }
@@ -2812,6 +2841,8 @@ namespace ZalteRo
             System.Runtime.InteropServices.Marshal.Copy(ClippedFrame, 0,
             imgPtr, (int)(ClSizeX * ClSizeY));
             ClippedFrame.CopyTo(CurrentFrameforSingleFing, 0);
+            bmp.Dispose();
+            System.Runtime.InteropServices.Marshal.FreeHGlobal(imgPtr);
             int isoQuality = 80;
             LastFrame = ImageISOData.GetISOData(CurrentFrameforSingleFing, (int)ClSizeX, (int)ClSizeY, FingerPosition, isoQuality);
             if (LastFrame.Length == ((int)(ClSizeX * ClSizeY) + 46))

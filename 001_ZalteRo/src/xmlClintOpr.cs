@@ -267,7 +267,8 @@ namespace ZalteRo
         }
 
         /// <summary>
-        /// The four feedback messages are fixed. The request ID is the only input.
+        /// The four feedback messages are fixed, with the protocol's attribute names. The request ID
+        /// is the only input.
         /// </summary>
         public void DeviceUserFeedbackEventRequest(string RequestID)
         {
@@ -276,24 +277,24 @@ namespace ZalteRo
                 string filename = AppDomain.CurrentDomain.BaseDirectory + "UserFeedbackRequest.xml";
                 XmlTextWriter writer = new XmlTextWriter(filename, UTF8Encoding.UTF8);
                 writer.WriteStartElement("DeviceEventRequest");
-                writer.WriteAttributeString("requestID", RequestID);
+                writer.WriteAttributeString("requestId", RequestID);
                 writer.WriteStartElement("UserFeedback");
 
                 writer.WriteStartElement("Message");
-                writer.WriteAttributeString("Action", "MoveLeft");
+                writer.WriteAttributeString("action", "MoveLeft");
                 writer.WriteEndElement();
 
                 writer.WriteStartElement("Message");
-                writer.WriteAttributeString("Action", "PresentBiometric");
+                writer.WriteAttributeString("action", "PresentBiometric");
                 writer.WriteEndElement();
 
                 writer.WriteStartElement("Message");
-                writer.WriteAttributeString("BioPosition", "6");
-                writer.WriteAttributeString("Action", "PressHarder");
+                writer.WriteAttributeString("biometricPosition", "6");
+                writer.WriteAttributeString("action", "PressHarder");
                 writer.WriteEndElement();
 
                 writer.WriteStartElement("Message");
-                writer.WriteAttributeString("bioPosition", "7");
+                writer.WriteAttributeString("biometricPosition", "7");
                 writer.WriteAttributeString("action", "PressLighter");
                 writer.WriteEndElement();
 

@@ -25,9 +25,10 @@ namespace MelvoTra
             try
             {
 
-                // If the Logs directory does not exist, File.Create throws. The empty catch then
-                // leaves both writers null, and the log methods report the failure only on the
-                // console.
+                // A missing Logs directory is created. Should a file still fail to open, the empty
+                // catch leaves both writers null, and the log methods report the failure only on
+                // the console.
+                Directory.CreateDirectory(AppDomain.CurrentDomain.BaseDirectory + "Logs");
                 FileInfo ErrfileTempInfo = new FileInfo(AppDomain.CurrentDomain.BaseDirectory + @"Logs\ConsoleErrorLogFile.txt");
                 FileInfo LogfileTempInfo = new FileInfo(AppDomain.CurrentDomain.BaseDirectory + @"Logs\ConsoleLogFile.txt");
 
@@ -58,10 +59,9 @@ namespace MelvoTra
                 {
                     File.Create(AppDomain.CurrentDomain.BaseDirectory + @"Logs\ConsoleLogFile.txt").Close();
                 }
-                // These StreamWriter calls have no append flag, so each start truncates both files
-                // even when they are under the size limit.
-                ErrorWriter = new StreamWriter(AppDomain.CurrentDomain.BaseDirectory + @"Logs\ConsoleErrorLogFile.txt");
-                LogWriter = new StreamWriter(AppDomain.CurrentDomain.BaseDirectory + @"Logs\ConsoleLogFile.txt");
+                // Both files are appended to, so each start keeps the entries below the size limit.
+                ErrorWriter = new StreamWriter(AppDomain.CurrentDomain.BaseDirectory + @"Logs\ConsoleErrorLogFile.txt", true);
+                LogWriter = new StreamWriter(AppDomain.CurrentDomain.BaseDirectory + @"Logs\ConsoleLogFile.txt", true);
                 hConsole = Program.GetStdHandle(STD_OUTPUT_HANDLE);
             }
             catch (Exception)

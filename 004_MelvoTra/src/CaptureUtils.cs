@@ -671,6 +671,10 @@ namespace MelvoTra
                         {
                             finalQuality = 20;
                         }
+                        // The final record is built from the final image, with the quality just
+                        // computed; a finger that segmentation then finds replaces it with its clip.
+                        Program.LastFrame = ImageISOData.GetISOData(Program.CurrentFrame, FrameSizeX, FrameSizeY, Program.FingerPosition, finalQuality);
+                        Program.SendSample = Program.LastFrame.Length == (FrameSizeX * FrameSizeY) + 46;
                                                 
                         // Later detected impressions in this session take the streaming branch.
                         CaptureGlobals.AcquisitionEnded = true;

@@ -179,12 +179,14 @@ namespace MelvoTra
             try
             {
 
+                // A process that cannot be inspected or killed (another account's, or one that has
+                // just exited) is left, and the start goes on.
                 Process[] allProcs = Process.GetProcesses();
                 foreach (Process p in allProcs)
                 {
                     if (p.ProcessName.Equals("ZalteRo"))
                     {
-                        p.Kill();
+                        try { p.Kill(); } catch (Exception) { }
                     }
 
                 }
@@ -193,8 +195,12 @@ namespace MelvoTra
                 Process[] procs = Process.GetProcessesByName(curr.ProcessName);
                 foreach (Process p in procs)
                 {
-                    if ((p.Id != curr.Id) && (p.MainModule.FileName == curr.MainModule.FileName))
-                        p.Kill();
+                    try
+                    {
+                        if ((p.Id != curr.Id) && (p.MainModule.FileName == curr.MainModule.FileName))
+                            p.Kill();
+                    }
+                    catch (Exception) { }
                 }
                 Logs = new ApplicationLogging();
                 DeleteAllxml();
@@ -568,7 +574,7 @@ namespace MelvoTra
                     op = objfc.OutputAfterProcess;
                     if (op.Diag.NW_GBFINIMG_NET_WRAPPER_NO_DIAG == true && CurQuality == 0)
                     {
-                        if (op.Segment_List != null)
+                        if (op.Segment_List != null && op.Segment_List.Count > 0)
                         {
                             LastQ7uality = op.Segment_List.Count;
                             for (int i = 0; i < op.Segment_List.Count; i++)
@@ -1032,8 +1038,10 @@ namespace MelvoTra
                         {
                             try
                             {
+                                StartClient(IpAddrs, Port);
                                 clientStream.Write(buffer, 0, buffer.Length);
                                 clientStream.Flush();
+                                break;
                             }
                             catch (Exception Ex)
                             {
@@ -1053,9 +1061,16 @@ namespace MelvoTra
             {
                 logstocsv(dsrno, "SendMsg", "Fail", "Unable To write data", DateTime.Now.ToString(), Ex.Message);
                 Logs.AddErrorLog("Error in SendMsg() function : " + Ex.Message);
-                StartClient("127.0.0.1", 4401);
-                clientStream.Write(buffer, 0, buffer.Length);
-                clientStream.Flush();
+                // Only a message for the DM is sent again, on a new link to the DM of the settings.
+                if (!Server)
+                {
+                    StartClient(IniRW.ReadSettingFromINI("DMServerInfo", "DMServerIp"), Convert.ToInt32(IniRW.ReadSettingFromINI("DMServerInfo", "DMServerStartPort")));
+                    if (IsConnectedToDM)
+                    {
+                        clientStream.Write(buffer, 0, buffer.Length);
+                        clientStream.Flush();
+                    }
+                }
                 DeleteAllxml();
             }
 
@@ -1243,6 +1258,8 @@ namespace MelvoTra
         public static void ReadXmlFromServer(Object path)
         {
             bool Reqid = false;
+            // Each request is parsed on its own pool thread, with its own reader.
+            XmlTextReader XmlReader = null;
             try
             {
                 string Path = (string)path;
@@ -1405,7 +1422,7 @@ namespace MelvoTra
                         if (string.Compare(XmlReader.Name, "MissingBiometric") == 0)
                         {
 
-                            if (XmlReader.HasAttributes)
+                            if (XmlReader.HasAttributes && MissingObjectCount < MissingObject.Length)
                             {
                                 for (int i = 0; i < XmlReader.AttributeCount; i++)
                                 {
@@ -1536,7 +1553,7 @@ namespace MelvoTra
             catch (Exception Ex)
             {
 
-                XmlReader.Close();
+                XmlReader?.Close();
                 logstocsv(dsrno, "ReadXmlFromServer", "Fail", "Error in Reading server request", DateTime.Now.ToString(), Ex.Message);
                 Logs.AddErrorLog("Error in ReadXmlFromServer() Function : " + Ex.Message);
                 DeleteAllxml();
@@ -2086,6 +2103,7 @@ namespace MelvoTra
             try
             {
                 Thread.Sleep(1200);
+                client?.Close();
                 client = new TcpClient();
                 serverEndPoint = new IPEndPoint(IPAddress.Parse(IpAddrs), Port);
                 logstocsv(dsrno, "StartClient", "Success", "Connected successfully with the client", DateTime.Now.ToString(), "connected on " + serverEndPoint);
@@ -2117,7 +2135,7 @@ namespace MelvoTra
 
                 string ipAddress = IniRW.ReadSettingFromINI("VDMServerInfo", "VDMServerIp");
                 string portnum = IniRW.ReadSettingFromINI("VDMServerInfo", "VDMServerPort");
-                ServertcpListener = new TcpListener(IPAddress.Any, Convert.ToInt32(portnum));
+                ServertcpListener = new TcpListener(IPAddress.Parse(ipAddress), Convert.ToInt32(portnum));
                 ServertcpListener.Start();
                 logstocsv(dsrno, "StartServer", "Success", "Main server started", DateTime.Now.ToString(), "Server ip = " + ipAddress + " and port = " + portnum);
                 ServerlistenThread = new Thread(new ThreadStart(ListenForClients));
@@ -2165,7 +2183,7 @@ namespace MelvoTra
                     int bytesRead = 0;
                     try
                     {
-                        bytesRead = ServerclientStream.Read(message, 0, 4096);
+                        bytesRead = ((TcpClient)client).GetStream().Read(message, 0, 4096);
 
                     }
                     catch (Exception Ex)
@@ -2194,6 +2212,8 @@ namespace MelvoTra
                     logstocsv(dsrno, "HandleClientCommunication", "Success", "Message received from server", DateTime.Now.ToString(), receivedmsg);
                     Logs.AddLog(receivedmsg);
 
+                    // The answers go to the client that sent this request.
+                    ServerclientStream = ((TcpClient)client).GetStream();
                     UpdateMsg(true, receivedmsg);
 
 
@@ -2204,6 +2224,10 @@ namespace MelvoTra
 
                 logstocsv(dsrno, "HandleClientCommunication", "Fail", "", DateTime.Now.ToString(), Ex.Message);
                 Logs.AddErrorLog("Error Occured in HandleClientComm() Function : " + Ex.Message);
+            }
+            finally
+            {
+                ((TcpClient)client).Close();
             }
 
         }
@@ -2334,7 +2358,7 @@ namespace MelvoTra
                         SendSample = false;
                         isstreamingon = 0;
                     }
-                    for (int i = 0; i <= (LastFrame.Length - 1); i++)
+                    for (int i = 0; i <= ((LastFrame?.Length ?? 0) - 1); i++)
                     {
                         if (i >= 46)
                         {
@@ -2653,7 +2677,10 @@ namespace MelvoTra
                         {
                             StartClient(IpAddrs, Port);
                         }
-                        break;
+                        // StartClient reports a failed connect in IsConnectedToDM; the next port is
+                        // then tried.
+                        if (IsConnectedToDM)
+                            break;
                     }
                     catch (Exception Ex)
                     {
@@ -2818,6 +2845,7 @@ namespace MelvoTra
                         sw.WriteLine(sr.ReadLine());
                 }
                 System.IO.File.Copy(tempfile, filename, true);
+                System.IO.File.Delete(tempfile);
             }
             catch (Exception Ex)
             {
@@ -2971,6 +2999,8 @@ namespace MelvoTra
             CurrentFrameforSingleFing = new byte[ClSizeX * ClSizeY];
             Marshal.Copy(ClippedFrame, 0, phBitmapImage, (int)(ClSizeX * ClSizeY));
             ClippedFrame.CopyTo(CurrentFrameforSingleFing, 0);
+            bmp.Dispose();
+            Marshal.FreeHGlobal(phBitmapImage);
             int bDPI = 80;
             LastFrame = ImageISOData.GetISOData(CurrentFrameforSingleFing, (int)ClSizeX, (int)ClSizeY, Program.FingerPosition, bDPI);
             if (LastFrame.Length == (ClSizeX * ClSizeY + 46))

@@ -258,28 +258,26 @@ namespace MelvoTra
         {
             try
             {
-                // The content is a fixed set of four messages. Only the request ID changes between
-                // calls.
+                // The content is a fixed set of four messages, with the protocol's attribute names.
+                // Only the request ID changes between calls.
                 XmlTextWriter xmParam = new XmlTextWriter(AppDomain.CurrentDomain.BaseDirectory + "UserFeedbackRequest.xml", System.Text.Encoding.UTF8);
 
                 xmParam.WriteStartElement("DeviceEventRequest");
-                xmParam.WriteAttributeString("requestID", RequestID);
+                xmParam.WriteAttributeString("requestId", RequestID);
 
                 xmParam.WriteStartElement("UserFeedback");
                 xmParam.WriteStartElement("Message");
-                xmParam.WriteAttributeString("Action", "MoveLeft");
+                xmParam.WriteAttributeString("action", "MoveLeft");
                 xmParam.WriteEndElement();
                 xmParam.WriteStartElement("Message");
-                xmParam.WriteAttributeString("Action", "PresentBiometric");
+                xmParam.WriteAttributeString("action", "PresentBiometric");
                 xmParam.WriteEndElement();
                 xmParam.WriteStartElement("Message");
-                xmParam.WriteAttributeString("BioPosition", "6");
-                xmParam.WriteAttributeString("Action", "PressHarder");
+                xmParam.WriteAttributeString("biometricPosition", "6");
+                xmParam.WriteAttributeString("action", "PressHarder");
                 xmParam.WriteEndElement();
                 xmParam.WriteStartElement("Message");
-                // Attribute names are written with exactly this casing, which differs from the
-                // message above.
-                xmParam.WriteAttributeString("bioPosition", "7");
+                xmParam.WriteAttributeString("biometricPosition", "7");
                 xmParam.WriteAttributeString("action", "PressLighter");
                 xmParam.WriteEndElement();
                 xmParam.WriteEndElement();
