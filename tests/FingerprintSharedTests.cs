@@ -98,6 +98,21 @@ public class FingerprintSharedTests
     }
 
     [Fact]
+    public void UserFeedbackMessagesUseTheProtocolsAttributeNames()
+    {
+        zalteRo.GetType("ZalteRo.ZalteRo").GetMethod("EndBaseDirectoryWithSeparator", BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, null);
+        var file = System.IO.Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "UserFeedbackRequest.xml");
+        foreach (Action<string> write in new Action<string>[] { new zalte::ZalteRo.xmlClintOpr().DeviceUserFeedbackEventRequest, new xmlClintOpr().DeviceUserFeedbackEventRequest })
+        {
+            write("id-1");
+            var messages = System.Xml.Linq.XElement.Load(file).Element("UserFeedback").Elements("Message").ToList();
+            Assert.Equal(new[] { "MoveLeft", "PresentBiometric", "PressHarder", "PressLighter" }, messages.Select(m => (string)m.Attribute("action")));
+            Assert.Equal(new[] { "6", "7" }, messages.Select(m => (string)m.Attribute("biometricPosition")).Where(p => p != null));
+        }
+        System.IO.File.Delete(file);
+    }
+
+    [Fact]
     public void DeviceNamesComeFromTheDeviceId()
     {
         var name = zalteRo.GetType("ZalteRo.GBMSAPI_Util").GetMethod("GBMSAPI_GetDevNameFromDevID");

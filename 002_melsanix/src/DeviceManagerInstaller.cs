@@ -71,21 +71,21 @@ namespace melsanix
 
         }
         #endregion
+        /// <summary>
+        /// The firewall exception is added when the installer is constructed, so it happens on
+        /// uninstall runs too, not only on install.
+        /// </summary>
         public DeviceManagerInstaller()
         {
             // This call is required by the Designer.
             InitializeComponent();
+            // Failures are logged inside FireWall and never stop the installer from being built.
+            FireWall();
 
         }
-        /// <summary>
-        /// The firewall exception is added on install runs only, not when an uninstall constructs
-        /// the installer.
-        /// </summary>
         public override void Install(IDictionary stateSaver)
         {
             Logger.WriteEntry(DateTime.Now.ToString() + ": DeviceManagerInstaller.Install");
-            // Failures are logged inside FireWall and never stop the install.
-            FireWall();
             base.Install(stateSaver);
         }
 
