@@ -487,7 +487,7 @@ namespace melsanix
             }
 
 
-            if (!this.pendingCommands.ContainsKey(response.requestId))
+            if (cmd == null)
             {
                 this.CloseClient();
                 return;
