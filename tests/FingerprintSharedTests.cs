@@ -11,6 +11,9 @@ public class FingerprintSharedTests
 {
     static readonly Assembly zalteRo = typeof(zalte::ZalteRo.ZalteRo).Assembly;
 
+    /// <summary>The application base ends with its separator, as FingerprintVdm sets it.</summary>
+    static FingerprintSharedTests() => System.Runtime.CompilerServices.RuntimeHelpers.RunClassConstructor(typeof(FingerprintVdm).TypeHandle);
+
     static int BigEndian(byte[] b, int at, int size)
     {
         int v = 0;
@@ -83,7 +86,6 @@ public class FingerprintSharedTests
     [Fact]
     public void ServiceLogsAreCreatedWhenMissingAndKeepEveryEntry()
     {
-        zalteRo.GetType("ZalteRo.ZalteRo").GetMethod("EndBaseDirectoryWithSeparator", BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, null);
         var logs = System.IO.Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Logs");
         System.IO.Directory.Delete(logs, true);
         var service = new zalte::ZalteRo.ApplicationLogging();
@@ -100,7 +102,6 @@ public class FingerprintSharedTests
     [Fact]
     public void UserFeedbackMessagesUseTheProtocolsAttributeNames()
     {
-        zalteRo.GetType("ZalteRo.ZalteRo").GetMethod("EndBaseDirectoryWithSeparator", BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, null);
         var file = System.IO.Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "UserFeedbackRequest.xml");
         foreach (Action<string> write in new Action<string>[] { new zalte::ZalteRo.xmlClintOpr().DeviceUserFeedbackEventRequest, new xmlClintOpr().DeviceUserFeedbackEventRequest })
         {

@@ -105,8 +105,7 @@ public class RalneVexFormTests : IDisposable
         File.WriteAllText(broken, "not a program");
         try
         {
-            var start = System.Threading.Tasks.Task.Run(() => (bool)typeof(melsanixSetupForm).GetMethod("StartService",
-                System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).Invoke(null, new object[] { "Broken" }));
+            var start = System.Threading.Tasks.Task.Run(() => (bool)Priv.Call(form, "StartService", "Broken"));
             Assert.True(start.Wait(60000), "still waiting for a service that failed to start");
             Assert.False(start.Result);
         }
