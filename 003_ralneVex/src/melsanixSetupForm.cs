@@ -728,14 +728,15 @@ namespace ralneVex
                 }
                 catch ( SocketException ex )
                 {
-                    // NotSocket stops the scan without an error. Any failure other than a refused
-                    // connection propagates out of the connect loop.
-                    if ( ex.SocketErrorCode == SocketError.NotSocket )
+                    // A client closed under the scan (NotSocket, or Interrupted inside Connect) stops
+                    // the scan without an error. Any failure other than a refused connection
+                    // propagates out of the connect loop.
+                    if ( ex.SocketErrorCode == SocketError.NotSocket || ex.SocketErrorCode == SocketError.Interrupted )
                         return null;
                     if ( ex.SocketErrorCode != SocketError.ConnectionRefused )
                         throw;
                 }
-                catch ( NullReferenceException)
+                catch ( Exception ex ) when ( ex is NullReferenceException || ex is ObjectDisposedException )
                 {
                     return null;
                 }
