@@ -33,8 +33,7 @@ namespace LANTENIA
         {
             if (InputData == null)
             {
-                Exception E = new Exception("NW_ALBEVIO_ImageQuality_Info constructor: parameter InputData cannot be null");
-                throw E;
+                throw new Exception("NW_ALBEVIO_ImageQuality_Info constructor: parameter InputData cannot be null");
             }
 
             Inp = InputData;
@@ -47,8 +46,7 @@ namespace LANTENIA
         {
             if (InputData == null)
             {
-                Exception E = new Exception("NW_ALBEVIO_ImageQuality_Info constructor: parameter InputData cannot be null");
-                throw E;
+                throw new Exception("NW_ALBEVIO_ImageQuality_Info constructor: parameter InputData cannot be null");
             }
 
             Inp = InputData;
@@ -59,8 +57,7 @@ namespace LANTENIA
         {
             Byte v1, v2, v3, v4;
             Gbnfiqdll_NetWrapper.ALBEVIO_GetVersion(out v1, out v2, out v3, out v4);
-            string version = v1.ToString() + "." + v2.ToString() + "." + v3.ToString() + "." + v4.ToString();
-            return version;
+            return v1.ToString() + "." + v2.ToString() + "." + v3.ToString() + "." + v4.ToString();
         }
 
         public NW_GBNFIQ_ImageQuality_Info_OutputData NW_GBNFIQ_GetImageQuality()
@@ -69,8 +66,7 @@ namespace LANTENIA
             // buffer using the given size.
             if (Inp == null || Inp.Frame == null)
             {
-                Exception E = new Exception("NW_ALBEVIO_ImageQuality_Info NW_ALBEVIO_GetImageQuality(): input data is null, try setting it again");
-                throw E;                
+                throw new Exception("NW_ALBEVIO_ImageQuality_Info NW_ALBEVIO_GetImageQuality(): input data is null, try setting it again");
             }
 
             // The native function takes a raw pointer, so the frame is copied to unmanaged memory
@@ -79,8 +75,7 @@ namespace LANTENIA
 
             if (ImagePtr == IntPtr.Zero)
             {
-                Exception E = new Exception("NW_ALBEVIO_ImageQuality_Info NW_ALBEVIO_GetImageQuality(): not enough memory");
-                throw E;
+                throw new Exception("NW_ALBEVIO_ImageQuality_Info NW_ALBEVIO_GetImageQuality(): not enough memory");
             }
 
             Marshal.Copy(Inp.Frame, 0, ImagePtr, Inp.Frame.Length);
@@ -110,8 +105,7 @@ namespace LANTENIA
 
             if (Res != ALBEVIO_Constants.ALBEVIO_NO_ERROR)
             {
-                Exception E = new Exception("NW_ALBEVIO_ImageQuality_Info NW_ALBEVIO_GetImageQuality(): low level function error " + Res);
-                throw E;
+                throw new Exception("NW_ALBEVIO_ImageQuality_Info NW_ALBEVIO_GetImageQuality(): low level function error " + Res);
             }
 
             // output create
@@ -134,8 +128,7 @@ namespace LANTENIA
                 // not enough memory check
                 if (M == null)
                 {
-                    Exception E = new Exception("NW_ALBEVIO_ImageQuality_Info NW_ALBEVIO_GetImageQuality(): not enough memory");
-                    throw E;                
+                    throw new Exception("NW_ALBEVIO_ImageQuality_Info NW_ALBEVIO_GetImageQuality(): not enough memory");
                 }
 
                 OutputData.MinInfo.Add(M);
