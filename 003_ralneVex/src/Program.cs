@@ -16,12 +16,11 @@ namespace ralneVex
         {
             Process curr = Process.GetCurrentProcess();
             string name = System.IO.Path.GetFileNameWithoutExtension(curr.MainModule.FileName);
-            bool running = Array.Exists(Process.GetProcessesByName(name), p =>
+            return Array.Exists(Process.GetProcessesByName(name), p =>
             {
                 try { return (p.Id != curr.Id) && p.MainModule.FileName == curr.MainModule.FileName; }
                 catch (System.ComponentModel.Win32Exception) { return false; }
             });
-            return running;
         }
 
         /// <summary>

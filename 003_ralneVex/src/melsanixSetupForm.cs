@@ -642,9 +642,6 @@ namespace ralneVex
 
         void ProcessRequest( DeviceManagerEventRequest request )
         {
-            DeviceChange OnDeviceArrival = null;
-            DeviceChange OnDeviceRemoval = null;
-
             if ( request.Arrival != null )
             {
 
@@ -652,7 +649,7 @@ namespace ralneVex
                 // source.
                 if (request.Arrival.vdmName == "RenbeVex CMITech Iris")
                 {
-                    Invoke(OnDeviceArrival ?? (OnDeviceArrival = () =>
+                    Invoke(new DeviceChange(() =>
                     {
                         lbDevices.Items.Add(new Device(request.Arrival));
                     }));
@@ -661,7 +658,7 @@ namespace ralneVex
             else if ( request.Removal != null )
             {
               
-                    Invoke(OnDeviceRemoval ?? (OnDeviceRemoval = () =>
+                    Invoke(new DeviceChange(() =>
                     {
                         lbDevices.Items.Remove(request.Removal.deviceURI);
                     }));
@@ -681,8 +678,6 @@ namespace ralneVex
 
         void ProcessResponse( DeviceManagerEventResponse response )
         {
-            DeviceChange OnConnectCompleted = null;
-
             DeviceManagerEventRequest req;
             if ( pendingCommands.TryGetValue( response.requestId, out req ) )
             {
@@ -698,7 +693,7 @@ namespace ralneVex
                 // Only the response to Connect starts the ping timer and the version check.
                 if(req.Connect != null)
                 {
-                    Invoke(OnConnectCompleted ?? (OnConnectCompleted = () =>
+                    Invoke(new DeviceChange(() =>
                     {
                         ProcessConnectCompleted(response.ConnectResponse);
                     }));
@@ -746,13 +741,11 @@ namespace ralneVex
 
         public void RunConnectRead()
         {
-            DeviceChange OnDeviceDisconnected = null;
-            
             // Each pass marks the device manager as disconnected, builds a new TcpClient and scans
             // the ports again. The loop only ends when IsRunning is cleared.
             while ( IsRunning!=0)
             {
-                Invoke( OnDeviceDisconnected ?? (OnDeviceDisconnected = () => DmDisconnected()));
+                Invoke(new DeviceChange(() => DmDisconnected()));
                 Interlocked.Exchange(ref client, new TcpClient());
                 try
                 {
@@ -780,8 +773,6 @@ namespace ralneVex
 
         void RunRead()
         {
-            DeviceChange OnUnsupportedClientConnected = null;
-            DeviceChange DisablePing = null;
             try
             {
                 var settings = new XmlReaderSettings();
@@ -817,7 +808,7 @@ namespace ralneVex
                             {
                                 // Any top-level element other than these two is taken as a device
                                 // manager that this tool does not support.
-                                Invoke(OnUnsupportedClientConnected ?? (OnUnsupportedClientConnected = () => UnsupportedDmConnected()));
+                                Invoke(new DeviceChange(() => UnsupportedDmConnected()));
                             }
                         }
                     }
@@ -831,7 +822,7 @@ namespace ralneVex
             {
                 // Pings stop whenever reading ends, whether normally or on error. They start again
                 // only after the next connect response.
-                Invoke(DisablePing ?? (DisablePing = () => timerPing.Enabled = false));
+                Invoke(new DeviceChange(() => timerPing.Enabled = false));
             }
         }
 

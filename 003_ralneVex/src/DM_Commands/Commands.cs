@@ -235,9 +235,6 @@ namespace ralneVex.DM_Commands
         }
         public Detection(bool d)
         {
-            // The first assignment is overwritten at once, so the argument always decides the
-            // value.
-            detected = true;
             detected = d;
         }
     }
