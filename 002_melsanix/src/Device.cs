@@ -348,7 +348,7 @@ namespace melsanix
             private ConcurrentDictionary<Guid, melsanix.DM_Commands.DeviceEventRequest> pendingRequests =
                 new ConcurrentDictionary<Guid, melsanix.DM_Commands.DeviceEventRequest>();
 
-            public EventCategory SubsribedEventCategory
+            public EventCategory SubscribedEventCategory
             {
                 get { return ec; }
             }
@@ -812,23 +812,23 @@ namespace melsanix
                 return streamRequest;
             }
 
-            public void ProcessStreamRequst(ImageInfo2 ii2, Guid requestId)
+            public void ProcessStreamRequest(ImageInfo2 ii2, Guid requestId)
             {
                 byte[] bufResponseEncoded = BuildFrameResponse(requestId, ii2, Info.serialNumber, bp);
-                ProcessStreamRequst(bufResponseEncoded);
+                ProcessStreamRequest(bufResponseEncoded);
             }
 
-            public void ProcessStreamRequst(CMI_IMAGE_INFO imageInfo, Guid requestId)
+            public void ProcessStreamRequest(CMI_IMAGE_INFO imageInfo, Guid requestId)
             {
                 byte[] bufResponseEncoded = BuildFrameResponse(requestId, imageInfo, Info.serialNumber, bp);
-                ProcessStreamRequst(bufResponseEncoded);
+                ProcessStreamRequest(bufResponseEncoded);
             }
 
             /// <summary>
             /// Writes in chunks of 16 KB while holding streamWriteLock, so that a frame cannot
             /// interleave with other writes on the same stream.
             /// </summary>
-            public void ProcessStreamRequst(byte[] bufResponseEncoded)
+            public void ProcessStreamRequest(byte[] bufResponseEncoded)
             {
                 int writeSize = 0x4000;
 
@@ -857,15 +857,15 @@ namespace melsanix
                 }
                 catch (SocketException e)
                 {
-                    Logger.WriteEntry(DateTime.Now + ": SocketException [" + StreamType + "] in StreamReader.ProcessStreamRequst:\n" + e.Message + " (SocketErrorCode=" + e.SocketErrorCode + ")\n" + e.StackTrace);
+                    Logger.WriteEntry(DateTime.Now + ": SocketException [" + StreamType + "] in StreamReader.ProcessStreamRequest:\n" + e.Message + " (SocketErrorCode=" + e.SocketErrorCode + ")\n" + e.StackTrace);
                 }
                 catch (IOException e)
                 {
-                    Logger.WriteEntry(DateTime.Now + ": IOException in [" + StreamType + "] StreamReader.ProcessStreamRequst:\n" + e.Message + "\n" + e.StackTrace);
+                    Logger.WriteEntry(DateTime.Now + ": IOException in [" + StreamType + "] StreamReader.ProcessStreamRequest:\n" + e.Message + "\n" + e.StackTrace);
                 }
                 catch (Exception e)
                 {
-                    Logger.WriteEntry(DateTime.Now + ": Exception in [" + StreamType + "] StreamReader.ProcessStreamRequst:\n" + e.Message + "\n" + e.StackTrace);
+                    Logger.WriteEntry(DateTime.Now + ": Exception in [" + StreamType + "] StreamReader.ProcessStreamRequest:\n" + e.Message + "\n" + e.StackTrace);
                     // Socket and IO errors are only logged here. Any other exception is rethrown
                     // so that the enclosing Read loop stops.
                     throw;//giving this exception to VideoStreamReader.Read()
@@ -1039,7 +1039,7 @@ namespace melsanix
                             }
                             else
                             {
-                                ProcessStreamRequst(ii2, request.requestId);
+                                ProcessStreamRequest(ii2, request.requestId);
                             }
                         }
                     }
@@ -1178,7 +1178,7 @@ namespace melsanix
                                             // Detection and user-feedback events are sent only
                                             // when the subscribed category includes them, and only
                                             // when the value changes from the last one sent.
-                                            if ((byte)(srXml.SubsribedEventCategory & EventCategory.Detection) != 0 && detectedPrev != detected)
+                                            if ((byte)(srXml.SubscribedEventCategory & EventCategory.Detection) != 0 && detectedPrev != detected)
                                             {
                                                 var req = new DeviceEventRequest()
                                                 {
@@ -1187,7 +1187,7 @@ namespace melsanix
                                                 srXml.SendDeviceEventRequest(req);
                                                 detectedPrev = detected;
                                             }
-                                            if ((byte)(srXml.SubsribedEventCategory & EventCategory.UserFeedback) != 0 && upsidedownPrev != ii2.UpSideDown)
+                                            if ((byte)(srXml.SubscribedEventCategory & EventCategory.UserFeedback) != 0 && upsidedownPrev != ii2.UpSideDown)
                                             {
                                                 var req = new DeviceEventRequest()
                                                 {
@@ -1278,7 +1278,7 @@ namespace melsanix
                         ii2.L = ImageInfo.GetL(imageInfo);
                     if (imageInfo.rightImage != IntPtr.Zero && (bp & WhichEye.RightIris) != 0)
                         ii2.R = ImageInfo.GetR(imageInfo);
-                    ProcessStreamRequst(ii2, request.requestId);
+                    ProcessStreamRequest(ii2, request.requestId);
                     // A short pause after sending, so the client can read the data before the
                     // connection is closed in RunRead's finally.
                     Thread.Sleep(100);
