@@ -187,7 +187,7 @@ namespace melsanix
                 {
                     try
                     {
-                        var server = new TcpListener(new IPAddress(0x0100007fL), port);
+                        var server = new TcpListener(IPAddress.Loopback, port);
                         // Force an Address In Use exception if another process is already listening
                         // on the same port; here (Linux) SO_REUSEADDR does that while still letting a
                         // new Device listen again when connections it closed are in TIME_WAIT
@@ -908,28 +908,26 @@ namespace melsanix
                 // (subtype + image header + 307200).
                 var len = sizeIirRecordHeader + (sizeIirSubtypeHeader + sizeIirImageHeader + imageSize) * nEyes;
 
-                // ISO 19794-6 eye subtype: 2 = left eye
-                var lsh = new IirSubtypeHeader { Subtype = 2, NumberOfImages = 1 };
+                var lsh = new IirSubtypeHeader { Subtype = EYE_LEFT, NumberOfImages = 1 };
 
                 var lih = new IirImageHeader
                 {
                     ImageLength = imageSize,
                     ImageNumber = 1,
                     Quality = 99,
-                    Rotation = -1,
-                    RotationUncertainty = ushort.MaxValue,
+                    Rotation = ROT_ANGLE_UNDEF,
+                    RotationUncertainty = ROT_UNCERTAIN_UNDEF,
                 };
 
-                // ISO 19794-6 eye subtype: 1 = right eye
-                var rsh = new IirSubtypeHeader { Subtype = 1, NumberOfImages = 1 };
+                var rsh = new IirSubtypeHeader { Subtype = EYE_RIGHT, NumberOfImages = 1 };
 
                 var rih = new IirImageHeader
                 {
                     ImageLength = imageSize,
                     ImageNumber = 1,
                     Quality = 99,
-                    Rotation = -1,
-                    RotationUncertainty = ushort.MaxValue,
+                    Rotation = ROT_ANGLE_UNDEF,
+                    RotationUncertainty = ROT_UNCERTAIN_UNDEF,
                 };
 
                 var hdr = new IirRecordHeader
@@ -937,16 +935,16 @@ namespace melsanix
                     FormatId = "IIR",
                     FormatVersion = "010",
                     RecordLength = len,
-                    CaptureDeviceId = 0,
+                    CaptureDeviceId = CAPTURE_DEVICE_UNDEF,
 
                     NumEyes = nEyes,
-                    IrisProperties = 16,
+                    IrisProperties = SCAN_TYPE_PROGRESSIVE,
                     IrisDiameter = irisRadius,
-                    ImageFormat = 2, // MONO_RAW
+                    ImageFormat = IMAGEFORMAT_MONO_RAW,
                     Width = irisWidth,
                     Height = irisHeight,
                     IntensityDepth = 8,
-                    ImageTranform = 0,
+                    ImageTranform = TRANS_UNDEF,
                     UniqueDeviceID = "D" + serialNumber
                 };
 
