@@ -808,20 +808,17 @@ namespace melsanix
                 // Bytes left over from an earlier, longer request stay in the buffer but are cut
                 // off by Take.
                 object[] objArray = BerConverter.Decode("{eea}", buf_EncRequest.Take(r_packetLength).ToArray());
-                StreamRequest streamRequest = new StreamRequest(objArray);
-                return streamRequest;
+                return new StreamRequest(objArray);
             }
 
             public void ProcessStreamRequest(ImageInfo2 ii2, Guid requestId)
             {
-                byte[] bufResponseEncoded = BuildFrameResponse(requestId, ii2, Info.serialNumber, bp);
-                ProcessStreamRequest(bufResponseEncoded);
+                ProcessStreamRequest(BuildFrameResponse(requestId, ii2, Info.serialNumber, bp));
             }
 
             public void ProcessStreamRequest(CMI_IMAGE_INFO imageInfo, Guid requestId)
             {
-                byte[] bufResponseEncoded = BuildFrameResponse(requestId, imageInfo, Info.serialNumber, bp);
-                ProcessStreamRequest(bufResponseEncoded);
+                ProcessStreamRequest(BuildFrameResponse(requestId, imageInfo, Info.serialNumber, bp));
             }
 
             /// <summary>
@@ -879,8 +876,7 @@ namespace melsanix
                     ii2.L = ImageInfo.GetL(imageInfo);
                 if (imageInfo.rightImage != IntPtr.Zero)
                     ii2.R = ImageInfo.GetR(imageInfo);
-                byte[] bufResponseEncoded = BuildFrameResponse(requestId, ii2, serialNumber, bp);
-                return bufResponseEncoded;
+                return BuildFrameResponse(requestId, ii2, serialNumber, bp);
             }
 
             private static byte[] BuildFrameResponse(Guid requestId, ImageInfo2 ii2, String serialNumber, WhichEye bp)
@@ -958,14 +954,14 @@ namespace melsanix
                 int i = 0;
                 irh.CopyTo(iir, i); i += sizeIirRecordHeader;
 
-                if (((int)hasImg & (int)WhichEye.LeftIris) != 0)
+                if ((hasImg & WhichEye.LeftIris) != 0)
                 {
                     li.CopyTo(iir, i); i += sizeIirSubtypeHeader;
                     li1.CopyTo(iir, i); i += sizeIirImageHeader;
                     ii2.L.Image.CopyTo(iir, i); i += imageSize;
                 }
 
-                if (((int)hasImg & (int)WhichEye.RightIris) != 0)
+                if ((hasImg & WhichEye.RightIris) != 0)
                 {
                     ri.CopyTo(iir, i); i += sizeIirSubtypeHeader;
                     ri1.CopyTo(iir, i); i += sizeIirImageHeader;
@@ -977,7 +973,7 @@ namespace melsanix
 
                 // The iris record is wrapped in a BER sequence together with the request handle
                 // (the requestId GUID as a string) and the format entity name.
-                byte[] bufResponseEncoded = BerConverter.Encode("{is{ii}{so}}",
+                return BerConverter.Encode("{is{ii}{so}}",
                         new object[]{
                                         1,
                                         handle,
@@ -986,7 +982,6 @@ namespace melsanix
                                         entityID,
                                         iir
                     });
-                return bufResponseEncoded;
             }
         }
 
@@ -1110,9 +1105,8 @@ namespace melsanix
             /// </summary>
             internal bool isDetected()
             {
-                var isDetected = ((bp & WhichEye.LeftIris) == 0 || (ii2.L != null && ii2.L.IrisCenterX != -1 && ii2.L.IrisCenterY != -1 && ii2.L.IrisRadius != -1)) &&
+                return ((bp & WhichEye.LeftIris) == 0 || (ii2.L != null && ii2.L.IrisCenterX != -1 && ii2.L.IrisCenterY != -1 && ii2.L.IrisRadius != -1)) &&
                        ((bp & WhichEye.RightIris) == 0 || (ii2.R != null && ii2.R.IrisCenterX != -1 && ii2.R.IrisCenterY != -1 && ii2.R.IrisRadius != -1));
-                return isDetected;
             }
 
             public void ReadCmiEvents()
@@ -1176,7 +1170,7 @@ namespace melsanix
                                             // Detection and user-feedback events are sent only
                                             // when the subscribed category includes them, and only
                                             // when the value changes from the last one sent.
-                                            if ((byte)(srXml.SubscribedEventCategory & EventCategory.Detection) != 0 && detectedPrev != detected)
+                                            if ((srXml.SubscribedEventCategory & EventCategory.Detection) != 0 && detectedPrev != detected)
                                             {
                                                 var req = new DeviceEventRequest()
                                                 {
@@ -1185,7 +1179,7 @@ namespace melsanix
                                                 srXml.SendDeviceEventRequest(req);
                                                 detectedPrev = detected;
                                             }
-                                            if ((byte)(srXml.SubscribedEventCategory & EventCategory.UserFeedback) != 0 && upsidedownPrev != ii2.UpSideDown)
+                                            if ((srXml.SubscribedEventCategory & EventCategory.UserFeedback) != 0 && upsidedownPrev != ii2.UpSideDown)
                                             {
                                                 var req = new DeviceEventRequest()
                                                 {
