@@ -98,8 +98,8 @@ namespace ZalteRo
                             ZalteRo.objXmlOpr.CreateRemovalRequest(ZalteRo.RequestID);
                             ZalteRo.ComWithServer(false, AppDomain.CurrentDomain.BaseDirectory + "RemovalRequest.xml");
                             ZalteRo.IsArrivalSent = false;
-                            ZalteRo.IsAquesionInProcess = false;
-                            ZalteRo.FindAttachedDeviecs();
+                            ZalteRo.IsAcquisitionInProcess = false;
+                            ZalteRo.FindAttachedDevices();
                             ErrorString = "ERROR_CODE_USB_DRIVER";
                             break;
                         case JALBELIX_Defines.JALBELIX_ERROR_CODE_USB_THREAD:
@@ -108,8 +108,8 @@ namespace ZalteRo
                             ZalteRo.objXmlOpr.CreateRemovalRequest(ZalteRo.RequestID);
                             ZalteRo.ComWithServer(false, AppDomain.CurrentDomain.BaseDirectory + "RemovalRequest.xml");
                             ZalteRo.IsArrivalSent = false;
-                            ZalteRo.IsAquesionInProcess = false;
-                            ZalteRo.FindAttachedDeviecs();
+                            ZalteRo.IsAcquisitionInProcess = false;
+                            ZalteRo.FindAttachedDevices();
                             ErrorString = "ERROR_CODE_USB_THREAD";
                             break;
                         default:
@@ -216,7 +216,7 @@ namespace ZalteRo
                             if (!CaptureGlobals.AcquisitionEnded && ZalteRo.isstreamingon <= 0)
                             {
                                 JALBELIX_LibraryFunctions.JALBELIX_ScanningRoutines.JALBELIX_StopAcquisition();
-                                ZalteRo.RepeatAcquisation = false;
+                                ZalteRo.RepeatAcquisition = false;
                             }
                             else
                             {
@@ -239,14 +239,14 @@ namespace ZalteRo
                                     {
                                         
                                         ZalteRo.objInputImg = new NW_GBFINIMG_InputData(ZalteRo.CurrentFrame, (uint)FrameSizeX, (uint)FrameSizeY, ZalteRo.ObjToComp, null, 0, (uint)FrameSizeX, (uint)FrameSizeY);
-                                        ZalteRo.obj = new NW_GBFINIMG_ProcessImage(ZalteRo.objInputImg);
+                                        ZalteRo.objProcessImg = new NW_GBFINIMG_ProcessImage(ZalteRo.objInputImg);
                                         // With exactly one object missing, capture stops on an
                                         // incomplete slap diagnostic. With more than one missing,
                                         // it stops only when segmentation reports no diagnostic at
                                         // all.
                                         if (ZalteRo.MissingObjectCount == 1)
                                         {                                               
-                                            if (ZalteRo.obj.OutputAfterProcess.Diag.NW_GBFINIMG_SEGMENTATION_FAIL_INCOMPLETE_SLAP)
+                                            if (ZalteRo.objProcessImg.OutputAfterProcess.Diag.NW_GBFINIMG_SEGMENTATION_FAIL_INCOMPLETE_SLAP)
                                             {
 
                                                 JALBELIX_LibraryFunctions.JALBELIX_ScanningRoutines.JALBELIX_StopAcquisition();
@@ -254,7 +254,7 @@ namespace ZalteRo
                                         }
                                         else
                                         {
-                                            if (ZalteRo.obj.OutputAfterProcess.Diag.NW_GBFINIMG_NET_WRAPPER_NO_DIAG)
+                                            if (ZalteRo.objProcessImg.OutputAfterProcess.Diag.NW_GBFINIMG_NET_WRAPPER_NO_DIAG)
                                             {
 
                                                 JALBELIX_LibraryFunctions.JALBELIX_ScanningRoutines.JALBELIX_StopAcquisition();
@@ -267,7 +267,7 @@ namespace ZalteRo
                                         // check.
                                         CaptureGlobals.FairCount = 0;
                                         ZalteRo.objInputImg = null;
-                                        ZalteRo.obj = null;
+                                        ZalteRo.objProcessImg = null;
                                     }
 
                                 }
@@ -545,8 +545,8 @@ namespace ZalteRo
                             ZalteRo.objXmlOpr.CreateRemovalRequest(ZalteRo.RequestID);
                             ZalteRo.ComWithServer(false, AppDomain.CurrentDomain.BaseDirectory + "RemovalRequest.xml");
                             ZalteRo.IsArrivalSent = false;
-                            ZalteRo.IsAquesionInProcess = false;
-                                ZalteRo.FindAttachedDeviecs();
+                            ZalteRo.IsAcquisitionInProcess = false;
+                                ZalteRo.FindAttachedDevices();
                             ErrorString = "ERROR_CODE_USB_DRIVER";
                             break;
                         case JALBELIX_Defines.JALBELIX_ERROR_CODE_USB_THREAD:
@@ -555,8 +555,8 @@ namespace ZalteRo
                             ZalteRo.objXmlOpr.CreateRemovalRequest(ZalteRo.RequestID);
                             ZalteRo.ComWithServer(false, AppDomain.CurrentDomain.BaseDirectory + "RemovalRequest.xml");
                             ZalteRo.IsArrivalSent = false;
-                            ZalteRo.IsAquesionInProcess = false;
-                            ZalteRo.FindAttachedDeviecs();
+                            ZalteRo.IsAcquisitionInProcess = false;
+                            ZalteRo.FindAttachedDevices();
                             ErrorString = "ERROR_CODE_USB_THREAD";
                             break;
                         default:
@@ -643,7 +643,7 @@ namespace ZalteRo
                             if (!CaptureGlobals.AcquisitionEnded && ZalteRo.isstreamingon <= 0)
                             {
                                 JALBELIX_LibraryFunctions.JALBELIX_ScanningRoutines.JALBELIX_StopAcquisition();
-                                ZalteRo.RepeatAcquisation = false;
+                                ZalteRo.RepeatAcquisition = false;
                             }
                             else
                             {

@@ -45,12 +45,12 @@ namespace ZalteRo
         public static Boolean IsConnectedToDM = false;
         public static bool IsDMRunning = false;
         public static string responceid = "";
-        public static string q = "";
+        public static string CaptureRequestId = "";
         public static string dsrno = "-";
         public static Boolean IsMainServerStarted = false;
         public static Boolean IsVideoServerStarted = false;
         public static Boolean IsSampleServerStarted = false;
-        public static Boolean IsAquesionInProcess = false;
+        public static Boolean IsAcquisitionInProcess = false;
         public static int isstreamingon = 0;
         public static Int32 FrameSizeXforSingleFing = 0;
         public static Int32 FrameSizeYforSingleFing = 0;
@@ -63,7 +63,7 @@ namespace ZalteRo
         public static Boolean SendVideo = false;
         public static Boolean SendSample = false;
         public static Boolean AcqStarted = false;
-        public static Boolean RepeatAcquisation = true;
+        public static Boolean RepeatAcquisition = true;
         public static bool IsStartCapture = false;
         public static List<string> lstreqid = new List<string>();
 
@@ -71,7 +71,7 @@ namespace ZalteRo
 
         public static List<NW_GBFINIMG_SEGMENT_IMAGE_EXTERNAL_INFO> objExInfo;
         public static NW_GBFINIMG_InputData objInputImg;
-        public static NW_GBFINIMG_ProcessImage obj;
+        public static NW_GBFINIMG_ProcessImage objProcessImg;
         public static ApplicationLogging Logs;
 
         // ------------Main Server Variables----------------
@@ -238,7 +238,7 @@ namespace ZalteRo
                 PollDM.Enabled = true;
                 PollDM.Start();
                 PollDevice = new System.Timers.Timer();
-                PollDevice.Elapsed += new ElapsedEventHandler(PollAttcahedDevice);
+                PollDevice.Elapsed += new ElapsedEventHandler(PollAttachedDevice);
                 PollDevice.Interval = 2000;
                 PollDevice.Enabled = true;
                 PollDevice.Start();
@@ -304,7 +304,7 @@ namespace ZalteRo
                         objXmlOpr = new xmlClintOpr();
                     }
 
-                    RequestID = CreateRequiestID();
+                    RequestID = CreateRequestID();
 
                     ConnectWithDM(); // Connect With Aadhaar Device manager
 
@@ -364,7 +364,7 @@ namespace ZalteRo
             try
             {
                 
-                RepeatAcquisation = false;
+                RepeatAcquisition = false;
                 if (clientStream != null)
                 {
                     objXmlOpr.CreateRemovalRequest(RequestID);
@@ -478,11 +478,11 @@ namespace ZalteRo
         {
             try
             {
-                q = SvrRequestId;
+                CaptureRequestId = SvrRequestId;
                 int check = 0;
                 isstreamingon = 0;
                 xcount = 0;
-                RepeatAcquisation = true;
+                RepeatAcquisition = true;
                 int RetVal = 1;
                 logstocsv(dsrno, "CaptureSlap", "Success", "Starting capture process", DateTime.Now.ToString(), "Capture object = " + SlapName);
                 CaptureUtils.ResetCaptureGlobals();
@@ -525,15 +525,15 @@ namespace ZalteRo
                 {
                     JALBELIX_LibraryFunctions.JALBELIX_ExternalDevicesControlRoutines.JALBELIX_Sound((byte)JALBELIX_SoundControl.JALBELIX_SOUND_INDICATE_CAPTURE_OK, (byte)JALBELIX_SoundPlaybackMethod.JALBELIX_SOUND_SYNCHRONOUS_PLAYBACK, 1);
                     logstocsv(dsrno, "CaptureSlap", "Success", "CaptureComplete.Acquisition Ended", DateTime.Now.ToString(), "");
-                    objXmlOpr.CreateDeviceEventRequest(q, "CaptureComplete");
+                    objXmlOpr.CreateDeviceEventRequest(CaptureRequestId, "CaptureComplete");
                     ComWithServer(true, AppDomain.CurrentDomain.BaseDirectory + "CaptureCompleteRequest.xml");
                 }
-                IsAquesionInProcess = false;
+                IsAcquisitionInProcess = false;
                 return (int)JALBELIX_ErrorCodes.JALBELIX_RC_OK;
             }
             catch (Exception ex)
             {
-                objXmlOpr.CreateDeviceEventRequest(q, "CaptureComplete");
+                objXmlOpr.CreateDeviceEventRequest(CaptureRequestId, "CaptureComplete");
                 ComWithServer(true, AppDomain.CurrentDomain.BaseDirectory + "CaptureCompleteRequest.xml");
                 logstocsv(dsrno, "CaptureSlap", "Fail", "Error in CaptureSlap", DateTime.Now.ToString(), ex.Message);
                 Logs.AddErrorLog("Error in CaptureSlap() Function Occured : " + ex.Message);
@@ -547,11 +547,11 @@ namespace ZalteRo
             Console.WriteLine("Enter capture called");
             try
             {
-                q = SvrRequestId;
+                CaptureRequestId = SvrRequestId;
                 int check = 0;
                 isstreamingon = 0;
                 xcount = 0;
-                RepeatAcquisation = true;
+                RepeatAcquisition = true;
                 int RetVal = 1;
                 logstocsv(dsrno, "CaptureSlap", "Success", "Starting capture process", DateTime.Now.ToString(), "Capture object = " + SlapName);
                 CaptureUtils.ResetCaptureGlobals();
@@ -590,11 +590,11 @@ namespace ZalteRo
                 NW_GBFINIMG_OutputData objOutputData = null;
                
                 int nfiq_Quality = 0;
-                int n = 0;
+                int segmentCount = 0;
                 int avgquality = 0;
            
                 NW_GBFINIMG_InputData objInputImg = null;
-                NW_GBFINIMG_ProcessImage obj;
+                NW_GBFINIMG_ProcessImage objProcessImg;
                 System.Console.WriteLine("**11*****************************" +CurrentFrame[0].ToString()+ "length"+CurrentFrame.Length.ToString()+ "**X" + LastFrameSizeX.ToString()+"**Y"+ LastFrameSizeY.ToString()+ "**OC"+ ObjToComp.ToString());
                 objInputImg = new NW_GBFINIMG_InputData(CurrentFrame, (uint)1600, (uint)1500,ObjToComp, null,
                                     NW_GBFINIMG_SEGMENTATION_OPTIONS.NW_GBFINIMG_FAST_PROCESSING_PRELIMINARY_SEGMENT_DATA,
@@ -604,14 +604,14 @@ namespace ZalteRo
                
                 if (objInputImg != null)
                 {
-                    obj = new NW_GBFINIMG_ProcessImage(objInputImg);
-                    objOutputData = obj.OutputAfterProcess;
+                    objProcessImg = new NW_GBFINIMG_ProcessImage(objInputImg);
+                    objOutputData = objProcessImg.OutputAfterProcess;
 
-                    if (objOutputData.Diag.NW_GBFINIMG_NET_WRAPPER_NO_DIAG == true && n == 0)
+                    if (objOutputData.Diag.NW_GBFINIMG_NET_WRAPPER_NO_DIAG == true && segmentCount == 0)
                     {
                         if (objOutputData.Segment_List != null && objOutputData.Segment_List.Count > 0)
                         {
-                            n = objOutputData.Segment_List.Count;
+                            segmentCount = objOutputData.Segment_List.Count;
                             for (int i = 0; i < objOutputData.Segment_List.Count; i++)
                                 avgquality += (int)(objOutputData.Segment_List[i].SegQuality);  
                             avgquality = avgquality / objOutputData.Segment_List.Count;
@@ -685,15 +685,15 @@ namespace ZalteRo
                 {
                     JALBELIX_LibraryFunctions.JALBELIX_ExternalDevicesControlRoutines.JALBELIX_Sound((byte)JALBELIX_SoundControl.JALBELIX_SOUND_INDICATE_CAPTURE_OK, (byte)JALBELIX_SoundPlaybackMethod.JALBELIX_SOUND_SYNCHRONOUS_PLAYBACK, 1);
                     logstocsv(dsrno, "CaptureSlap", "Success", "CaptureComplete.Acquisition Ended", DateTime.Now.ToString(), "");
-                    objXmlOpr.CreateDeviceEventRequest(q, "CaptureComplete");
+                    objXmlOpr.CreateDeviceEventRequest(CaptureRequestId, "CaptureComplete");
                     ComWithServer(true, AppDomain.CurrentDomain.BaseDirectory + "CaptureCompleteRequest.xml");
                 }
-                IsAquesionInProcess = false;
+                IsAcquisitionInProcess = false;
                 return (int)JALBELIX_ErrorCodes.JALBELIX_RC_OK;
             }
             catch (Exception ex)
             {
-                objXmlOpr.CreateDeviceEventRequest(q, "CaptureComplete");
+                objXmlOpr.CreateDeviceEventRequest(CaptureRequestId, "CaptureComplete");
                 ComWithServer(true, AppDomain.CurrentDomain.BaseDirectory + "CaptureCompleteRequest.xml");
                 logstocsv(dsrno, "CaptureSlap", "Fail", "Error in CaptureSlap", DateTime.Now.ToString(), ex.Message);
                 Logs.AddErrorLog("Error in CaptureSlap() Function Occured : " + ex.Message);
@@ -706,7 +706,7 @@ namespace ZalteRo
         {
             try
             {
-                q = SvrRequestId;
+                CaptureRequestId = SvrRequestId;
                 int check = 0;
                 isstreamingon = 0;
                 xcount = 0;
@@ -743,7 +743,7 @@ namespace ZalteRo
                     ObjectToScan = (uint)JALBELIX_PlaceOptions.JALBELIX_POBJECT_RIGHT_HAND_PALM_IN_RANGE;
                 }
 
-                RepeatAcquisation = true;
+                RepeatAcquisition = true;
                 int RetVal = 1;
                 logstocsv(dsrno, "CaptureSlap", "Success", "Starting capture process", DateTime.Now.ToString(), "Capture object = " + Slap3Name);
                 CaptureUtils.ResetCaptureGlobals();
@@ -785,7 +785,7 @@ namespace ZalteRo
                 {
                     JALBELIX_LibraryFunctions.JALBELIX_ExternalDevicesControlRoutines.JALBELIX_Sound((byte)JALBELIX_SoundControl.JALBELIX_SOUND_INDICATE_CAPTURE_OK, (byte)JALBELIX_SoundPlaybackMethod.JALBELIX_SOUND_SYNCHRONOUS_PLAYBACK, 1);
                     logstocsv(dsrno, "CaptureSlap", "Success", "CaptureComplete.Acquisition Ended", DateTime.Now.ToString(), "");
-                    objXmlOpr.CreateDeviceEventRequest(q, "CaptureComplete");
+                    objXmlOpr.CreateDeviceEventRequest(CaptureRequestId, "CaptureComplete");
                     ComWithServer(true, AppDomain.CurrentDomain.BaseDirectory + "CaptureCompleteRequest.xml");
                 }
                 JALBELIX_LibraryFunctions.JALBELIX_ExternalDevicesControlRoutines.JALBELIX_SetFingerIndicatorVUIState(UInt32.MaxValue,
@@ -797,7 +797,7 @@ namespace ZalteRo
                     (int)JALBELIX_DeviceFingerIndicatorVUIState.JALBELIX_DEVICE_FINGER_INDICATOR_VUI_STATE_BLINKING_FAST,
                     false);
                 JALBELIX_LibraryFunctions.JALBELIX_ScanSettingsRoutines.JALBELIX_EnableManualLEDControl(false);
-                IsAquesionInProcess = false;
+                IsAcquisitionInProcess = false;
                 return (int)JALBELIX_ErrorCodes.JALBELIX_RC_OK;
             }
             catch (Exception ex)
@@ -813,7 +813,7 @@ namespace ZalteRo
         {
             try
             {
-                q = SvrRequestId;
+                CaptureRequestId = SvrRequestId;
                 int check = 0;
                 isstreamingon = 0;
                 xcount = 0;
@@ -839,7 +839,7 @@ namespace ZalteRo
                     (int)JALBELIX_DeviceFingerIndicatorVUIState.JALBELIX_DEVICE_FINGER_INDICATOR_VUI_STATE_STABLE_ON,
                     false);
 
-                RepeatAcquisation = true;
+                RepeatAcquisition = true;
                 UInt32 ObjectToScan = 0;
 
                 if (ObjToComp == 1)
@@ -892,7 +892,7 @@ namespace ZalteRo
                 {
                     JALBELIX_LibraryFunctions.JALBELIX_ExternalDevicesControlRoutines.JALBELIX_Sound((byte)JALBELIX_SoundControl.JALBELIX_SOUND_INDICATE_CAPTURE_OK, (byte)JALBELIX_SoundPlaybackMethod.JALBELIX_SOUND_SYNCHRONOUS_PLAYBACK, 1);
                     logstocsv(dsrno, "CaptureSlap", "Success", "CaptureComplete.Acquisition Ended", DateTime.Now.ToString(), "");
-                    objXmlOpr.CreateDeviceEventRequest(q, "CaptureComplete");
+                    objXmlOpr.CreateDeviceEventRequest(CaptureRequestId, "CaptureComplete");
                     ComWithServer(true, AppDomain.CurrentDomain.BaseDirectory + "CaptureCompleteRequest.xml");
                 }
                 JALBELIX_LibraryFunctions.JALBELIX_ExternalDevicesControlRoutines.JALBELIX_SetFingerIndicatorVUIState(UInt32.MaxValue,
@@ -904,7 +904,7 @@ namespace ZalteRo
                     (int)JALBELIX_DeviceFingerIndicatorVUIState.JALBELIX_DEVICE_FINGER_INDICATOR_VUI_STATE_BLINKING_FAST,
                     false);
                 JALBELIX_LibraryFunctions.JALBELIX_ScanSettingsRoutines.JALBELIX_EnableManualLEDControl(false);
-                IsAquesionInProcess = false;
+                IsAcquisitionInProcess = false;
                 return (int)JALBELIX_ErrorCodes.JALBELIX_RC_OK;
             }
             catch (Exception ex)
@@ -916,7 +916,7 @@ namespace ZalteRo
             }
         }
 
-        public static Boolean FindAttachedDeviecs()
+        public static Boolean FindAttachedDevices()
         {
             try
             {
@@ -930,7 +930,7 @@ namespace ZalteRo
                 if (Retval != (int)JALBELIX_ErrorCodes.JALBELIX_RC_OK || numberofDevices <= 0)
                 {
                     if (Retval != (int)JALBELIX_ErrorCodes.JALBELIX_RC_OK)
-                        GBMSAPI_Util.GBMSAPI_ManageErrors(Retval, LockState, "FindAttachedDeviecs");
+                        GBMSAPI_Util.GBMSAPI_ManageErrors(Retval, LockState, "FindAttachedDevices");
                     else
                     {
                         Logs.AddErrorLog("No Device is Attached to System");
@@ -954,7 +954,7 @@ namespace ZalteRo
                 return false;
             }
         }
-        public static string CreateRequiestID()
+        public static string CreateRequestID()
         {
             try
             {
@@ -1243,7 +1243,7 @@ namespace ZalteRo
                                         {
                                             StopRequest = false;
                                             AcqStarted = true;
-                                            IsAquesionInProcess = true;
+                                            IsAcquisitionInProcess = true;
                                             CaptureFlg = true;
                                             if (string.Compare("LeftSlap", XmlReader.Value.ToString()) == 0)
                                             {
@@ -1383,7 +1383,7 @@ namespace ZalteRo
                                 SendSample = true;
                                 IsStopped = true;
                                 StopRequest = true;
-                                StopAcquisationProcess();
+                                StopAcquisitionProcess();
                                 objXmlOpr.CreateDeviceResponse(SvrRequestId, "ForceCapture");
                                 ComWithServer(true, AppDomain.CurrentDomain.BaseDirectory + "ForceCaptureResponse.xml");
                                 objXmlOpr.CreateDeviceEventRequest(SvrRequestId, "CaptureComplete");                               
@@ -1395,7 +1395,7 @@ namespace ZalteRo
                                 IsStartCapture = false;
                                 IsStopped = true;
                                 StopRequest = true;
-                                StopAcquisationProcess();
+                                StopAcquisitionProcess();
                                 objXmlOpr.CreateDeviceResponse(SvrRequestId, "StopCapture");
                                 ComWithServer(true, AppDomain.CurrentDomain.BaseDirectory + "StopCaptureResponse.xml");
                                 
@@ -1446,7 +1446,7 @@ namespace ZalteRo
                     
                     foreach (string reqid in lstreqid)
                     {
-                        IsAquesionInProcess = true;
+                        IsAcquisitionInProcess = true;
                         Thread threadDocProcessing;
                         threadDocProcessing = new Thread(new ThreadStart(ProcessCaptureRequest));
                         threadDocProcessing.Start();
@@ -2123,7 +2123,7 @@ namespace ZalteRo
                         if (!CaptureGlobals.AcquisitionEnded)
                         {
                             JALBELIX_LibraryFunctions.JALBELIX_ScanningRoutines.JALBELIX_StopAcquisition();
-                            RepeatAcquisation = false;
+                            RepeatAcquisition = false;
                         }
                         break;
                     }
@@ -2133,7 +2133,7 @@ namespace ZalteRo
                         if (!CaptureGlobals.AcquisitionEnded)
                         {
                             JALBELIX_LibraryFunctions.JALBELIX_ScanningRoutines.JALBELIX_StopAcquisition();
-                            RepeatAcquisation = false;
+                            RepeatAcquisition = false;
                         }
                         break;
                     }
@@ -2319,7 +2319,7 @@ namespace ZalteRo
                         if (!CaptureGlobals.AcquisitionEnded)
                         {
                             JALBELIX_LibraryFunctions.JALBELIX_ScanningRoutines.JALBELIX_StopAcquisition();
-                            RepeatAcquisation = false;
+                            RepeatAcquisition = false;
                             IsStartCapture = false;
                         }
                         break;
@@ -2332,7 +2332,7 @@ namespace ZalteRo
                             logstocsv(dsrno, "VideoHandleClientComm", "Fail", "Acquisition Ended", DateTime.Now.ToString(), "bytes Read on network stream equal to zero");
 
                             JALBELIX_LibraryFunctions.JALBELIX_ScanningRoutines.JALBELIX_StopAcquisition();
-                            RepeatAcquisation = false;
+                            RepeatAcquisition = false;
                             SendSample = true;
                         }
                         break;
@@ -2391,21 +2391,21 @@ namespace ZalteRo
             }
         }
 
-        private static void StopAcquisationProcess()
+        private static void StopAcquisitionProcess()
         {
             try
             {
                 JALBELIX_LibraryFunctions.JALBELIX_ScanningRoutines.JALBELIX_StopAcquisition();
-                logstocsv(dsrno, "StopAcquisationProcess", "Success", "Acquisition Ended", DateTime.Now.ToString(),"");
+                logstocsv(dsrno, "StopAcquisitionProcess", "Success", "Acquisition Ended", DateTime.Now.ToString(),"");
             }
             catch (Exception ex)
             {
-                logstocsv(dsrno, "StopAcquisationProcess", "Fail", "", DateTime.Now.ToString(), ex.Message);
-                Logs.AddErrorLog("Error Occured in StopAcquisationProcess() : " + ex.Message);
+                logstocsv(dsrno, "StopAcquisitionProcess", "Fail", "", DateTime.Now.ToString(), ex.Message);
+                Logs.AddErrorLog("Error Occured in StopAcquisitionProcess() : " + ex.Message);
                 DeleteAllxml();
             }
         }
-        private static void PollAttcahedDevice(object source, ElapsedEventArgs e)
+        private static void PollAttachedDevice(object source, ElapsedEventArgs e)
         {
             try
             {
@@ -2456,11 +2456,11 @@ namespace ZalteRo
                         }
                     }
                     
-                    if (IsAquesionInProcess == false)
+                    if (IsAcquisitionInProcess == false)
                     {
 
                         Boolean AttachStat;
-                        AttachStat = FindAttachedDeviecs();
+                        AttachStat = FindAttachedDevices();
                         Thread.Sleep(1000);
                     }
                 }
@@ -2472,8 +2472,8 @@ namespace ZalteRo
             }
             catch (Exception ex)
             {
-                logstocsv(dsrno, "PollAttcahedDevice", "Fail", "", DateTime.Now.ToString(), ex.Message);
-                Logs.AddErrorLog("Error Occured in PollAttcahedDevice() : " + ex.Message);
+                logstocsv(dsrno, "PollAttachedDevice", "Fail", "", DateTime.Now.ToString(), ex.Message);
+                Logs.AddErrorLog("Error Occured in PollAttachedDevice() : " + ex.Message);
             }
         }
         private static void CheckDMState(object source, ElapsedEventArgs e)
@@ -2680,7 +2680,7 @@ namespace ZalteRo
                     fileWriter.WriteLine(deltaString);
                     fileWriter.Flush();
                     fileWriter.Close();
-                    WriteABC(MYFilePath);
+                    WriteCsvHeader(MYFilePath);
                 }
             }
             catch (Exception ex)
@@ -2688,7 +2688,7 @@ namespace ZalteRo
             }
         }
 
-        private static void WriteABC(String filename)
+        private static void WriteCsvHeader(String filename)
         {
             try
             {

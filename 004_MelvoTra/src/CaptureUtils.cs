@@ -85,8 +85,8 @@ namespace MelvoTra
                             Program.objXmlOpr.CreateRemovalRequest(Program.RequestID);
                             Program.ComWithServer(false, AppDomain.CurrentDomain.BaseDirectory + "RemovalRequest.xml");
                             Program.IsArrivalSent = false;
-                            Program.IsAquesionInProcess = false;
-                            Program.FindAttachedDeviecs();
+                            Program.IsAcquisitionInProcess = false;
+                            Program.FindAttachedDevices();
                             s = "ERROR_CODE_USB_DRIVER";
                             break;
                         case (Int32)ErrorCodeConstants.ERROR_CODE_USB_THREAD:
@@ -95,8 +95,8 @@ namespace MelvoTra
                             Program.objXmlOpr.CreateRemovalRequest(Program.RequestID);
                             Program.ComWithServer(false, AppDomain.CurrentDomain.BaseDirectory + "RemovalRequest.xml");
                             Program.IsArrivalSent = false;
-                            Program.IsAquesionInProcess = false;
-                            Program.FindAttachedDeviecs();
+                            Program.IsAcquisitionInProcess = false;
+                            Program.FindAttachedDevices();
                             s = "ERROR_CODE_USB_THREAD";
                             break;
                     }
@@ -201,13 +201,13 @@ namespace MelvoTra
                             Console.WriteLine("Image Size Value : " + p);
                             Program.xcount++;
                             // If acquisition has not ended and streaming is not on, the first
-                            // detected impression stops scanning and clears RepeatAcquisation. In
+                            // detected impression stops scanning and clears RepeatAcquisition. In
                             // that case, FairCount, ImageSize and LastDiagnosticValue are left
                             // unchanged.
                             if (!CaptureGlobals.AcquisitionEnded && Program.isstreamingon <= 0)
                             {
                                 JALBELIX_LibraryFunctions.JALBELIX_ScanningRoutines.JALBELIX_StopAcquisition();
-                                Program.RepeatAcquisation = false;
+                                Program.RepeatAcquisition = false;
                             }
                             else
                            {
@@ -502,8 +502,8 @@ namespace MelvoTra
                             Program.objXmlOpr.CreateRemovalRequest(Program.RequestID);
                             Program.ComWithServer(false, AppDomain.CurrentDomain.BaseDirectory + "RemovalRequest.xml");
                             Program.IsArrivalSent = false;
-                            Program.IsAquesionInProcess = false;
-                            Program.FindAttachedDeviecs();
+                            Program.IsAcquisitionInProcess = false;
+                            Program.FindAttachedDevices();
                             s = "ERROR_CODE_USB_DRIVER";
                             break;
                         case (Int32)ErrorCodeConstants.ERROR_CODE_USB_THREAD:
@@ -512,8 +512,8 @@ namespace MelvoTra
                             Program.objXmlOpr.CreateRemovalRequest(Program.RequestID);
                             Program.ComWithServer(false, AppDomain.CurrentDomain.BaseDirectory + "RemovalRequest.xml");
                             Program.IsArrivalSent = false;
-                            Program.IsAquesionInProcess = false;
-                            Program.FindAttachedDeviecs();
+                            Program.IsAcquisitionInProcess = false;
+                            Program.FindAttachedDevices();
                             s = "ERROR_CODE_USB_THREAD";
                             break;
                     }
@@ -607,7 +607,7 @@ namespace MelvoTra
                         if (!CaptureGlobals.AcquisitionEnded && Program.isstreamingon <= 0)
                         {
                             JALBELIX_LibraryFunctions.JALBELIX_ScanningRoutines.JALBELIX_StopAcquisition();
-                            Program.RepeatAcquisation = false;
+                            Program.RepeatAcquisition = false;
                         }
                         else
                         {

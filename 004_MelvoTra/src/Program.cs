@@ -34,7 +34,7 @@ namespace MelvoTra
     {
         private static Timer PingT;
         public static NW_GBFINIMG_InputData objInputImg = null;
-        public static NW_GBFINIMG_ProcessImage obj = null;
+        public static NW_GBFINIMG_ProcessImage objProcessImg = null;
         public static ApplicationLogging Logs;
 
         #region Aadhaar_Code
@@ -59,7 +59,7 @@ namespace MelvoTra
         public static bool IsConsoleStoped = false;
         public static uint ObjToComp = 0;
         public static string responceid = "";
-        public static string q = "";
+        public static string CaptureRequestId = "";
         public static List<string> lstreqid = new List<string>();
 
         static TcpClient client = null;
@@ -91,7 +91,7 @@ namespace MelvoTra
         public static bool IsMainServerStarted = false;
         public static bool IsVideoServerStarted = false;
         public static bool IsSampleServerStarted = false;
-        public static bool IsAquesionInProcess = false;
+        public static bool IsAcquisitionInProcess = false;
         private static int index_finger_incli = 0;
         private static int middle_finger_incli = 0;
         private static int ring_finger_incli = 0;
@@ -120,7 +120,7 @@ namespace MelvoTra
         public static bool SendSample = false;
         public static bool AcqStarted = false;
 
-        public static bool RepeatAcquisation = true;
+        public static bool RepeatAcquisition = true;
         public static bool IsStartCapture = false;
         public static bool p1 = false;
         public static int i = 0;
@@ -223,7 +223,7 @@ namespace MelvoTra
                 PollDM.Start();
 
                 PollDevice = new Timer();
-                PollDevice.Elapsed += new ElapsedEventHandler(PollAttcahedDevice);
+                PollDevice.Elapsed += new ElapsedEventHandler(PollAttachedDevice);
                 PollDevice.Interval = 2000;
                 PollDevice.Enabled = true;
                 PollDevice.Start();
@@ -272,7 +272,7 @@ namespace MelvoTra
                 {
                     objXmlOpr = new xmlClintOpr();
                 }
-                RequestID = CreateRequiestID();
+                RequestID = CreateRequestID();
                 ConnectWithDM();
 
                 string ServerIp = IniRW.ReadSettingFromINI("VDMServerInfo", "VDMServerIp");
@@ -323,7 +323,7 @@ namespace MelvoTra
                 #region Aadhaar_Code
 
                 Console.WriteLine("Wait.... ");
-                RepeatAcquisation = false;
+                RepeatAcquisition = false;
                 DeleteAllxml();
                 if (clientStream != null)
                 {
@@ -424,11 +424,11 @@ namespace MelvoTra
             Console.WriteLine("Enter capture called");
             try
             {
-                q = SvrRequestId;
+                CaptureRequestId = SvrRequestId;
                 int AcqStatus = 0;
                 isstreamingon = 0;
                 xcount = 0;
-                RepeatAcquisation = true;//To Countinue Scanning
+                RepeatAcquisition = true;//To Countinue Scanning
                 int Retval = 1;
                 logstocsv(dsrno, "CaptureSlap", "Success", "Starting capture process", DateTime.Now.ToString(), "Capture object = "
                     + SlapName);
@@ -479,17 +479,17 @@ namespace MelvoTra
                         12, 2, 1);
                     logstocsv(dsrno, "CaptureSlap", "Success", "CaptureComplete.Acquisition Ended", DateTime.Now.ToString(), "");
 
-                    objXmlOpr.CreateDeviceEventRequest(q, "CaptureComplete");
+                    objXmlOpr.CreateDeviceEventRequest(CaptureRequestId, "CaptureComplete");
                     ComWithServer(true, System.AppDomain.CurrentDomain.BaseDirectory + "CaptureCompleteRequest.xml");
 
                 }
-                IsAquesionInProcess = false;
+                IsAcquisitionInProcess = false;
                 return GBMSAPIReturnCodes.GBMSAPI_RET_NO_ERROR;
 
             }
             catch (Exception Ex)
             {
-                objXmlOpr.CreateDeviceEventRequest(q, "CaptureComplete");
+                objXmlOpr.CreateDeviceEventRequest(CaptureRequestId, "CaptureComplete");
                 ComWithServer(true, System.AppDomain.CurrentDomain.BaseDirectory + "CaptureCompleteRequest.xml");
                 logstocsv(dsrno, "CaptureSlap", "Fail", "Error in CaptureSlap", DateTime.Now.ToString(), Ex.Message);
                 Logs.AddErrorLog("Error in CaptureSlap() Function Occured : " + Ex.Message);
@@ -504,11 +504,11 @@ namespace MelvoTra
             try
             {
 
-                q = SvrRequestId;
+                CaptureRequestId = SvrRequestId;
                 int AcqStatus = 0;
                 isstreamingon = 0;
                 xcount = 0;
-                RepeatAcquisation = true;//To Countinue Scanning
+                RepeatAcquisition = true;//To Countinue Scanning
                 int Retval = 1;
                 logstocsv(dsrno, "CaptureSlap", "Success", "Starting capture process", DateTime.Now.ToString(), "Capture object = "
                     + SlapName);
@@ -555,7 +555,7 @@ namespace MelvoTra
                 #region
                 NW_GBFINIMG_OutputData op = null;
                 int CurQuality = 0;
-                int LastQ7uality = 0;
+                int SegmentCount = 0;
                 int SegQuality = 0;
 
                 NW_GBFINIMG_InputData objInputImgfc = null;
@@ -576,7 +576,7 @@ namespace MelvoTra
                     {
                         if (op.Segment_List != null && op.Segment_List.Count > 0)
                         {
-                            LastQ7uality = op.Segment_List.Count;
+                            SegmentCount = op.Segment_List.Count;
                             for (int i = 0; i < op.Segment_List.Count; i++)
                                 SegQuality = (int)(SegQuality + op.Segment_List[i].SegQuality);
                             SegQuality = SegQuality / op.Segment_List.Count;
@@ -658,17 +658,17 @@ namespace MelvoTra
                         12, 2, 1);
                     logstocsv(dsrno, "CaptureSlap", "Success", "CaptureComplete.Acquisition Ended", DateTime.Now.ToString(), "");
 
-                    objXmlOpr.CreateDeviceEventRequest(q, "CaptureComplete");
+                    objXmlOpr.CreateDeviceEventRequest(CaptureRequestId, "CaptureComplete");
                     ComWithServer(true, System.AppDomain.CurrentDomain.BaseDirectory + "CaptureCompleteRequest.xml");
 
                 }
-                IsAquesionInProcess = false;
+                IsAcquisitionInProcess = false;
                 return GBMSAPIReturnCodes.GBMSAPI_RET_NO_ERROR;
 
             }
             catch (Exception Ex)
             {
-                objXmlOpr.CreateDeviceEventRequest(q, "CaptureComplete");
+                objXmlOpr.CreateDeviceEventRequest(CaptureRequestId, "CaptureComplete");
                 ComWithServer(true, System.AppDomain.CurrentDomain.BaseDirectory + "CaptureCompleteRequest.xml");
                 logstocsv(dsrno, "CaptureSlap", "Fail", "Error in CaptureSlap", DateTime.Now.ToString(), Ex.Message);
                 Logs.AddErrorLog("Error in CaptureSlap() Function Occured : " + Ex.Message);
@@ -683,7 +683,7 @@ namespace MelvoTra
             try
             {
 
-                q = SvrRequestId;
+                CaptureRequestId = SvrRequestId;
                 int AcqStatus = 0;
                 isstreamingon = 0;
                 xcount = 0;
@@ -718,7 +718,7 @@ namespace MelvoTra
                     Object = 23;
 
                 #endregion
-                RepeatAcquisation = true;//To Countinue Scanning
+                RepeatAcquisition = true;//To Countinue Scanning
                 int Retval = 1;
                 logstocsv(dsrno, "CaptureSlap", "Success", "Starting capture process", DateTime.Now.ToString(), "Capture object = "
                     + Slap3Name);
@@ -770,7 +770,7 @@ namespace MelvoTra
                         12, 2, 1);
                     logstocsv(dsrno, "CaptureSlap", "Success", "CaptureComplete.Acquisition Ended", DateTime.Now.ToString(), "");
 
-                    objXmlOpr.CreateDeviceEventRequest(q, "CaptureComplete");
+                    objXmlOpr.CreateDeviceEventRequest(CaptureRequestId, "CaptureComplete");
                     ComWithServer(true, System.AppDomain.CurrentDomain.BaseDirectory + "CaptureCompleteRequest.xml");
 
                 }
@@ -781,7 +781,7 @@ namespace MelvoTra
                     2048,
                     1, false);
                 JALBELIX.JALBELIX_LibraryFunctions.JALBELIX_ScanSettingsRoutines.JALBELIX_EnableManualLEDControl(false);
-                IsAquesionInProcess = false;
+                IsAcquisitionInProcess = false;
                 return GBMSAPIReturnCodes.GBMSAPI_RET_NO_ERROR;
 
             }
@@ -801,7 +801,7 @@ namespace MelvoTra
             try
             {
 
-                q = SvrRequestId;
+                CaptureRequestId = SvrRequestId;
                 int AcqStatus = 0;
                 isstreamingon = 0;
                 xcount = 0;
@@ -832,7 +832,7 @@ namespace MelvoTra
                     3, false);
 
                 #endregion
-                RepeatAcquisation = true;//To Countinue Scanning
+                RepeatAcquisition = true;//To Countinue Scanning
                 uint Object = 0;
                 if (ObjToComp == 1)
                     Object = 22;
@@ -889,7 +889,7 @@ namespace MelvoTra
                         12, 2, 1);
                     logstocsv(dsrno, "CaptureSlap", "Success", "CaptureComplete.Acquisition Ended", DateTime.Now.ToString(), "");
 
-                    objXmlOpr.CreateDeviceEventRequest(q, "CaptureComplete");
+                    objXmlOpr.CreateDeviceEventRequest(CaptureRequestId, "CaptureComplete");
                     ComWithServer(true, System.AppDomain.CurrentDomain.BaseDirectory + "CaptureCompleteRequest.xml");
 
                 }
@@ -900,7 +900,7 @@ namespace MelvoTra
                     2048,
                     1, false);
                 JALBELIX.JALBELIX_LibraryFunctions.JALBELIX_ScanSettingsRoutines.JALBELIX_EnableManualLEDControl(false);
-                IsAquesionInProcess = false;
+                IsAcquisitionInProcess = false;
                 return GBMSAPIReturnCodes.GBMSAPI_RET_NO_ERROR;
 
             }
@@ -913,7 +913,7 @@ namespace MelvoTra
             }
         }
 
-        public static bool FindAttachedDeviecs()
+        public static bool FindAttachedDevices()
         {
             try
             {
@@ -932,7 +932,7 @@ namespace MelvoTra
                 {
                     if (retval != GBMSAPIReturnCodes.GBMSAPI_RET_NO_ERROR)
                     {
-                        GBMSAPI_Util.GBMSAPI_ManageErrors(retval, ExtendedRetCode, "FindAttachedDeviecs");
+                        GBMSAPI_Util.GBMSAPI_ManageErrors(retval, ExtendedRetCode, "FindAttachedDevices");
                     }
                     else
                     {
@@ -968,7 +968,7 @@ namespace MelvoTra
         #endregion
 
         #region Aadhaar_Code
-        public static string CreateRequiestID()
+        public static string CreateRequestID()
         {
             try
             {
@@ -1317,7 +1317,7 @@ namespace MelvoTra
                                     if (string.Compare(XmlReader.Name, "biometricPosition") == 0)
                                     {
                                         AcqStarted = true;
-                                        IsAquesionInProcess = true;
+                                        IsAcquisitionInProcess = true;
                                         Reqid = true;
                                         if (string.Compare("LeftSlap", XmlReader.Value.ToString()) == 0)
                                         {
@@ -1462,7 +1462,7 @@ namespace MelvoTra
                             IsStopped = true;
                             StopRequest = true;
                             Application.DoEvents();
-                            StopAcquisationProcess();
+                            StopAcquisitionProcess();
 
                             objXmlOpr.CreateDeviceResponse(SvrRequestId, "ForceCapture");
                             ComWithServer(true, System.AppDomain.CurrentDomain.BaseDirectory + "ForceCaptureResponse.xml");
@@ -1478,7 +1478,7 @@ namespace MelvoTra
                         {
                             IsStopped = true;
                             StopRequest = true;
-                            StopAcquisationProcess();
+                            StopAcquisitionProcess();
                             objXmlOpr.CreateDeviceResponse(SvrRequestId, "StopCapture");
                             ComWithServer(true, System.AppDomain.CurrentDomain.BaseDirectory + "StopCaptureResponse.xml");
                             IsStartCapture = false;
@@ -1531,7 +1531,7 @@ namespace MelvoTra
                     #region Status_Code
                     foreach (string Reqstatus in lstreqid)
                     {
-                        IsAquesionInProcess = true;
+                        IsAcquisitionInProcess = true;
                         Thread ThrdCapture = new Thread(ProcessCaptureRequest);
                         ThrdCapture.Start();
                         ThrdCapture.Join();
@@ -2193,7 +2193,7 @@ namespace MelvoTra
                         if (!CaptureGlobals.AcquisitionEnded)
                         {
                             JALBELIX.JALBELIX_LibraryFunctions.JALBELIX_ScanningRoutines.JALBELIX_StopAcquisition();
-                            RepeatAcquisation = false;
+                            RepeatAcquisition = false;
                         }
                         break;
                     }
@@ -2204,7 +2204,7 @@ namespace MelvoTra
                         if (!CaptureGlobals.AcquisitionEnded)
                         {
                             JALBELIX.JALBELIX_LibraryFunctions.JALBELIX_ScanningRoutines.JALBELIX_StopAcquisition();
-                            RepeatAcquisation = false;
+                            RepeatAcquisition = false;
                         }
                         break;
                     }
@@ -2442,7 +2442,7 @@ namespace MelvoTra
                         if (!CaptureGlobals.AcquisitionEnded)
                         {
                             JALBELIX.JALBELIX_LibraryFunctions.JALBELIX_ScanningRoutines.JALBELIX_StopAcquisition();
-                            RepeatAcquisation = false;
+                            RepeatAcquisition = false;
                             IsStartCapture = false;
                         }
                         break;
@@ -2455,7 +2455,7 @@ namespace MelvoTra
                         {
                             logstocsv(dsrno, "VideoHandleClientComm", "Fail", "Acquisition Ended", DateTime.Now.ToString(), "bytes Read on network stream equal to zero");
                             JALBELIX.JALBELIX_LibraryFunctions.JALBELIX_ScanningRoutines.JALBELIX_StopAcquisition();
-                            RepeatAcquisation = false;
+                            RepeatAcquisition = false;
                             SendSample = true;
                         }
                         break;
@@ -2512,24 +2512,24 @@ namespace MelvoTra
                 Logs.AddErrorLog("Error Occured in PingDM() Function : " + Ex.Message);
             }
         }
-        private static void StopAcquisationProcess()
+        private static void StopAcquisitionProcess()
         {
             try
             {
                 JALBELIX.JALBELIX_LibraryFunctions.JALBELIX_ScanningRoutines.JALBELIX_StopAcquisition();
-                logstocsv(dsrno, "StopAcquisationProcess", "Success", "Acquisition Ended", DateTime.Now.ToString(), "");
+                logstocsv(dsrno, "StopAcquisitionProcess", "Success", "Acquisition Ended", DateTime.Now.ToString(), "");
             }
             catch (Exception Ex)
             {
-                logstocsv(dsrno, "StopAcquisationProcess", "Fail", "", DateTime.Now.ToString(), Ex.Message);
-                Logs.AddErrorLog("Error Occured in StopAcquisationProcess() : " + Ex.Message);
+                logstocsv(dsrno, "StopAcquisitionProcess", "Fail", "", DateTime.Now.ToString(), Ex.Message);
+                Logs.AddErrorLog("Error Occured in StopAcquisitionProcess() : " + Ex.Message);
                 DeleteAllxml();
             }
         }
         #endregion
 
         #region trueSystem_Code
-        private static void PollAttcahedDevice(Object source, ElapsedEventArgs e)
+        private static void PollAttachedDevice(Object source, ElapsedEventArgs e)
         {
             try
             {
@@ -2594,9 +2594,9 @@ namespace MelvoTra
                         }
                     }
 
-                    if (IsAquesionInProcess == false)
+                    if (IsAcquisitionInProcess == false)
                     {
-                        bool ret = FindAttachedDeviecs();
+                        bool ret = FindAttachedDevices();
                         Thread.Sleep(1000);
                     }
 
@@ -2609,8 +2609,8 @@ namespace MelvoTra
             }
             catch (Exception Ex)
             {
-                logstocsv(dsrno, "PollAttcahedDevice", "Fail", "", DateTime.Now.ToString(), Ex.Message);
-                Logs.AddErrorLog("Error Occured in PollAttcahedDevice() : " + Ex.Message);
+                logstocsv(dsrno, "PollAttachedDevice", "Fail", "", DateTime.Now.ToString(), Ex.Message);
+                Logs.AddErrorLog("Error Occured in PollAttachedDevice() : " + Ex.Message);
             }
         }
 
@@ -2825,14 +2825,14 @@ namespace MelvoTra
                     FileWriter.WriteLine(content);
                     FileWriter.Flush();
                     FileWriter.Close();
-                    WriteABC(AppDomain.CurrentDomain.BaseDirectory + @"CSVLogs\log.csv");
+                    WriteCsvHeader(AppDomain.CurrentDomain.BaseDirectory + @"CSVLogs\log.csv");
                 }
             }
             catch (Exception)
             {
             }
         }
-        private static void WriteABC(string filename)
+        private static void WriteCsvHeader(string filename)
         {
             try
             {
@@ -2849,7 +2849,7 @@ namespace MelvoTra
             }
             catch (Exception Ex)
             {
-                Logs.AddErrorLog("Error Occured in logstocsv, WriteABC function : " + Ex.Message);
+                Logs.AddErrorLog("Error Occured in logstocsv, WriteCsvHeader function : " + Ex.Message);
             }
         }
 
