@@ -10,6 +10,7 @@ using System.Security;
 using System.Timers;
 using JALBELIX;
 using JALBELIX_Defines = JALBELIX.JALBELIX_Defines;
+using static JALBELIX.JALBELIX_Defines.JALBELIX_DeviceCharacteristicsDefines.JALBELIX_ScannableObjects;
 using MelvoTra;
 using System.Diagnostics;
 using System.Runtime.InteropServices;
@@ -627,11 +628,11 @@ namespace ZalteRo
                 }
                 switch (SlapName)
                 {
-                    case (22):
-                    case (7):
-                    case (8):
-                    case (9):
-                    case (10):
+                    case JALBELIX_SO_SLAP_4_LEFT:
+                    case JALBELIX_SO_FLAT_LEFT_INDEX:
+                    case JALBELIX_SO_FLAT_LEFT_MIDDLE:
+                    case JALBELIX_SO_FLAT_LEFT_RING:
+                    case JALBELIX_SO_FLAT_LEFT_LITTLE:
                         if (objOutputData.Diag.NW_GBFINIMG_NET_WRAPPER_NO_DIAG == true)
                         {
                             for (int i = 0; i < objOutputData.Segment_List.Count; i++)
@@ -639,16 +640,16 @@ namespace ZalteRo
                                 int finger = Convert.ToInt32(objOutputData.Segment_List[i].FingerID);
                                 if (finger == 0 && objOutputData.Segment_List.Count == 1)
                                     finger = (int)SlapName;
-                                calSegmentation((int)objOutputData.Segment_List[i].SegBoundingBoxR, (int)objOutputData.Segment_List[i].SegBoundingBoxL, (int)objOutputData.Segment_List[i].SegBoundingBoxT, (int)objOutputData.Segment_List[i].SegBoundingBoxB, (uint)finger, 22);
+                                calSegmentation((int)objOutputData.Segment_List[i].SegBoundingBoxR, (int)objOutputData.Segment_List[i].SegBoundingBoxL, (int)objOutputData.Segment_List[i].SegBoundingBoxT, (int)objOutputData.Segment_List[i].SegBoundingBoxB, (uint)finger, (int)JALBELIX_SO_SLAP_4_LEFT);
                             }
                         }
                         break;
 
-                    case (23):
-                    case (2):
-                    case (3):
-                    case (4):
-                    case (5):
+                    case JALBELIX_SO_SLAP_4_RIGHT:
+                    case JALBELIX_SO_FLAT_RIGHT_INDEX:
+                    case JALBELIX_SO_FLAT_RIGHT_MIDDLE:
+                    case JALBELIX_SO_FLAT_RIGHT_RING:
+                    case JALBELIX_SO_FLAT_RIGHT_LITTLE:
                         if (objOutputData.Diag.NW_GBFINIMG_NET_WRAPPER_NO_DIAG == true)
                         {
                             for (int i = 0; i < objOutputData.Segment_List.Count; i++)
@@ -656,14 +657,14 @@ namespace ZalteRo
                                 int finger = Convert.ToInt32(objOutputData.Segment_List[i].FingerID);
                                 if (finger == 0 && objOutputData.Segment_List.Count == 1)
                                     finger = (int)SlapName;
-                                calSegmentation((int)objOutputData.Segment_List[i].SegBoundingBoxR, (int)objOutputData.Segment_List[i].SegBoundingBoxL, (int)objOutputData.Segment_List[i].SegBoundingBoxT, (int)objOutputData.Segment_List[i].SegBoundingBoxB, (uint)finger, 23);
+                                calSegmentation((int)objOutputData.Segment_List[i].SegBoundingBoxR, (int)objOutputData.Segment_List[i].SegBoundingBoxL, (int)objOutputData.Segment_List[i].SegBoundingBoxT, (int)objOutputData.Segment_List[i].SegBoundingBoxB, (uint)finger, (int)JALBELIX_SO_SLAP_4_RIGHT);
                             }
                         }
                         break;
 
-                    case (21):
-                    case (1):
-                    case (6):
+                    case JALBELIX_SO_SLAP_2_THUMBS:
+                    case JALBELIX_SO_FLAT_RIGHT_THUMB:
+                    case JALBELIX_SO_FLAT_LEFT_THUMB:
                         if (objOutputData.Diag.NW_GBFINIMG_NET_WRAPPER_NO_DIAG == true)
                         {
                             for (int i = 0; i < objOutputData.Segment_List.Count; i++)
@@ -671,7 +672,7 @@ namespace ZalteRo
                                 int finger = Convert.ToInt32(objOutputData.Segment_List[i].FingerID);
                                 if (finger == 0 && objOutputData.Segment_List.Count == 1)
                                     finger = (int)SlapName;
-                                calSegmentation((int)objOutputData.Segment_List[i].SegBoundingBoxR, (int)objOutputData.Segment_List[i].SegBoundingBoxL, (int)objOutputData.Segment_List[i].SegBoundingBoxT, (int)objOutputData.Segment_List[i].SegBoundingBoxB, (uint)finger, 21);
+                                calSegmentation((int)objOutputData.Segment_List[i].SegBoundingBoxR, (int)objOutputData.Segment_List[i].SegBoundingBoxL, (int)objOutputData.Segment_List[i].SegBoundingBoxT, (int)objOutputData.Segment_List[i].SegBoundingBoxB, (uint)finger, (int)JALBELIX_SO_SLAP_2_THUMBS);
                             }
                         }
                         break;
@@ -920,8 +921,8 @@ namespace ZalteRo
         {
             try
             {
-                JALBELIX_Defines.JALBELIX_DeviceCharacteristicsDefines.JALBELIX_DeviceInfoStruct[] DevStruct = new JALBELIX_Defines.JALBELIX_DeviceCharacteristicsDefines.JALBELIX_DeviceInfoStruct[127];
-                for (int initStruct = 0; initStruct < 127; initStruct++)
+                JALBELIX_Defines.JALBELIX_DeviceCharacteristicsDefines.JALBELIX_DeviceInfoStruct[] DevStruct = new JALBELIX_Defines.JALBELIX_DeviceCharacteristicsDefines.JALBELIX_DeviceInfoStruct[JALBELIX_Defines.JALBELIX_DeviceCharacteristicsDefines.JALBELIX_DeviceInfoConstants.JALBELIX_MAX_PLUGGED_DEVICE_NUM];
+                for (int initStruct = 0; initStruct < JALBELIX_Defines.JALBELIX_DeviceCharacteristicsDefines.JALBELIX_DeviceInfoConstants.JALBELIX_MAX_PLUGGED_DEVICE_NUM; initStruct++)
                     DevStruct[initStruct] = new JALBELIX_Defines.JALBELIX_DeviceCharacteristicsDefines.JALBELIX_DeviceInfoStruct();
                 Int32 numberofDevices = 0;
                 uint LockState = 0;
@@ -1496,77 +1497,77 @@ namespace ZalteRo
                         case 0:
                             FingerPosition = 0;
                             ObjToComp = NW_GBFINIMG_IMAGE_TYPES.NW_GBFINIMG_INPUT_IMAGE_TYPE_SINGLE_FINGER_FLAT;
-                            CaptureSlapForSingleFinger(2);
+                            CaptureSlapForSingleFinger(JALBELIX_SO_FLAT_RIGHT_INDEX);
                             break;
                         case 1:
                             FingerPosition = 14;
                             ObjToComp = NW_GBFINIMG_IMAGE_TYPES.NW_GBFINIMG_INPUT_IMAGE_TYPE_LEFT_HAND_4;
-                            CaptureSlap(22);
+                            CaptureSlap(JALBELIX_SO_SLAP_4_LEFT);
                             break;
                         case 2:
                             FingerPosition = 13;
                             ObjToComp = NW_GBFINIMG_IMAGE_TYPES.NW_GBFINIMG_INPUT_IMAGE_TYPE_RIGHT_HAND_4;
-                            CaptureSlap(23);
+                            CaptureSlap(JALBELIX_SO_SLAP_4_RIGHT);
                             break;
                         case 3:
                             FingerPosition = 15;
                             ObjToComp = NW_GBFINIMG_IMAGE_TYPES.NW_GBFINIMG_INPUT_IMAGE_TYPE_THUMBS_2;
-                            CaptureSlap(21);
+                            CaptureSlap(JALBELIX_SO_SLAP_2_THUMBS);
                             break;
                         case 4:
                             FingerPosition = 1;
                             ObjToComp = NW_GBFINIMG_IMAGE_TYPES.NW_GBFINIMG_INPUT_IMAGE_TYPE_SINGLE_FINGER_FLAT;
-                            CaptureSlapForSingleFinger(1);
+                            CaptureSlapForSingleFinger(JALBELIX_SO_FLAT_RIGHT_THUMB);
                             break;
                         case 5:
                             FingerPosition = 6;
                             ObjToComp = NW_GBFINIMG_IMAGE_TYPES.NW_GBFINIMG_INPUT_IMAGE_TYPE_SINGLE_FINGER_FLAT;
-                            CaptureSlapForSingleFinger(6);
+                            CaptureSlapForSingleFinger(JALBELIX_SO_FLAT_LEFT_THUMB);
                             break;
                         case 6:
                             FingerPosition = 0;
                             ObjToComp = NW_GBFINIMG_IMAGE_TYPES.NW_GBFINIMG_INPUT_IMAGE_TYPE_THUMBS_2;
-                            CaptureSlapForSingleFinger(3);
+                            CaptureSlapForSingleFinger(JALBELIX_SO_FLAT_RIGHT_MIDDLE);
                             break;
                         case 7:
                             FingerPosition = 2;
                             ObjToComp = NW_GBFINIMG_IMAGE_TYPES.NW_GBFINIMG_INPUT_IMAGE_TYPE_SINGLE_FINGER_FLAT;
-                            CaptureSlapForSingleFinger(2);
+                            CaptureSlapForSingleFinger(JALBELIX_SO_FLAT_RIGHT_INDEX);
                             break;
                         case 8:
                             FingerPosition = 7;
                             ObjToComp = NW_GBFINIMG_IMAGE_TYPES.NW_GBFINIMG_INPUT_IMAGE_TYPE_SINGLE_FINGER_FLAT;
-                            CaptureSlapForSingleFinger(7);
+                            CaptureSlapForSingleFinger(JALBELIX_SO_FLAT_LEFT_INDEX);
                             break;
                         case 9:
                             FingerPosition = 3;
                             ObjToComp = NW_GBFINIMG_IMAGE_TYPES.NW_GBFINIMG_INPUT_IMAGE_TYPE_SINGLE_FINGER_FLAT;
-                            CaptureSlapForSingleFinger(3);
+                            CaptureSlapForSingleFinger(JALBELIX_SO_FLAT_RIGHT_MIDDLE);
                             break;
                         case 10:
                             FingerPosition = 4;
                             ObjToComp = NW_GBFINIMG_IMAGE_TYPES.NW_GBFINIMG_INPUT_IMAGE_TYPE_SINGLE_FINGER_FLAT;
-                            CaptureSlapForSingleFinger(4);
+                            CaptureSlapForSingleFinger(JALBELIX_SO_FLAT_RIGHT_RING);
                             break;
                         case 11:
                             FingerPosition = 5;
                             ObjToComp = NW_GBFINIMG_IMAGE_TYPES.NW_GBFINIMG_INPUT_IMAGE_TYPE_SINGLE_FINGER_FLAT;
-                            CaptureSlapForSingleFinger(5);
+                            CaptureSlapForSingleFinger(JALBELIX_SO_FLAT_RIGHT_LITTLE);
                             break;
                         case 12:
                             FingerPosition = 8;
                             ObjToComp = NW_GBFINIMG_IMAGE_TYPES.NW_GBFINIMG_INPUT_IMAGE_TYPE_SINGLE_FINGER_FLAT;
-                            CaptureSlapForSingleFinger(8);
+                            CaptureSlapForSingleFinger(JALBELIX_SO_FLAT_LEFT_MIDDLE);
                             break;
                         case 13:
                             FingerPosition = 9;
                             ObjToComp = NW_GBFINIMG_IMAGE_TYPES.NW_GBFINIMG_INPUT_IMAGE_TYPE_SINGLE_FINGER_FLAT;
-                            CaptureSlapForSingleFinger(9);
+                            CaptureSlapForSingleFinger(JALBELIX_SO_FLAT_LEFT_RING);
                             break;
                         case 14:
                             FingerPosition = 10;
                             ObjToComp = NW_GBFINIMG_IMAGE_TYPES.NW_GBFINIMG_INPUT_IMAGE_TYPE_SINGLE_FINGER_FLAT;
-                            CaptureSlapForSingleFinger(10);
+                            CaptureSlapForSingleFinger(JALBELIX_SO_FLAT_LEFT_LITTLE);
                             break;
                     }
                 }
@@ -1578,52 +1579,52 @@ namespace ZalteRo
                         case 1:
                             FingerPosition = 13;
                             ObjToComp = NW_GBFINIMG_IMAGE_TYPES.NW_GBFINIMG_INPUT_IMAGE_TYPE_RIGHT_HAND_4;
-                            CaptureSlap3Objects(8);
+                            CaptureSlap3Objects(CaptureGlobals.SLAP3_RIGHT_MRL);
                             break;
                         case 2:
                             FingerPosition = 13;
                             ObjToComp = NW_GBFINIMG_IMAGE_TYPES.NW_GBFINIMG_INPUT_IMAGE_TYPE_RIGHT_HAND_4;
-                            CaptureSlap3Objects(7);
+                            CaptureSlap3Objects(CaptureGlobals.SLAP3_RIGHT_IRL);
                             break;
                         case 3:
                             FingerPosition = 13;
                             ObjToComp = NW_GBFINIMG_IMAGE_TYPES.NW_GBFINIMG_INPUT_IMAGE_TYPE_RIGHT_HAND_4;
-                            CaptureSlap3Objects(6);
+                            CaptureSlap3Objects(CaptureGlobals.SLAP3_RIGHT_IML);
                             break;
                         case 4:
                             FingerPosition = 13;
                             ObjToComp = NW_GBFINIMG_IMAGE_TYPES.NW_GBFINIMG_INPUT_IMAGE_TYPE_RIGHT_HAND_4;
-                            CaptureSlap3Objects(5);
+                            CaptureSlap3Objects(CaptureGlobals.SLAP3_RIGHT_IMR);
                             break;
                         case 5:
                             FingerPosition = 6;
                             ObjToComp = NW_GBFINIMG_IMAGE_TYPES.NW_GBFINIMG_INPUT_IMAGE_TYPE_SINGLE_FINGER_FLAT;
-                            CaptureSlapForSingleFinger(6);
+                            CaptureSlapForSingleFinger(JALBELIX_SO_FLAT_LEFT_THUMB);
                             break;
                         case 6:
                             FingerPosition = 14;
                             ObjToComp = NW_GBFINIMG_IMAGE_TYPES.NW_GBFINIMG_INPUT_IMAGE_TYPE_LEFT_HAND_4;
-                            CaptureSlap3Objects(4);
+                            CaptureSlap3Objects(CaptureGlobals.SLAP3_LEFT_MRL);
                             break;
                         case 7:
                             FingerPosition = 14;
                             ObjToComp = NW_GBFINIMG_IMAGE_TYPES.NW_GBFINIMG_INPUT_IMAGE_TYPE_LEFT_HAND_4;
-                            CaptureSlap3Objects(3);
+                            CaptureSlap3Objects(CaptureGlobals.SLAP3_LEFT_IRL);
                             break;
                         case 8:
                             FingerPosition = 14;
                             ObjToComp = NW_GBFINIMG_IMAGE_TYPES.NW_GBFINIMG_INPUT_IMAGE_TYPE_LEFT_HAND_4;
-                            CaptureSlap3Objects(2);
+                            CaptureSlap3Objects(CaptureGlobals.SLAP3_LEFT_IML);
                             break;
                         case 9:
                             FingerPosition = 14;
                             ObjToComp = NW_GBFINIMG_IMAGE_TYPES.NW_GBFINIMG_INPUT_IMAGE_TYPE_LEFT_HAND_4;
-                            CaptureSlap3Objects(1);
+                            CaptureSlap3Objects(CaptureGlobals.SLAP3_LEFT_IMR);
                             break;
                         case 10:
                             FingerPosition = 1;
                             ObjToComp = NW_GBFINIMG_IMAGE_TYPES.NW_GBFINIMG_INPUT_IMAGE_TYPE_SINGLE_FINGER_FLAT;
-                            CaptureSlapForSingleFinger(1);
+                            CaptureSlapForSingleFinger(JALBELIX_SO_FLAT_RIGHT_THUMB);
                             break;
                     }
                 }
@@ -1635,122 +1636,122 @@ namespace ZalteRo
                         case 67:
                             FingerPosition = 14;
                             ObjToComp = NW_GBFINIMG_IMAGE_TYPES.NW_GBFINIMG_INPUT_IMAGE_TYPE_LEFT_HAND_4;
-                            CaptureSlap2Objects(14);
+                            CaptureSlap2Objects(CaptureGlobals.SLAP2_LEFT_RL);
                             break;
                         case 68:
                             FingerPosition = 14;
                             ObjToComp = NW_GBFINIMG_IMAGE_TYPES.NW_GBFINIMG_INPUT_IMAGE_TYPE_LEFT_HAND_4;
-                            CaptureSlap2Objects(13);
+                            CaptureSlap2Objects(CaptureGlobals.SLAP2_LEFT_ML);
                             break;
                         case 69:
                             FingerPosition = 14;
                             ObjToComp = NW_GBFINIMG_IMAGE_TYPES.NW_GBFINIMG_INPUT_IMAGE_TYPE_LEFT_HAND_4;
-                            CaptureSlap2Objects(12);
+                            CaptureSlap2Objects(CaptureGlobals.SLAP2_LEFT_MR);
                             break;
                         case 76:
                             FingerPosition = 14;
                             ObjToComp = NW_GBFINIMG_IMAGE_TYPES.NW_GBFINIMG_INPUT_IMAGE_TYPE_LEFT_HAND_4;
-                            CaptureSlap2Objects(14);
+                            CaptureSlap2Objects(CaptureGlobals.SLAP2_LEFT_RL);
                             break;
                         case 78:
                             FingerPosition = 14;
                             ObjToComp = NW_GBFINIMG_IMAGE_TYPES.NW_GBFINIMG_INPUT_IMAGE_TYPE_LEFT_HAND_4;
-                            CaptureSlap2Objects(11);
+                            CaptureSlap2Objects(CaptureGlobals.SLAP2_LEFT_IL);
                             break;
                         case 79:
                             FingerPosition = 14;
                             ObjToComp = NW_GBFINIMG_IMAGE_TYPES.NW_GBFINIMG_INPUT_IMAGE_TYPE_LEFT_HAND_4;
-                            CaptureSlap2Objects(10);
+                            CaptureSlap2Objects(CaptureGlobals.SLAP2_LEFT_IR);
                             break;
                         case 86:
                             FingerPosition = 14;
                             ObjToComp = NW_GBFINIMG_IMAGE_TYPES.NW_GBFINIMG_INPUT_IMAGE_TYPE_LEFT_HAND_4;
-                            CaptureSlap2Objects(13);
+                            CaptureSlap2Objects(CaptureGlobals.SLAP2_LEFT_ML);
                             break;
                         case 87:
                             FingerPosition = 14;
                             ObjToComp = NW_GBFINIMG_IMAGE_TYPES.NW_GBFINIMG_INPUT_IMAGE_TYPE_LEFT_HAND_4;
-                            CaptureSlap2Objects(11);
+                            CaptureSlap2Objects(CaptureGlobals.SLAP2_LEFT_IL);
                             break;
                         case 89:
                             FingerPosition = 14;
                             ObjToComp = NW_GBFINIMG_IMAGE_TYPES.NW_GBFINIMG_INPUT_IMAGE_TYPE_LEFT_HAND_4;
-                            CaptureSlap2Objects(9);
+                            CaptureSlap2Objects(CaptureGlobals.SLAP2_LEFT_IM);
                             break;
                         case 96:
                             FingerPosition = 14;
                             ObjToComp = NW_GBFINIMG_IMAGE_TYPES.NW_GBFINIMG_INPUT_IMAGE_TYPE_LEFT_HAND_4;
-                            CaptureSlap2Objects(12);
+                            CaptureSlap2Objects(CaptureGlobals.SLAP2_LEFT_MR);
                             break;
                         case 97:
                             FingerPosition = 14;
                             ObjToComp = NW_GBFINIMG_IMAGE_TYPES.NW_GBFINIMG_INPUT_IMAGE_TYPE_LEFT_HAND_4;
-                            CaptureSlap2Objects(10);
+                            CaptureSlap2Objects(CaptureGlobals.SLAP2_LEFT_IR);
                             break;
                         case 98:
                             FingerPosition = 14;
                             ObjToComp = NW_GBFINIMG_IMAGE_TYPES.NW_GBFINIMG_INPUT_IMAGE_TYPE_LEFT_HAND_4;
-                            CaptureSlap2Objects(9);
+                            CaptureSlap2Objects(CaptureGlobals.SLAP2_LEFT_IM);
                             break;
                         case 12:
                             FingerPosition = 13;
                             ObjToComp = NW_GBFINIMG_IMAGE_TYPES.NW_GBFINIMG_INPUT_IMAGE_TYPE_RIGHT_HAND_4;
-                            CaptureSlap2Objects(20);
+                            CaptureSlap2Objects(CaptureGlobals.SLAP2_RIGHT_RL);
                             break;
                         case 13:
                             FingerPosition = 13;
                             ObjToComp = NW_GBFINIMG_IMAGE_TYPES.NW_GBFINIMG_INPUT_IMAGE_TYPE_RIGHT_HAND_4;
-                            CaptureSlap2Objects(19);
+                            CaptureSlap2Objects(CaptureGlobals.SLAP2_RIGHT_ML);
                             break;
                         case 14:
                             FingerPosition = 13;
                             ObjToComp = NW_GBFINIMG_IMAGE_TYPES.NW_GBFINIMG_INPUT_IMAGE_TYPE_RIGHT_HAND_4;
-                            CaptureSlap2Objects(18);
+                            CaptureSlap2Objects(CaptureGlobals.SLAP2_RIGHT_MR);
                             break;
                         case 21:
                             FingerPosition = 13;
                             ObjToComp = NW_GBFINIMG_IMAGE_TYPES.NW_GBFINIMG_INPUT_IMAGE_TYPE_RIGHT_HAND_4;
-                            CaptureSlap2Objects(20);
+                            CaptureSlap2Objects(CaptureGlobals.SLAP2_RIGHT_RL);
                             break;
                         case 23:
                             FingerPosition = 13;
                             ObjToComp = NW_GBFINIMG_IMAGE_TYPES.NW_GBFINIMG_INPUT_IMAGE_TYPE_RIGHT_HAND_4;
-                            CaptureSlap2Objects(17);
+                            CaptureSlap2Objects(CaptureGlobals.SLAP2_RIGHT_IL);
                             break;
                         case 24:
                             FingerPosition = 13;
                             ObjToComp = NW_GBFINIMG_IMAGE_TYPES.NW_GBFINIMG_INPUT_IMAGE_TYPE_RIGHT_HAND_4;
-                            CaptureSlap2Objects(16);
+                            CaptureSlap2Objects(CaptureGlobals.SLAP2_RIGHT_IR);
                             break;
                         case 31:
                             FingerPosition = 13;
                             ObjToComp = NW_GBFINIMG_IMAGE_TYPES.NW_GBFINIMG_INPUT_IMAGE_TYPE_RIGHT_HAND_4;
-                            CaptureSlap2Objects(19);
+                            CaptureSlap2Objects(CaptureGlobals.SLAP2_RIGHT_ML);
                             break;
                         case 32:
                             FingerPosition = 13;
                             ObjToComp = NW_GBFINIMG_IMAGE_TYPES.NW_GBFINIMG_INPUT_IMAGE_TYPE_RIGHT_HAND_4;
-                            CaptureSlap2Objects(17);
+                            CaptureSlap2Objects(CaptureGlobals.SLAP2_RIGHT_IL);
                             break;
                         case 34:
                             FingerPosition = 13;
                             ObjToComp = NW_GBFINIMG_IMAGE_TYPES.NW_GBFINIMG_INPUT_IMAGE_TYPE_RIGHT_HAND_4;
-                            CaptureSlap2Objects(15);
+                            CaptureSlap2Objects(CaptureGlobals.SLAP2_RIGHT_IM);
                             break;
                         case 41:
                             FingerPosition = 13;
                             ObjToComp = NW_GBFINIMG_IMAGE_TYPES.NW_GBFINIMG_INPUT_IMAGE_TYPE_RIGHT_HAND_4;
-                            CaptureSlap2Objects(18);
+                            CaptureSlap2Objects(CaptureGlobals.SLAP2_RIGHT_MR);
                             break;
                         case 42:
                             FingerPosition = 13;
                             ObjToComp = NW_GBFINIMG_IMAGE_TYPES.NW_GBFINIMG_INPUT_IMAGE_TYPE_RIGHT_HAND_4;
-                            CaptureSlap2Objects(16);
+                            CaptureSlap2Objects(CaptureGlobals.SLAP2_RIGHT_IR);
                             break;
                         case 43:
                             FingerPosition = 13;
                             ObjToComp = NW_GBFINIMG_IMAGE_TYPES.NW_GBFINIMG_INPUT_IMAGE_TYPE_RIGHT_HAND_4;
-                            CaptureSlap2Objects(15);
+                            CaptureSlap2Objects(CaptureGlobals.SLAP2_RIGHT_IM);
                             break;
 
 
@@ -1767,12 +1768,12 @@ namespace ZalteRo
 
                         case 678:
                             FingerPosition = 10;
-                            CaptureSlapForSingleFinger(10);
+                            CaptureSlapForSingleFinger(JALBELIX_SO_FLAT_LEFT_LITTLE);
                             break;
 
                         case 687:
                             FingerPosition = 10;
-                            CaptureSlapForSingleFinger(10);
+                            CaptureSlapForSingleFinger(JALBELIX_SO_FLAT_LEFT_LITTLE);
                             break;
 
                         case 688:
@@ -1780,52 +1781,52 @@ namespace ZalteRo
 
                         case 689:
                             FingerPosition = 8;
-                            CaptureSlapForSingleFinger(8);
+                            CaptureSlapForSingleFinger(JALBELIX_SO_FLAT_LEFT_MIDDLE);
                             break;
 
                         case 698:
                             FingerPosition = 8;
-                            CaptureSlapForSingleFinger(8);
+                            CaptureSlapForSingleFinger(JALBELIX_SO_FLAT_LEFT_MIDDLE);
                             break;
 
                         case 679:
                             FingerPosition = 9;
-                            CaptureSlapForSingleFinger(9);
+                            CaptureSlapForSingleFinger(JALBELIX_SO_FLAT_LEFT_RING);
                             break;
 
                         case 697:
                             FingerPosition = 9;
-                            CaptureSlapForSingleFinger(9);
+                            CaptureSlapForSingleFinger(JALBELIX_SO_FLAT_LEFT_RING);
                             break;
 
                         case 768:
                             FingerPosition = 10;
-                            CaptureSlapForSingleFinger(10);
+                            CaptureSlapForSingleFinger(JALBELIX_SO_FLAT_LEFT_LITTLE);
                             break;
 
                         case 769:
                             FingerPosition = 9;
-                            CaptureSlapForSingleFinger(9);
+                            CaptureSlapForSingleFinger(JALBELIX_SO_FLAT_LEFT_RING);
                             break;
 
                         case 786:
                             FingerPosition = 10;
-                            CaptureSlapForSingleFinger(10);
+                            CaptureSlapForSingleFinger(JALBELIX_SO_FLAT_LEFT_LITTLE);
                             break;
 
                         case 789:
                             FingerPosition = 7;
-                            CaptureSlapForSingleFinger(7);
+                            CaptureSlapForSingleFinger(JALBELIX_SO_FLAT_LEFT_INDEX);
                             break;
 
                         case 798:
                             FingerPosition = 7;
-                            CaptureSlapForSingleFinger(7);
+                            CaptureSlapForSingleFinger(JALBELIX_SO_FLAT_LEFT_INDEX);
                             break;
 
                         case 796:
                             FingerPosition = 9;
-                            CaptureSlapForSingleFinger(9);
+                            CaptureSlapForSingleFinger(JALBELIX_SO_FLAT_LEFT_RING);
                             break;
 
                         case 797:
@@ -1833,7 +1834,7 @@ namespace ZalteRo
 
                         case 867:
                             FingerPosition = 10;
-                            CaptureSlapForSingleFinger(10);
+                            CaptureSlapForSingleFinger(JALBELIX_SO_FLAT_LEFT_LITTLE);
                             break;
 
                         case 868:
@@ -1841,57 +1842,57 @@ namespace ZalteRo
 
                         case 869:
                             FingerPosition = 8;
-                            CaptureSlapForSingleFinger(8);
+                            CaptureSlapForSingleFinger(JALBELIX_SO_FLAT_LEFT_MIDDLE);
                             break;
 
                         case 876:
                             FingerPosition = 10;
-                            CaptureSlapForSingleFinger(10);
+                            CaptureSlapForSingleFinger(JALBELIX_SO_FLAT_LEFT_LITTLE);
                             break;
 
                         case 879:
                             FingerPosition = 7;
-                            CaptureSlapForSingleFinger(7);
+                            CaptureSlapForSingleFinger(JALBELIX_SO_FLAT_LEFT_INDEX);
                             break;
 
                         case 897:
                             FingerPosition = 7;
-                            CaptureSlapForSingleFinger(7);
+                            CaptureSlapForSingleFinger(JALBELIX_SO_FLAT_LEFT_INDEX);
                             break;
 
                         case 896:
                             FingerPosition = 8;
-                            CaptureSlapForSingleFinger(8);
+                            CaptureSlapForSingleFinger(JALBELIX_SO_FLAT_LEFT_MIDDLE);
                             break;
 
                         case 967:
                             FingerPosition = 9;
-                            CaptureSlapForSingleFinger(9);
+                            CaptureSlapForSingleFinger(JALBELIX_SO_FLAT_LEFT_RING);
                             break;
 
                         case 968:
                             FingerPosition = 8;
-                            CaptureSlapForSingleFinger(8);
+                            CaptureSlapForSingleFinger(JALBELIX_SO_FLAT_LEFT_MIDDLE);
                             break;
 
                         case 976:
                             FingerPosition = 9;
-                            CaptureSlapForSingleFinger(9);
+                            CaptureSlapForSingleFinger(JALBELIX_SO_FLAT_LEFT_RING);
                             break;
 
                         case 978:
                             FingerPosition = 7;
-                            CaptureSlapForSingleFinger(7);
+                            CaptureSlapForSingleFinger(JALBELIX_SO_FLAT_LEFT_INDEX);
                             break;
 
                         case 987:
                             FingerPosition = 7;
-                            CaptureSlapForSingleFinger(7);
+                            CaptureSlapForSingleFinger(JALBELIX_SO_FLAT_LEFT_INDEX);
                             break;
 
                         case 986:
                             FingerPosition = 8;
-                            CaptureSlapForSingleFinger(8);
+                            CaptureSlapForSingleFinger(JALBELIX_SO_FLAT_LEFT_MIDDLE);
                             break;
 
                         case 977:
@@ -1899,17 +1900,17 @@ namespace ZalteRo
 
                         case 213:
                             FingerPosition = 5;
-                            CaptureSlapForSingleFinger(5);
+                            CaptureSlapForSingleFinger(JALBELIX_SO_FLAT_RIGHT_LITTLE);
                             break;
 
                         case 214:
                             FingerPosition = 4;
-                            CaptureSlapForSingleFinger(4);
+                            CaptureSlapForSingleFinger(JALBELIX_SO_FLAT_RIGHT_RING);
                             break;
 
                         case 241:
                             FingerPosition = 4;
-                            CaptureSlapForSingleFinger(4);
+                            CaptureSlapForSingleFinger(JALBELIX_SO_FLAT_RIGHT_RING);
                             break;
 
                         case 242:
@@ -1917,17 +1918,17 @@ namespace ZalteRo
 
                         case 142:
                             FingerPosition = 4;
-                            CaptureSlapForSingleFinger(4);
+                            CaptureSlapForSingleFinger(JALBELIX_SO_FLAT_RIGHT_RING);
                             break;
 
                         case 123:
                             FingerPosition = 5;
-                            CaptureSlapForSingleFinger(5);
+                            CaptureSlapForSingleFinger(JALBELIX_SO_FLAT_RIGHT_LITTLE);
                             break;
 
                         case 132:
                             FingerPosition = 5;
-                            CaptureSlapForSingleFinger(5);
+                            CaptureSlapForSingleFinger(JALBELIX_SO_FLAT_RIGHT_LITTLE);
                             break;
 
                         case 133:
@@ -1935,17 +1936,17 @@ namespace ZalteRo
 
                         case 124:
                             FingerPosition = 4;
-                            CaptureSlapForSingleFinger(4);
+                            CaptureSlapForSingleFinger(JALBELIX_SO_FLAT_RIGHT_RING);
                             break;
 
                         case 134:
                             FingerPosition = 3;
-                            CaptureSlapForSingleFinger(3);
+                            CaptureSlapForSingleFinger(JALBELIX_SO_FLAT_RIGHT_MIDDLE);
                             break;
 
                         case 143:
                             FingerPosition = 3;
-                            CaptureSlapForSingleFinger(3);
+                            CaptureSlapForSingleFinger(JALBELIX_SO_FLAT_RIGHT_MIDDLE);
                             break;
 
                         case 313:
@@ -1953,52 +1954,52 @@ namespace ZalteRo
 
                         case 231:
                             FingerPosition = 5;
-                            CaptureSlapForSingleFinger(5);
+                            CaptureSlapForSingleFinger(JALBELIX_SO_FLAT_RIGHT_LITTLE);
                             break;
 
                         case 321:
                             FingerPosition = 5;
-                            CaptureSlapForSingleFinger(5);
+                            CaptureSlapForSingleFinger(JALBELIX_SO_FLAT_RIGHT_LITTLE);
                             break;
 
                         case 312:
                             FingerPosition = 5;
-                            CaptureSlapForSingleFinger(5);
+                            CaptureSlapForSingleFinger(JALBELIX_SO_FLAT_RIGHT_LITTLE);
                             break;
 
                         case 243:
                             FingerPosition = 2;
-                            CaptureSlapForSingleFinger(2);
+                            CaptureSlapForSingleFinger(JALBELIX_SO_FLAT_RIGHT_INDEX);
                             break;
 
                         case 234:
                             FingerPosition = 2;
-                            CaptureSlapForSingleFinger(2);
+                            CaptureSlapForSingleFinger(JALBELIX_SO_FLAT_RIGHT_INDEX);
                             break;
 
                         case 314:
                             FingerPosition = 3;
-                            CaptureSlapForSingleFinger(3);
+                            CaptureSlapForSingleFinger(JALBELIX_SO_FLAT_RIGHT_MIDDLE);
                             break;
 
                         case 341:
                             FingerPosition = 3;
-                            CaptureSlapForSingleFinger(3);
+                            CaptureSlapForSingleFinger(JALBELIX_SO_FLAT_RIGHT_MIDDLE);
                             break;
 
                         case 324:
                             FingerPosition = 2;
-                            CaptureSlapForSingleFinger(2);
+                            CaptureSlapForSingleFinger(JALBELIX_SO_FLAT_RIGHT_INDEX);
                             break;
 
                         case 342:
                             FingerPosition = 2;
-                            CaptureSlapForSingleFinger(2);
+                            CaptureSlapForSingleFinger(JALBELIX_SO_FLAT_RIGHT_INDEX);
                             break;
 
                         case 421:
                             FingerPosition = 4;
-                            CaptureSlapForSingleFinger(4);
+                            CaptureSlapForSingleFinger(JALBELIX_SO_FLAT_RIGHT_RING);
                             break;
 
                         case 422:
@@ -2006,26 +2007,26 @@ namespace ZalteRo
 
                         case 431:
                             FingerPosition = 3;
-                            CaptureSlapForSingleFinger(3);
+                            CaptureSlapForSingleFinger(JALBELIX_SO_FLAT_RIGHT_MIDDLE);
                             break;
 
                         case 432:
                             FingerPosition = 2;
-                            CaptureSlapForSingleFinger(2);
+                            CaptureSlapForSingleFinger(JALBELIX_SO_FLAT_RIGHT_INDEX);
                             break;
                         case 412:
                             FingerPosition = 4;
-                            CaptureSlapForSingleFinger(4);
+                            CaptureSlapForSingleFinger(JALBELIX_SO_FLAT_RIGHT_RING);
                             break;
 
                         case 413:
                             FingerPosition = 3;
-                            CaptureSlapForSingleFinger(3);
+                            CaptureSlapForSingleFinger(JALBELIX_SO_FLAT_RIGHT_MIDDLE);
                             break;
 
                         case 423:
                             FingerPosition = 2;
-                            CaptureSlapForSingleFinger(2);
+                            CaptureSlapForSingleFinger(JALBELIX_SO_FLAT_RIGHT_INDEX);
                             break;
                     }
                 }
@@ -2427,8 +2428,8 @@ namespace ZalteRo
                     else if (CurrentAttachedDev >= 1 && IsArrivalSent == false && IsConnectedToDM == true)
                     {
                         string DevSerialNum = "";
-                        JALBELIX_Defines.JALBELIX_DeviceCharacteristicsDefines.JALBELIX_DeviceInfoStruct[] DevStruct = new JALBELIX_Defines.JALBELIX_DeviceCharacteristicsDefines.JALBELIX_DeviceInfoStruct[127];
-                        for (int initStruct = 0; initStruct < 127; initStruct++)
+                        JALBELIX_Defines.JALBELIX_DeviceCharacteristicsDefines.JALBELIX_DeviceInfoStruct[] DevStruct = new JALBELIX_Defines.JALBELIX_DeviceCharacteristicsDefines.JALBELIX_DeviceInfoStruct[JALBELIX_Defines.JALBELIX_DeviceCharacteristicsDefines.JALBELIX_DeviceInfoConstants.JALBELIX_MAX_PLUGGED_DEVICE_NUM];
+                        for (int initStruct = 0; initStruct < JALBELIX_Defines.JALBELIX_DeviceCharacteristicsDefines.JALBELIX_DeviceInfoConstants.JALBELIX_MAX_PLUGGED_DEVICE_NUM; initStruct++)
                             DevStruct[initStruct] = new JALBELIX_Defines.JALBELIX_DeviceCharacteristicsDefines.JALBELIX_DeviceInfoStruct();
                         Int32 numberofDevices = 0;
                         uint LockState = 0;
@@ -2573,8 +2574,8 @@ namespace ZalteRo
             try
             {
                 DeleteAllxml();
-                JALBELIX_Defines.JALBELIX_DeviceCharacteristicsDefines.JALBELIX_DeviceInfoStruct[] DevStruct = new JALBELIX_Defines.JALBELIX_DeviceCharacteristicsDefines.JALBELIX_DeviceInfoStruct[127];
-                for (int initStruct = 0; initStruct < 127; initStruct++)
+                JALBELIX_Defines.JALBELIX_DeviceCharacteristicsDefines.JALBELIX_DeviceInfoStruct[] DevStruct = new JALBELIX_Defines.JALBELIX_DeviceCharacteristicsDefines.JALBELIX_DeviceInfoStruct[JALBELIX_Defines.JALBELIX_DeviceCharacteristicsDefines.JALBELIX_DeviceInfoConstants.JALBELIX_MAX_PLUGGED_DEVICE_NUM];
+                for (int initStruct = 0; initStruct < JALBELIX_Defines.JALBELIX_DeviceCharacteristicsDefines.JALBELIX_DeviceInfoConstants.JALBELIX_MAX_PLUGGED_DEVICE_NUM; initStruct++)
                     DevStruct[initStruct] = new JALBELIX_Defines.JALBELIX_DeviceCharacteristicsDefines.JALBELIX_DeviceInfoStruct();
                 Int32 numberofDevices = 0;
                 uint LockState = 0;

@@ -1,4 +1,5 @@
 using System;
+using JALBELIX.JALBELIX_Defines.JALBELIX_AcquisitionProcessDefines;
 
 namespace MelvoTra
 {
@@ -72,61 +73,61 @@ namespace MelvoTra
 
             // Example: 0x00000021 gives the surface message followed by the out-of-region-left
             // message.
-            if ((DiagMask & 0x00000001u)!= 0)
+            if ((DiagMask & JALBELIX_DiagnosticMessages.JALBELIX_DM_SCANNER_SURFACE_NOT_NORMA)!= 0)
             {
                 DiagLabelText += DiagnosticStrings.ScannerSurfaceNotNormalDiagMessString;
             }
-            if ((DiagMask & 0x00000002u)!= 0)
+            if ((DiagMask & JALBELIX_DiagnosticMessages.JALBELIX_DM_SCANNER_FAILURE)!= 0)
             {
                 DiagLabelText += DiagnosticStrings.ScannerFailureDiagMessString;
             }
-            if ((DiagMask & 0x00000004u)!= 0)
+            if ((DiagMask & JALBELIX_DiagnosticMessages.JALBELIX_DM_COMPOSITION_SLOW)!= 0)
             {
                 DiagLabelText += DiagnosticStrings.CompositionSlowDiagMessString;
             }
-            if ((DiagMask & 0x00000008u)!= 0)
+            if ((DiagMask & JALBELIX_DiagnosticMessages.JALBELIX_DM_FLAT_FINGER_SLIDING)!= 0)
             {
                 DiagLabelText += DiagnosticStrings.FlatFingerSlidingDiagMessString;
             }
-            if ((DiagMask & 0x00000010u)!= 0)
+            if ((DiagMask & JALBELIX_DiagnosticMessages.JALBELIX_DM_EXT_LIGHT_TOO_STRONG)!= 0)
             {
                 DiagLabelText += DiagnosticStrings.ExternalLightDiagMessString;
             }
             // Two separate bits map to the same message here. The test is an OR, so 0x00100020
             // still adds the left message only once.
-            if (((DiagMask & 0x00000020u)!= 0)
-              || ((DiagMask & 0x00100000u)!= 0))
+            if (((DiagMask & JALBELIX_DiagnosticMessages.JALBELIX_DM_FLAT_FINGER_OUT_OF_REGION_LEFT)!= 0)
+              || ((DiagMask & JALBELIX_DiagnosticMessages.JALBELIX_DM_VSROLL_OUTSIDE_BORDER_LEFT)!= 0))
             {
                 DiagLabelText += DiagnosticStrings.FingerOutOfRegionLeftDiagMessString;
             }
-            if (((DiagMask & 0x00000040u)!= 0)
-              || ((DiagMask & 0x00200000u)!= 0))
+            if (((DiagMask & JALBELIX_DiagnosticMessages.JALBELIX_DM_FLAT_FINGER_OUT_OF_REGION_RIGHT)!= 0)
+              || ((DiagMask & JALBELIX_DiagnosticMessages.JALBELIX_DM_VSROLL_OUTSIDE_BORDER_RIGHT)!= 0))
             {
                 DiagLabelText += DiagnosticStrings.FingerOutOfRegionRightDiagMessString;
             }
 
-            if (((DiagMask & 0x00000080u) != 0)
-              || ((DiagMask & 0x00400000u) != 0))
+            if (((DiagMask & JALBELIX_DiagnosticMessages.JALBELIX_DM_FLAT_FINGER_OUT_OF_REGION_TOP) != 0)
+              || ((DiagMask & JALBELIX_DiagnosticMessages.JALBELIX_DM_VSROLL_OUTSIDE_BORDER_TOP) != 0))
             {
                 DiagLabelText += DiagnosticStrings.FingerOutOfRegionTopDiagMessString;
             }
 
             // The higher bit is tested first, but this changes nothing because the OR adds one
             // message either way.
-            if (((DiagMask & 0x00800000u) != 0)
-              || ((DiagMask & 0x00000100u) != 0))
+            if (((DiagMask & JALBELIX_DiagnosticMessages.JALBELIX_DM_VSROLL_DISPLACED_DOWN) != 0)
+              || ((DiagMask & JALBELIX_DiagnosticMessages.JALBELIX_DM_FLAT_FINGER_DISPLACED_DOWN) != 0))
             {
                 DiagLabelText += DiagnosticStrings.FingerDisplacedDownDiagMessString;
             }
-            if ((DiagMask & 0x00020000u) != 0)
+            if ((DiagMask & JALBELIX_DiagnosticMessages.JALBELIX_DM_VSROLL_IMPROPER_ROLL) != 0)
             {
                 DiagLabelText += DiagnosticStrings.ImproperRollDiagMessString;
             }
-            if ((DiagMask & 0x00040000u) != 0)
+            if ((DiagMask & JALBELIX_DiagnosticMessages.JALBELIX_DM_VSROLL_TOO_FAST_ROLL) != 0)
             {
                 DiagLabelText += DiagnosticStrings.TooFastRollDiagMessString;
             }
-            if ((DiagMask & 0x00080000u) != 0)
+            if ((DiagMask & JALBELIX_DiagnosticMessages.JALBELIX_DM_VSROLL_TOO_NARROW_ROLL) != 0)
             {
                 DiagLabelText += DiagnosticStrings.TooNarrowRollDiagMessString;
             }

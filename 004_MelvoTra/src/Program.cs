@@ -440,7 +440,7 @@ namespace MelvoTra
 
                 Retval = 1;
                 JALBELIX.JALBELIX_LibraryFunctions.JALBELIX_ScanSettingsRoutines.JALBELIX_EnableDrySkinImgEnhance(true);
-                while (Retval != GBMSAPIReturnCodes.GBMSAPI_RET_NO_ERROR && Retval != 35
+                while (Retval != GBMSAPIReturnCodes.GBMSAPI_RET_NO_ERROR && Retval != (int)JALBELIX.JALBELIX_ErrorCodes.JALBELIX_RC_DEVICE_IN_USE
                         && StopRequest != true)
                 {
                     Retval = JALBELIX.JALBELIX_LibraryFunctions.JALBELIX_ScanningRoutines
@@ -476,7 +476,7 @@ namespace MelvoTra
                 else
                 {
                     JALBELIX.JALBELIX_LibraryFunctions.JALBELIX_ExternalDevicesControlRoutines.JALBELIX_Sound(
-                        12, 2, 1);
+                        (byte)JALBELIX.JALBELIX_SoundControl.JALBELIX_SOUND_INDICATE_CAPTURE_OK, (byte)JALBELIX.JALBELIX_SoundPlaybackMethod.JALBELIX_SOUND_SYNCHRONOUS_PLAYBACK, 1);
                     logstocsv(dsrno, "CaptureSlap", "Success", "CaptureComplete.Acquisition Ended", DateTime.Now.ToString(), "");
 
                     objXmlOpr.CreateDeviceEventRequest(CaptureRequestId, "CaptureComplete");
@@ -494,7 +494,7 @@ namespace MelvoTra
                 logstocsv(dsrno, "CaptureSlap", "Fail", "Error in CaptureSlap", DateTime.Now.ToString(), Ex.Message);
                 Logs.AddErrorLog("Error in CaptureSlap() Function Occured : " + Ex.Message);
                 DeleteAllxml();
-                return 34;
+                return (int)JALBELIX.JALBELIX_ErrorCodes.JALBELIX_RC_INTERNAL_ERROR2;
             }
         }
 
@@ -520,7 +520,7 @@ namespace MelvoTra
 
                 Retval = 1;
                 JALBELIX.JALBELIX_LibraryFunctions.JALBELIX_ScanSettingsRoutines.JALBELIX_EnableDrySkinImgEnhance(true);
-                while (Retval != GBMSAPIReturnCodes.GBMSAPI_RET_NO_ERROR && Retval != 35
+                while (Retval != GBMSAPIReturnCodes.GBMSAPI_RET_NO_ERROR && Retval != (int)JALBELIX.JALBELIX_ErrorCodes.JALBELIX_RC_DEVICE_IN_USE
                         && StopRequest != true)
                 {
                     Retval = JALBELIX.JALBELIX_LibraryFunctions.JALBELIX_ScanningRoutines
@@ -602,7 +602,7 @@ namespace MelvoTra
                             {
                                 fingerID = (int)SlapName;
                             }
-                            calSegmentation(op.Segment_List[i].SegBoundingBoxR, op.Segment_List[i].SegBoundingBoxL, op.Segment_List[i].SegBoundingBoxT, op.Segment_List[i].SegBoundingBoxB, (uint)fingerID, 22);
+                            calSegmentation(op.Segment_List[i].SegBoundingBoxR, op.Segment_List[i].SegBoundingBoxL, op.Segment_List[i].SegBoundingBoxT, op.Segment_List[i].SegBoundingBoxB, (uint)fingerID, (int)Aadhaar_SlapNames.LEFT_HAND_FOUR_FINGERS);
 
                         }
                     }
@@ -623,7 +623,7 @@ namespace MelvoTra
                             {
                                 fingerID = (int)SlapName;
                             }
-                            calSegmentation(op.Segment_List[i].SegBoundingBoxR, op.Segment_List[i].SegBoundingBoxL, op.Segment_List[i].SegBoundingBoxT, op.Segment_List[i].SegBoundingBoxB, (uint)fingerID, 23);
+                            calSegmentation(op.Segment_List[i].SegBoundingBoxR, op.Segment_List[i].SegBoundingBoxL, op.Segment_List[i].SegBoundingBoxT, op.Segment_List[i].SegBoundingBoxB, (uint)fingerID, (int)Aadhaar_SlapNames.RIGHT_HAND_FOUR_FINGERS);
                         }
                     }
 
@@ -641,7 +641,7 @@ namespace MelvoTra
                             {
                                 fingerID = (int)SlapName;
                             }
-                            calSegmentation(op.Segment_List[i].SegBoundingBoxR, op.Segment_List[i].SegBoundingBoxL, op.Segment_List[i].SegBoundingBoxT, op.Segment_List[i].SegBoundingBoxB, (uint)fingerID, 21);
+                            calSegmentation(op.Segment_List[i].SegBoundingBoxR, op.Segment_List[i].SegBoundingBoxL, op.Segment_List[i].SegBoundingBoxT, op.Segment_List[i].SegBoundingBoxB, (uint)fingerID, (int)Aadhaar_SlapNames.TWO_THUMBS);
                         }
                     }
 
@@ -655,7 +655,7 @@ namespace MelvoTra
                 else
                 {
                     JALBELIX.JALBELIX_LibraryFunctions.JALBELIX_ExternalDevicesControlRoutines.JALBELIX_Sound(
-                        12, 2, 1);
+                        (byte)JALBELIX.JALBELIX_SoundControl.JALBELIX_SOUND_INDICATE_CAPTURE_OK, (byte)JALBELIX.JALBELIX_SoundPlaybackMethod.JALBELIX_SOUND_SYNCHRONOUS_PLAYBACK, 1);
                     logstocsv(dsrno, "CaptureSlap", "Success", "CaptureComplete.Acquisition Ended", DateTime.Now.ToString(), "");
 
                     objXmlOpr.CreateDeviceEventRequest(CaptureRequestId, "CaptureComplete");
@@ -673,7 +673,7 @@ namespace MelvoTra
                 logstocsv(dsrno, "CaptureSlap", "Fail", "Error in CaptureSlap", DateTime.Now.ToString(), Ex.Message);
                 Logs.AddErrorLog("Error in CaptureSlap() Function Occured : " + Ex.Message);
                 DeleteAllxml();
-                return 34;
+                return (int)JALBELIX.JALBELIX_ErrorCodes.JALBELIX_RC_INTERNAL_ERROR2;
             }
         }
 
@@ -697,25 +697,25 @@ namespace MelvoTra
                 JALBELIX.JALBELIX_LibraryFunctions.JALBELIX_ExternalDevicesControlRoutines.
                     JALBELIX_SetFingerIndicatorVUIState(
                     uint.MaxValue,
-                    0, false);
+                    (int)JALBELIX.JALBELIX_DeviceFingerIndicatorVUIState.JALBELIX_DEVICE_FINGER_INDICATOR_VUI_STATE_OFF, false);
                 JALBELIX.JALBELIX_LibraryFunctions.JALBELIX_ExternalDevicesControlRoutines.
                     JALBELIX_SetFingerIndicatorVUIState(
-                    2048,
-                    1, false);
+                    (uint)JALBELIX.JALBELIX_HWButtonMasks.JALBELIX_HWBUTTON_HW_ACTION,
+                    (int)JALBELIX.JALBELIX_DeviceFingerIndicatorVUIState.JALBELIX_DEVICE_FINGER_INDICATOR_VUI_STATE_BLINKING_FAST, false);
                 uint ledMask = CaptureUtils.GetLedMaskFromSlapName(Slap3Name);
                 CurrentLedMask = ledMask;
                 if (ledMask == 0)
                 {
-                    return 4;
+                    return (int)JALBELIX.JALBELIX_ErrorCodes.JALBELIX_RC_INVALID_BIOMETRIC_OPTION;
                 }
                 JALBELIX.JALBELIX_LibraryFunctions.JALBELIX_ExternalDevicesControlRoutines.
                     JALBELIX_SetFingerIndicatorVUIState(ledMask,
-                    3, false);
+                    (int)JALBELIX.JALBELIX_DeviceFingerIndicatorVUIState.JALBELIX_DEVICE_FINGER_INDICATOR_VUI_STATE_STABLE_ON, false);
                 uint Object = 0;
                 if (ObjToComp == 1)
-                    Object = 22;
+                    Object = (uint)JALBELIX.JALBELIX_PlaceOptions.JALBELIX_POBJECT_LEFT_HAND_PALM_IN_RANGE;
                 else if (ObjToComp == 2)
-                    Object = 23;
+                    Object = (uint)JALBELIX.JALBELIX_PlaceOptions.JALBELIX_POBJECT_RIGHT_HAND_PALM_IN_RANGE;
 
                 #endregion
                 RepeatAcquisition = true;//To Countinue Scanning
@@ -730,7 +730,7 @@ namespace MelvoTra
 
                 Retval = 1;
                 JALBELIX.JALBELIX_LibraryFunctions.JALBELIX_ScanSettingsRoutines.JALBELIX_EnableDrySkinImgEnhance(true);
-                while (Retval != GBMSAPIReturnCodes.GBMSAPI_RET_NO_ERROR && Retval != 35
+                while (Retval != GBMSAPIReturnCodes.GBMSAPI_RET_NO_ERROR && Retval != (int)JALBELIX.JALBELIX_ErrorCodes.JALBELIX_RC_DEVICE_IN_USE
                         && StopRequest != true)
                 {
                     Retval = JALBELIX.JALBELIX_LibraryFunctions.JALBELIX_ScanningRoutines
@@ -767,7 +767,7 @@ namespace MelvoTra
                 else
                 {
                     JALBELIX.JALBELIX_LibraryFunctions.JALBELIX_ExternalDevicesControlRoutines.JALBELIX_Sound(
-                        12, 2, 1);
+                        (byte)JALBELIX.JALBELIX_SoundControl.JALBELIX_SOUND_INDICATE_CAPTURE_OK, (byte)JALBELIX.JALBELIX_SoundPlaybackMethod.JALBELIX_SOUND_SYNCHRONOUS_PLAYBACK, 1);
                     logstocsv(dsrno, "CaptureSlap", "Success", "CaptureComplete.Acquisition Ended", DateTime.Now.ToString(), "");
 
                     objXmlOpr.CreateDeviceEventRequest(CaptureRequestId, "CaptureComplete");
@@ -776,10 +776,10 @@ namespace MelvoTra
                 }
                 JALBELIX.JALBELIX_LibraryFunctions.JALBELIX_ExternalDevicesControlRoutines.JALBELIX_SetFingerIndicatorVUIState(
                     uint.MaxValue,
-                    0, false);
+                    (int)JALBELIX.JALBELIX_DeviceFingerIndicatorVUIState.JALBELIX_DEVICE_FINGER_INDICATOR_VUI_STATE_OFF, false);
                 JALBELIX.JALBELIX_LibraryFunctions.JALBELIX_ExternalDevicesControlRoutines.JALBELIX_SetFingerIndicatorVUIState(
-                    2048,
-                    1, false);
+                    (uint)JALBELIX.JALBELIX_HWButtonMasks.JALBELIX_HWBUTTON_HW_ACTION,
+                    (int)JALBELIX.JALBELIX_DeviceFingerIndicatorVUIState.JALBELIX_DEVICE_FINGER_INDICATOR_VUI_STATE_BLINKING_FAST, false);
                 JALBELIX.JALBELIX_LibraryFunctions.JALBELIX_ScanSettingsRoutines.JALBELIX_EnableManualLEDControl(false);
                 IsAcquisitionInProcess = false;
                 return GBMSAPIReturnCodes.GBMSAPI_RET_NO_ERROR;
@@ -792,7 +792,7 @@ namespace MelvoTra
                 logstocsv(dsrno, "CaptureSlap3Objects", "Fail", "Error in CaptureSlap3Objects", DateTime.Now.ToString(), Ex.Message);
 
                 DeleteAllxml();
-                return 34;
+                return (int)JALBELIX.JALBELIX_ErrorCodes.JALBELIX_RC_INTERNAL_ERROR2;
             }
         }
 
@@ -816,28 +816,28 @@ namespace MelvoTra
                 JALBELIX.JALBELIX_LibraryFunctions.JALBELIX_ExternalDevicesControlRoutines.
                     JALBELIX_SetFingerIndicatorVUIState(
                     uint.MaxValue,
-                    0, false);
+                    (int)JALBELIX.JALBELIX_DeviceFingerIndicatorVUIState.JALBELIX_DEVICE_FINGER_INDICATOR_VUI_STATE_OFF, false);
                 JALBELIX.JALBELIX_LibraryFunctions.JALBELIX_ExternalDevicesControlRoutines.
                     JALBELIX_SetFingerIndicatorVUIState(
-                    2048,
-                    1, false);
+                    (uint)JALBELIX.JALBELIX_HWButtonMasks.JALBELIX_HWBUTTON_HW_ACTION,
+                    (int)JALBELIX.JALBELIX_DeviceFingerIndicatorVUIState.JALBELIX_DEVICE_FINGER_INDICATOR_VUI_STATE_BLINKING_FAST, false);
                 uint ledMask = CaptureUtils.GetLedMaskFromSlapName(Slap2Name);
                 CurrentLedMask = ledMask;
                 if (ledMask == 0)
                 {
-                    return 4;
+                    return (int)JALBELIX.JALBELIX_ErrorCodes.JALBELIX_RC_INVALID_BIOMETRIC_OPTION;
                 }
                 JALBELIX.JALBELIX_LibraryFunctions.JALBELIX_ExternalDevicesControlRoutines.
                     JALBELIX_SetFingerIndicatorVUIState(ledMask,
-                    3, false);
+                    (int)JALBELIX.JALBELIX_DeviceFingerIndicatorVUIState.JALBELIX_DEVICE_FINGER_INDICATOR_VUI_STATE_STABLE_ON, false);
 
                 #endregion
                 RepeatAcquisition = true;//To Countinue Scanning
                 uint Object = 0;
                 if (ObjToComp == 1)
-                    Object = 22;
+                    Object = (uint)JALBELIX.JALBELIX_PlaceOptions.JALBELIX_POBJECT_LEFT_HAND_PALM_IN_RANGE;
                 else if (ObjToComp == 2)
-                    Object = 23;
+                    Object = (uint)JALBELIX.JALBELIX_PlaceOptions.JALBELIX_POBJECT_RIGHT_HAND_PALM_IN_RANGE;
                 int Retval = 1;
                 logstocsv(dsrno, "CaptureSlap", "Success", "Starting capture process", DateTime.Now.ToString(), "Capture object = "
                     + Slap2Name);
@@ -849,7 +849,7 @@ namespace MelvoTra
 
                 Retval = 1;
                 JALBELIX.JALBELIX_LibraryFunctions.JALBELIX_ScanSettingsRoutines.JALBELIX_EnableDrySkinImgEnhance(true);
-                while (Retval != GBMSAPIReturnCodes.GBMSAPI_RET_NO_ERROR && Retval != 35
+                while (Retval != GBMSAPIReturnCodes.GBMSAPI_RET_NO_ERROR && Retval != (int)JALBELIX.JALBELIX_ErrorCodes.JALBELIX_RC_DEVICE_IN_USE
                         && StopRequest != true)
                 {
                     Retval = JALBELIX.JALBELIX_LibraryFunctions.JALBELIX_ScanningRoutines
@@ -886,7 +886,7 @@ namespace MelvoTra
                 else
                 {
                     JALBELIX.JALBELIX_LibraryFunctions.JALBELIX_ExternalDevicesControlRoutines.JALBELIX_Sound(
-                        12, 2, 1);
+                        (byte)JALBELIX.JALBELIX_SoundControl.JALBELIX_SOUND_INDICATE_CAPTURE_OK, (byte)JALBELIX.JALBELIX_SoundPlaybackMethod.JALBELIX_SOUND_SYNCHRONOUS_PLAYBACK, 1);
                     logstocsv(dsrno, "CaptureSlap", "Success", "CaptureComplete.Acquisition Ended", DateTime.Now.ToString(), "");
 
                     objXmlOpr.CreateDeviceEventRequest(CaptureRequestId, "CaptureComplete");
@@ -895,10 +895,10 @@ namespace MelvoTra
                 }
                 JALBELIX.JALBELIX_LibraryFunctions.JALBELIX_ExternalDevicesControlRoutines.JALBELIX_SetFingerIndicatorVUIState(
                     uint.MaxValue,
-                    0, false);
+                    (int)JALBELIX.JALBELIX_DeviceFingerIndicatorVUIState.JALBELIX_DEVICE_FINGER_INDICATOR_VUI_STATE_OFF, false);
                 JALBELIX.JALBELIX_LibraryFunctions.JALBELIX_ExternalDevicesControlRoutines.JALBELIX_SetFingerIndicatorVUIState(
-                    2048,
-                    1, false);
+                    (uint)JALBELIX.JALBELIX_HWButtonMasks.JALBELIX_HWBUTTON_HW_ACTION,
+                    (int)JALBELIX.JALBELIX_DeviceFingerIndicatorVUIState.JALBELIX_DEVICE_FINGER_INDICATOR_VUI_STATE_BLINKING_FAST, false);
                 JALBELIX.JALBELIX_LibraryFunctions.JALBELIX_ScanSettingsRoutines.JALBELIX_EnableManualLEDControl(false);
                 IsAcquisitionInProcess = false;
                 return GBMSAPIReturnCodes.GBMSAPI_RET_NO_ERROR;
@@ -909,7 +909,7 @@ namespace MelvoTra
                 DeleteAllxml();
                 logstocsv(dsrno, "CaptureSlap2Objects", "Fail", "Error in CaptureSlap2Objects", DateTime.Now.ToString(), Ex.Message);
                 Logs.AddErrorLog("Error in CaptureSlap2Objects() Function Occured : " + Ex.Message);
-                return 34;
+                return (int)JALBELIX.JALBELIX_ErrorCodes.JALBELIX_RC_INTERNAL_ERROR2;
             }
         }
 
@@ -917,8 +917,8 @@ namespace MelvoTra
         {
             try
             {
-                JALBELIX_DeviceInfoStruct[] DevInfoArr = new JALBELIX_DeviceInfoStruct[127];
-                for (int i = 0; i < 127; i++)
+                JALBELIX_DeviceInfoStruct[] DevInfoArr = new JALBELIX_DeviceInfoStruct[JALBELIX_DeviceInfoConstants.JALBELIX_MAX_PLUGGED_DEVICE_NUM];
+                for (int i = 0; i < JALBELIX_DeviceInfoConstants.JALBELIX_MAX_PLUGGED_DEVICE_NUM; i++)
                 {
                     DevInfoArr[i] = new JALBELIX_DeviceInfoStruct();
                 }
@@ -2554,8 +2554,8 @@ namespace MelvoTra
                     else if (CurrentAttachedDev == 1 && IsArrivalSent == false && IsConnectedToDM)
                     {
                         string SerialNo = "";
-                        JALBELIX_DeviceInfoStruct[] DevInfoArr = new JALBELIX_DeviceInfoStruct[127];
-                        for (int i = 0; i < 127; i++)
+                        JALBELIX_DeviceInfoStruct[] DevInfoArr = new JALBELIX_DeviceInfoStruct[JALBELIX_DeviceInfoConstants.JALBELIX_MAX_PLUGGED_DEVICE_NUM];
+                        for (int i = 0; i < JALBELIX_DeviceInfoConstants.JALBELIX_MAX_PLUGGED_DEVICE_NUM; i++)
                         {
                             DevInfoArr[i] = new JALBELIX_DeviceInfoStruct();
                         }
@@ -2720,8 +2720,8 @@ namespace MelvoTra
             {
                 //Device Arrival   
                 DeleteAllxml();
-                JALBELIX_DeviceInfoStruct[] DevInfoArr = new JALBELIX_DeviceInfoStruct[127];
-                for (int i = 0; i < 127; i++)
+                JALBELIX_DeviceInfoStruct[] DevInfoArr = new JALBELIX_DeviceInfoStruct[JALBELIX_DeviceInfoConstants.JALBELIX_MAX_PLUGGED_DEVICE_NUM];
+                for (int i = 0; i < JALBELIX_DeviceInfoConstants.JALBELIX_MAX_PLUGGED_DEVICE_NUM; i++)
                 {
                     DevInfoArr[i] = new JALBELIX_DeviceInfoStruct();
                 }
