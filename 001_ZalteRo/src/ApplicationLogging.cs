@@ -78,7 +78,7 @@ namespace ZalteRo
             {
                 // The date and time text follows the current culture's short-date and long-time
                 // patterns.
-                sLogFormat = DateTime.Now.ToShortDateString().ToString() + " " + DateTime.Now.ToLongTimeString().ToString() + " ==> ";
+                sLogFormat = DateTime.Now.ToShortDateString() + " " + DateTime.Now.ToLongTimeString() + " ==> ";
                 ErrorWriter.WriteLine(sLogFormat + sErrMsg + "\n");
                 ErrorWriter.Flush();
             }
@@ -99,7 +99,7 @@ namespace ZalteRo
         {
             try
             {            
-                sLogFormat = "TimeStamp : " + DateTime.Now.ToShortDateString().ToString() + " " + DateTime.Now.ToLongTimeString().ToString() + " ==> ";
+                sLogFormat = "TimeStamp : " + DateTime.Now.ToShortDateString() + " " + DateTime.Now.ToLongTimeString() + " ==> ";
                 // WriteLine adds its own line end after each "\n". One entry therefore spans nine
                 // lines: time stamp, message and seven blank lines.
                 LogWriter.WriteLine(sLogFormat + "\n");

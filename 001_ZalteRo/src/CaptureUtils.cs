@@ -128,14 +128,14 @@ namespace ZalteRo
                     {
                         CaptureGlobals.FairCount = 0;
                         
-                           int iResult = JALBELIX_LibraryFunctions.JALBELIX_ExternalDevicesControlRoutines.JALBELIX_SetFingerIndicatorVUIState(ZalteRo.CurrentLedMask, JALBELIX_Defines.JALBELIX_OBJECT_TYPE_FOR_FIELD_LED_STATES.JALBELIX_UI_OBJECT_TYPES_ALL, true);
+                           JALBELIX_LibraryFunctions.JALBELIX_ExternalDevicesControlRoutines.JALBELIX_SetFingerIndicatorVUIState(ZalteRo.CurrentLedMask, JALBELIX_Defines.JALBELIX_OBJECT_TYPE_FOR_FIELD_LED_STATES.JALBELIX_UI_OBJECT_TYPES_ALL, true);
 
                     }
                 }
                 else if(OccurredEventCode!=JALBELIX_Defines.JALBELIX_EVENT_CODE_FINALIZE_ACQUISITION)
                 {
 
-                    int iResult =JALBELIX_LibraryFunctions.JALBELIX_ExternalDevicesControlRoutines.JALBELIX_SetFingerIndicatorVUIState(ZalteRo.CurrentLedMask, JALBELIX_Defines.JALBELIX_OBJECT_TYPE_FOR_FIELD_LED_STATES.JALBELIX_UI_OBJECT_TYPES_ALL, false);
+                    JALBELIX_LibraryFunctions.JALBELIX_ExternalDevicesControlRoutines.JALBELIX_SetFingerIndicatorVUIState(ZalteRo.CurrentLedMask, JALBELIX_Defines.JALBELIX_OBJECT_TYPE_FOR_FIELD_LED_STATES.JALBELIX_UI_OBJECT_TYPES_ALL, false);
                 }
                 switch (OccurredEventCode)
                 {
@@ -575,13 +575,13 @@ namespace ZalteRo
                     {
                         CaptureGlobals.FairCount = 0;
 
-                        int iResult = JALBELIX_LibraryFunctions.JALBELIX_ExternalDevicesControlRoutines.JALBELIX_SetFingerIndicatorVUIState(ZalteRo.CurrentLedMask, JALBELIX_Defines.JALBELIX_OBJECT_TYPE_FOR_FIELD_LED_STATES.JALBELIX_UI_OBJECT_TYPES_ALL, true);
+                        JALBELIX_LibraryFunctions.JALBELIX_ExternalDevicesControlRoutines.JALBELIX_SetFingerIndicatorVUIState(ZalteRo.CurrentLedMask, JALBELIX_Defines.JALBELIX_OBJECT_TYPE_FOR_FIELD_LED_STATES.JALBELIX_UI_OBJECT_TYPES_ALL, true);
 
                     }
                 }
                 else if (OccurredEventCode != JALBELIX_Defines.JALBELIX_EVENT_CODE_FINALIZE_ACQUISITION)
                 {
-                    int iResult = JALBELIX_LibraryFunctions.JALBELIX_ExternalDevicesControlRoutines.JALBELIX_SetFingerIndicatorVUIState(ZalteRo.CurrentLedMask, JALBELIX_Defines.JALBELIX_OBJECT_TYPE_FOR_FIELD_LED_STATES.JALBELIX_UI_OBJECT_TYPES_ALL, false);
+                    JALBELIX_LibraryFunctions.JALBELIX_ExternalDevicesControlRoutines.JALBELIX_SetFingerIndicatorVUIState(ZalteRo.CurrentLedMask, JALBELIX_Defines.JALBELIX_OBJECT_TYPE_FOR_FIELD_LED_STATES.JALBELIX_UI_OBJECT_TYPES_ALL, false);
                 }
                 switch (OccurredEventCode)
                 {

@@ -21,8 +21,7 @@ namespace ZalteRo
         public static void WriteSettingFromINI(string Heder, string Subheder, string data)
         {
             ini_file = AppDomain.CurrentDomain.BaseDirectory + "\\Settings.ini";
-            System.Text.StringBuilder temp = new System.Text.StringBuilder(500);
-            ulong i = WritePrivateProfileString(Heder, Subheder, data, ini_file);
+            WritePrivateProfileString(Heder, Subheder, data, ini_file);
         }
 
         public static string ReadSettingFromINI(string Heder, string Subheder)
@@ -31,7 +30,7 @@ namespace ZalteRo
             System.Text.StringBuilder temp = new System.Text.StringBuilder(500);
             // The empty default means a missing file, section or key all read back as an empty
             // string. Longer values are cut to fit the 500-character buffer.
-            uint i = GetPrivateProfileString(Heder, Subheder, "", temp, (uint)temp.Capacity, ini_file);
+            GetPrivateProfileString(Heder, Subheder, "", temp, (uint)temp.Capacity, ini_file);
             return temp.ToString();
         }
 
@@ -41,7 +40,7 @@ namespace ZalteRo
             // it.
             string ini_file = AppDomain.CurrentDomain.BaseDirectory + "\\csvSettings.ini";
             System.Text.StringBuilder temp = new System.Text.StringBuilder(500);
-            uint i = GetPrivateProfileString(Heder, Subheder, "", temp, (uint)temp.Capacity, ini_file);
+            GetPrivateProfileString(Heder, Subheder, "", temp, (uint)temp.Capacity, ini_file);
             return temp.ToString();
         }
     }

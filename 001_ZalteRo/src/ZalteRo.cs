@@ -512,7 +512,6 @@ namespace ZalteRo
                         break;
                     }
                     Application.DoEvents();
-                    NW_GBFINIMG_SEGMENT_IMAGE_DESCRIPTOR SegmentImageDescr = new NW_GBFINIMG_SEGMENT_IMAGE_DESCRIPTOR();
                     if (OldScanedObject != CaptureGlobals.FrameNumber)
                     {
                         OldScanedObject = CaptureGlobals.FrameNumber;
@@ -581,7 +580,6 @@ namespace ZalteRo
                         break;
                     }
                     Application.DoEvents();
-                    NW_GBFINIMG_SEGMENT_IMAGE_DESCRIPTOR SegmentImageDescr = new NW_GBFINIMG_SEGMENT_IMAGE_DESCRIPTOR();
                     if (OldScanedObject != CaptureGlobals.FrameNumber)
                     {
                         OldScanedObject = CaptureGlobals.FrameNumber;
@@ -597,9 +595,9 @@ namespace ZalteRo
                 NW_GBFINIMG_InputData objInputImg = null;
                 NW_GBFINIMG_ProcessImage objProcessImg;
                 System.Console.WriteLine("**11*****************************" +CurrentFrame[0].ToString()+ "length"+CurrentFrame.Length.ToString()+ "**X" + LastFrameSizeX.ToString()+"**Y"+ LastFrameSizeY.ToString()+ "**OC"+ ObjToComp.ToString());
-                objInputImg = new NW_GBFINIMG_InputData(CurrentFrame, (uint)1600, (uint)1500,ObjToComp, null,
+                objInputImg = new NW_GBFINIMG_InputData(CurrentFrame, 1600, 1500,ObjToComp, null,
                                     NW_GBFINIMG_SEGMENTATION_OPTIONS.NW_GBFINIMG_FAST_PROCESSING_PRELIMINARY_SEGMENT_DATA,
-                                    (uint)1600, (uint)1500);
+                                    1600, 1500);
 
 
                
@@ -1224,7 +1222,7 @@ namespace ZalteRo
                                         XmlReader.MoveToAttribute(j);
                                         if (string.Compare(XmlReader.Name, "requestId") == 0)
                                         {
-                                            SvrRequestId = XmlReader.Value.ToString();
+                                            SvrRequestId = XmlReader.Value;
                                             lstreqid.Add(SvrRequestId);
                                         }
                                     }
@@ -1246,73 +1244,73 @@ namespace ZalteRo
                                             AcqStarted = true;
                                             IsAcquisitionInProcess = true;
                                             CaptureFlg = true;
-                                            if (string.Compare("LeftSlap", XmlReader.Value.ToString()) == 0)
+                                            if (string.Compare("LeftSlap", XmlReader.Value) == 0)
                                             {
                                                 ObjectToScan = 1;
                                                 ObjToComp = NW_GBFINIMG_IMAGE_TYPES.NW_GBFINIMG_INPUT_IMAGE_TYPE_LEFT_HAND_4;
                                             }
 
-                                            else if (string.Compare("RightSlap", XmlReader.Value.ToString()) == 0)
+                                            else if (string.Compare("RightSlap", XmlReader.Value) == 0)
                                             {
                                                 ObjectToScan = 2;
                                                 ObjToComp = NW_GBFINIMG_IMAGE_TYPES.NW_GBFINIMG_INPUT_IMAGE_TYPE_RIGHT_HAND_4;
                                             }
-                                            else if (string.Compare("BothThumbs", XmlReader.Value.ToString()) == 0)
+                                            else if (string.Compare("BothThumbs", XmlReader.Value) == 0)
                                             {
                                                 ObjectToScan = 3;
                                                 ObjToComp = NW_GBFINIMG_IMAGE_TYPES.NW_GBFINIMG_INPUT_IMAGE_TYPE_THUMBS_2;
                                             }
-                                            else if (string.Compare("RightThumb", XmlReader.Value.ToString()) == 0)
+                                            else if (string.Compare("RightThumb", XmlReader.Value) == 0)
                                             {
                                                 ObjectToScan = 4;
                                                 ObjToComp = NW_GBFINIMG_IMAGE_TYPES.NW_GBFINIMG_INPUT_IMAGE_TYPE_SINGLE_FINGER_FLAT; 
                                             }
-                                            else if (string.Compare("LeftThumb", XmlReader.Value.ToString()) == 0)
+                                            else if (string.Compare("LeftThumb", XmlReader.Value) == 0)
                                             {
                                                 ObjectToScan = 5;
                                                 ObjToComp = NW_GBFINIMG_IMAGE_TYPES.NW_GBFINIMG_INPUT_IMAGE_TYPE_SINGLE_FINGER_FLAT;
                                             }
-                                            else if (string.Compare("RightIndex", XmlReader.Value.ToString()) == 0)
+                                            else if (string.Compare("RightIndex", XmlReader.Value) == 0)
                                             {
                                                 ObjectToScan = 7;
                                                 ObjToComp = NW_GBFINIMG_IMAGE_TYPES.NW_GBFINIMG_INPUT_IMAGE_TYPE_SINGLE_FINGER_FLAT;
                                             }
-                                            else if (string.Compare("LeftIndex", XmlReader.Value.ToString()) == 0)
+                                            else if (string.Compare("LeftIndex", XmlReader.Value) == 0)
                                             {
                                                 ObjectToScan = 8;
                                                 ObjToComp = NW_GBFINIMG_IMAGE_TYPES.NW_GBFINIMG_INPUT_IMAGE_TYPE_SINGLE_FINGER_FLAT;
                                             }
-                                            else if (string.Compare("RightMiddle", XmlReader.Value.ToString()) == 0)
+                                            else if (string.Compare("RightMiddle", XmlReader.Value) == 0)
                                             {
                                                 ObjectToScan = 9;
                                                 ObjToComp = NW_GBFINIMG_IMAGE_TYPES.NW_GBFINIMG_INPUT_IMAGE_TYPE_SINGLE_FINGER_FLAT;
                                             }
-                                            else if (string.Compare("RightRing", XmlReader.Value.ToString()) == 0)
+                                            else if (string.Compare("RightRing", XmlReader.Value) == 0)
                                             {
                                                 ObjectToScan = 10;
                                                 ObjToComp = NW_GBFINIMG_IMAGE_TYPES.NW_GBFINIMG_INPUT_IMAGE_TYPE_SINGLE_FINGER_FLAT;
                                             }
-                                            else if (string.Compare("RightLittle", XmlReader.Value.ToString()) == 0)
+                                            else if (string.Compare("RightLittle", XmlReader.Value) == 0)
                                             {
                                                 ObjectToScan = 11;
                                                 ObjToComp = NW_GBFINIMG_IMAGE_TYPES.NW_GBFINIMG_INPUT_IMAGE_TYPE_SINGLE_FINGER_FLAT;
                                             }
-                                            else if (string.Compare("LeftMiddle", XmlReader.Value.ToString()) == 0)
+                                            else if (string.Compare("LeftMiddle", XmlReader.Value) == 0)
                                             {
                                                 ObjectToScan = 12;
                                                 ObjToComp = NW_GBFINIMG_IMAGE_TYPES.NW_GBFINIMG_INPUT_IMAGE_TYPE_SINGLE_FINGER_FLAT;
                                             }
-                                            else if (string.Compare("LeftRing", XmlReader.Value.ToString()) == 0)
+                                            else if (string.Compare("LeftRing", XmlReader.Value) == 0)
                                             {
                                                 ObjectToScan = 13;
                                                 ObjToComp = NW_GBFINIMG_IMAGE_TYPES.NW_GBFINIMG_INPUT_IMAGE_TYPE_SINGLE_FINGER_FLAT;
                                             }
-                                            else if (string.Compare("LeftLittle", XmlReader.Value.ToString()) == 0)
+                                            else if (string.Compare("LeftLittle", XmlReader.Value) == 0)
                                             {
                                                 ObjectToScan = 14;
                                                 ObjToComp = NW_GBFINIMG_IMAGE_TYPES.NW_GBFINIMG_INPUT_IMAGE_TYPE_SINGLE_FINGER_FLAT;
                                             }
-                                            else if (string.Compare("All", XmlReader.Value.ToString()) == 0)
+                                            else if (string.Compare("All", XmlReader.Value) == 0)
                                             {
                                                 ObjectToScan = 6;
                                                 ObjToComp = NW_GBFINIMG_IMAGE_TYPES.NW_GBFINIMG_INPUT_IMAGE_TYPE_LEFT_HAND_4;
@@ -1324,7 +1322,7 @@ namespace ZalteRo
                                         {
                                             if (XmlReader.HasAttributes)
                                             {
-                                                AutoCap = XmlReader.Value.ToString();
+                                                AutoCap = XmlReader.Value;
                                                 if (string.Compare(AutoCap, "true") == 0)
                                                 { AutoCapture = true; }
                                             }
@@ -1352,25 +1350,25 @@ namespace ZalteRo
                                         XmlReader.MoveToAttribute(j);
                                         if (string.Compare(XmlReader.Name, "biometricPosition") == 0)
                                         {
-                                            if (string.Compare("RightIndex", XmlReader.Value.ToString()) == 0)
+                                            if (string.Compare("RightIndex", XmlReader.Value) == 0)
                                                 MissingObject[MissingObjectCount] = 1;
-                                            else if (string.Compare("RightMiddle", XmlReader.Value.ToString()) == 0)
+                                            else if (string.Compare("RightMiddle", XmlReader.Value) == 0)
                                                 MissingObject[MissingObjectCount] = 2;
-                                            else if (string.Compare("RightRing", XmlReader.Value.ToString()) == 0)
+                                            else if (string.Compare("RightRing", XmlReader.Value) == 0)
                                                 MissingObject[MissingObjectCount] = 3;
-                                            else if (string.Compare("RightLittle", XmlReader.Value.ToString()) == 0)
+                                            else if (string.Compare("RightLittle", XmlReader.Value) == 0)
                                                 MissingObject[MissingObjectCount] = 4;
-                                            else if (string.Compare("RightThumb", XmlReader.Value.ToString()) == 0)
+                                            else if (string.Compare("RightThumb", XmlReader.Value) == 0)
                                                 MissingObject[MissingObjectCount] = 5;
-                                            else if (string.Compare("LeftIndex", XmlReader.Value.ToString()) == 0)
+                                            else if (string.Compare("LeftIndex", XmlReader.Value) == 0)
                                                 MissingObject[MissingObjectCount] = 6;
-                                            else if (string.Compare("LeftMiddle", XmlReader.Value.ToString()) == 0)
+                                            else if (string.Compare("LeftMiddle", XmlReader.Value) == 0)
                                                 MissingObject[MissingObjectCount] = 7;
-                                            else if (string.Compare("LeftRing", XmlReader.Value.ToString()) == 0)
+                                            else if (string.Compare("LeftRing", XmlReader.Value) == 0)
                                                 MissingObject[MissingObjectCount] = 8;
-                                            else if (string.Compare("LeftLittle", XmlReader.Value.ToString()) == 0)
+                                            else if (string.Compare("LeftLittle", XmlReader.Value) == 0)
                                                 MissingObject[MissingObjectCount] = 9;
-                                            else if (string.Compare("LeftThumb", XmlReader.Value.ToString()) == 0)
+                                            else if (string.Compare("LeftThumb", XmlReader.Value) == 0)
                                                 MissingObject[MissingObjectCount] = 10;
                                         }
                                     }
@@ -1412,7 +1410,7 @@ namespace ZalteRo
                                         if (string.Compare(XmlReader.Name, "requestId") == 0)
                                         {
                                             IsStartCapture = false;
-                                            responceid = XmlReader.Value.ToString();
+                                            responceid = XmlReader.Value;
                                         }
 
 
@@ -2217,7 +2215,6 @@ namespace ZalteRo
                     {
                         break;
                     }
-                    String Samplemsgrcvd = Sampleencoder.GetString(buffer);
                     SampleReq.Deserialize(buffer);
                     SampleResp.RequestId = SampleReq.RequestId;
                     SampleResp.Return = Sampleret;
@@ -2338,7 +2335,6 @@ namespace ZalteRo
                         }
                         break;
                     }
-                    String Samplemsgrcvd = Sampleencoder.GetString(buffer);
                     VideoReq.Deserialize(buffer);
                     VideoResp.RequestId = VideoReq.RequestId;
                     VideoResp.Return = Videoret;
@@ -2460,8 +2456,7 @@ namespace ZalteRo
                     if (IsAcquisitionInProcess == false)
                     {
 
-                        Boolean AttachStat;
-                        AttachStat = FindAttachedDevices();
+                        FindAttachedDevices();
                         Thread.Sleep(1000);
                     }
                 }
@@ -2626,7 +2621,6 @@ namespace ZalteRo
                 string MYFilePath = AppDomain.CurrentDomain.BaseDirectory + "CSVLogs\\log.csv";
                 if (logscount > 25)
                 {
-                    var creationTime = Directory.GetCreationTime(AppDomain.CurrentDomain.BaseDirectory + "CSVLogs");
                     var files = Directory.GetFiles(AppDomain.CurrentDomain.BaseDirectory + "CSVLogs", "*.*");
                     long sizecount = 0;
                     foreach (string file in files)
@@ -2647,7 +2641,6 @@ namespace ZalteRo
                 if (File.Exists(MYFilePath))
                 {
                     System.IO.FileInfo filee = new System.IO.FileInfo(MYFilePath);
-                    long count = filee.Length;
                     if (filee.Length < 100 * 1000)
                     {
 
@@ -2786,9 +2779,9 @@ namespace ZalteRo
         {
             FrameSizeXforSingleFing = (int)ClSizeX;
             FrameSizeYforSingleFing = (int)ClSizeY;
-            if ((ClSizeX & (uint)0x3) != 0)
+            if ((ClSizeX & 0x3) != 0)
             {
-                ClSizeX -= (ClSizeX & (uint)0x3);
+                ClSizeX -= (ClSizeX & 0x3);
             }
 
             Byte[] ClippedFrame = new Byte[ClSizeX * ClSizeY];
@@ -2799,10 +2792,10 @@ namespace ZalteRo
             if (ClPosY + ClSizeY > OrigSizeY)
                 ClSizeY = OrigSizeY - ClPosY;
             int k = 0;
-            uint ClipedPosMinX = (uint)ClPosX;
-            uint ClipedPosMaxX = (uint)(ClPosX + ClSizeX - 1);
-            uint ClipedPosMinY = (uint)ClPosY;
-            uint ClipedPosMaxY = (uint)(ClPosY + ClSizeY - 1);
+            uint ClipedPosMinX = ClPosX;
+            uint ClipedPosMaxX = ClPosX + ClSizeX - 1;
+            uint ClipedPosMinY = ClPosY;
+            uint ClipedPosMaxY = ClPosY + ClSizeY - 1;
             for (uint i = ClipedPosMinY; i <= ClipedPosMaxY; i++)
             {
                 if (i < OrigSizeY)

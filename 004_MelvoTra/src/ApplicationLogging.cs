@@ -78,7 +78,7 @@ namespace MelvoTra
                 Program.SetConsoleTextAttribute(hConsole, 12);
                 // ToShortDateString follows the current culture, so the date layout in the log
                 // varies by machine.
-                sLogFormat = DateTime.Now.ToShortDateString().ToString() + " " + DateTime.Now.ToLongTimeString().ToString() + " ==> ";
+                sLogFormat = DateTime.Now.ToShortDateString() + " " + DateTime.Now.ToLongTimeString() + " ==> ";
                 /* Setting Log Format for Log File. */
                 ErrorWriter.WriteLine(sLogFormat + sErrMsg + "\n");
                 ErrorWriter.Flush();
@@ -101,7 +101,7 @@ namespace MelvoTra
             {
                 // Attribute 10 is bright green, used for normal log lines.
                 Program.SetConsoleTextAttribute(hConsole, 10);
-                sLogFormat = "TimeStamp : " + DateTime.Now.ToShortDateString().ToString() + " " + DateTime.Now.ToLongTimeString().ToString() + " ==> ";
+                sLogFormat = "TimeStamp : " + DateTime.Now.ToShortDateString() + " " + DateTime.Now.ToLongTimeString() + " ==> ";
                 /* Setting Log Format for Log File. */
                 LogWriter.WriteLine(sLogFormat +"\n");
                 LogWriter.WriteLine("Message : " + LogMsg + "\n\n");

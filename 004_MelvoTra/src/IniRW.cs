@@ -37,12 +37,7 @@ namespace MelvoTra
         public static void WriteSettingFromINI(string Heder, string Subheder, string data)
         {
             ini_file = System.AppDomain.CurrentDomain.BaseDirectory + "\\Settings.ini";
-            //Init the variables
-            System.Text.StringBuilder strTemp = new System.Text.StringBuilder(500);
-            UInt64 i;
-
-            //test the ini's access
-            i = WritePrivateProfileString(Heder, Subheder, data, ini_file);
+            WritePrivateProfileString(Heder, Subheder, data, ini_file);
         }
 
 
@@ -55,7 +50,7 @@ namespace MelvoTra
         {
             string ini_file = System.AppDomain.CurrentDomain.BaseDirectory + "\\Settings.ini";
             System.Text.StringBuilder strTemp = new System.Text.StringBuilder(500);
-            UInt32 i = GetPrivateProfileString(Heder, Subheder, "", strTemp, (UInt32)strTemp.Capacity, ini_file);
+            GetPrivateProfileString(Heder, Subheder, "", strTemp, (UInt32)strTemp.Capacity, ini_file);
 
             return strTemp.ToString();
        }
@@ -67,7 +62,7 @@ namespace MelvoTra
         {
             string ini_file = System.AppDomain.CurrentDomain.BaseDirectory + "\\csvSettings.ini";
             System.Text.StringBuilder strTemp = new System.Text.StringBuilder(500);
-            UInt32 i = GetPrivateProfileString(Heder, Subheder, "", strTemp, (UInt32)strTemp.Capacity, ini_file);
+            GetPrivateProfileString(Heder, Subheder, "", strTemp, (UInt32)strTemp.Capacity, ini_file);
 
             return strTemp.ToString();
         }

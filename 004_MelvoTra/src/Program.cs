@@ -463,7 +463,6 @@ namespace MelvoTra
                         break;
                     }
                     Application.DoEvents();
-                    NW_GBFINIMG_SEGMENT_IMAGE_DESCRIPTOR ptr = new NW_GBFINIMG_SEGMENT_IMAGE_DESCRIPTOR();
                     if (CurrentFrame != CaptureGlobals.FrameNumber)
                     {
                         CurrentFrame = CaptureGlobals.FrameNumber;
@@ -543,7 +542,6 @@ namespace MelvoTra
                         break;
                     }
                     Application.DoEvents();
-                    NW_GBFINIMG_SEGMENT_IMAGE_DESCRIPTOR ptr = new NW_GBFINIMG_SEGMENT_IMAGE_DESCRIPTOR();
 
                     if (CurrentFrameNumber != CaptureGlobals.FrameNumber)
                     {
@@ -1299,7 +1297,7 @@ namespace MelvoTra
                                     XmlReader.MoveToAttribute(i);
                                     if (string.Compare(XmlReader.Name, "requestId") == 0)
                                     {
-                                        SvrRequestId = XmlReader.Value.ToString();
+                                        SvrRequestId = XmlReader.Value;
                                         lstreqid.Add(SvrRequestId);
                                     }
                                 }
@@ -1319,75 +1317,75 @@ namespace MelvoTra
                                         AcqStarted = true;
                                         IsAcquisitionInProcess = true;
                                         Reqid = true;
-                                        if (string.Compare("LeftSlap", XmlReader.Value.ToString()) == 0)
+                                        if (string.Compare("LeftSlap", XmlReader.Value) == 0)
                                         {
                                             ObjectToScan = 1;
                                             ObjToComp = NW_GBFINIMG_IMAGE_TYPES.NW_GBFINIMG_INPUT_IMAGE_TYPE_LEFT_HAND_4;
                                         }
-                                        else if (string.Compare("RightSlap", XmlReader.Value.ToString()) == 0)
+                                        else if (string.Compare("RightSlap", XmlReader.Value) == 0)
                                         {
                                             ObjectToScan = 2;
                                             ObjToComp = NW_GBFINIMG_IMAGE_TYPES.NW_GBFINIMG_INPUT_IMAGE_TYPE_RIGHT_HAND_4;
                                         }
-                                        else if (string.Compare("BothThumbs", XmlReader.Value.ToString()) == 0)
+                                        else if (string.Compare("BothThumbs", XmlReader.Value) == 0)
                                         {
                                             ObjectToScan = 3;
                                             ObjToComp = NW_GBFINIMG_IMAGE_TYPES.NW_GBFINIMG_INPUT_IMAGE_TYPE_THUMBS_2;
                                         }
-                                        else if (string.Compare("RightThumb", XmlReader.Value.ToString()) == 0)
+                                        else if (string.Compare("RightThumb", XmlReader.Value) == 0)
                                         {
                                             ObjectToScan = 4;
                                             ObjToComp = NW_GBFINIMG_IMAGE_TYPES.NW_GBFINIMG_INPUT_IMAGE_TYPE_SINGLE_FINGER_FLAT;
                                         }
-                                        else if (string.Compare("LeftThumb", XmlReader.Value.ToString()) == 0)
+                                        else if (string.Compare("LeftThumb", XmlReader.Value) == 0)
                                         {
                                             ObjectToScan = 5;
                                             ObjToComp = NW_GBFINIMG_IMAGE_TYPES.NW_GBFINIMG_INPUT_IMAGE_TYPE_SINGLE_FINGER_FLAT;
                                         }
-                                        else if (string.Compare("All", XmlReader.Value.ToString()) == 0)
+                                        else if (string.Compare("All", XmlReader.Value) == 0)
                                         {
                                             ObjectToScan = 6;
                                             ObjToComp = NW_GBFINIMG_IMAGE_TYPES.NW_GBFINIMG_INPUT_IMAGE_TYPE_LEFT_HAND_4;
                                         }
-                                        else if (string.Compare("RightIndex", XmlReader.Value.ToString()) == 0)
+                                        else if (string.Compare("RightIndex", XmlReader.Value) == 0)
                                         {
                                             ObjectToScan = 7;
                                             ObjToComp = NW_GBFINIMG_IMAGE_TYPES.NW_GBFINIMG_INPUT_IMAGE_TYPE_SINGLE_FINGER_FLAT;
                                         }
-                                        else if (string.Compare("LeftIndex", XmlReader.Value.ToString()) == 0)
+                                        else if (string.Compare("LeftIndex", XmlReader.Value) == 0)
                                         {
                                             ObjectToScan = 8;
                                             ObjToComp = NW_GBFINIMG_IMAGE_TYPES.NW_GBFINIMG_INPUT_IMAGE_TYPE_SINGLE_FINGER_FLAT;
                                         }
-                                        else if (string.Compare("RightMiddle", XmlReader.Value.ToString()) == 0)
+                                        else if (string.Compare("RightMiddle", XmlReader.Value) == 0)
                                         {
                                             ObjectToScan = 9;
                                             ObjToComp = NW_GBFINIMG_IMAGE_TYPES.NW_GBFINIMG_INPUT_IMAGE_TYPE_SINGLE_FINGER_FLAT;
                                         }
-                                        else if (string.Compare("RightRing", XmlReader.Value.ToString()) == 0)
+                                        else if (string.Compare("RightRing", XmlReader.Value) == 0)
                                         {
                                             ObjectToScan = 10;
                                             ObjToComp = NW_GBFINIMG_IMAGE_TYPES.NW_GBFINIMG_INPUT_IMAGE_TYPE_SINGLE_FINGER_FLAT;
                                         }
-                                        else if (string.Compare("RightLittle", XmlReader.Value.ToString()) == 0)
+                                        else if (string.Compare("RightLittle", XmlReader.Value) == 0)
                                         {
                                             ObjectToScan = 11;
                                             ObjToComp = NW_GBFINIMG_IMAGE_TYPES.NW_GBFINIMG_INPUT_IMAGE_TYPE_SINGLE_FINGER_FLAT;
                                         }
 
-                                        else if (string.Compare("LeftMiddle", XmlReader.Value.ToString()) == 0)
+                                        else if (string.Compare("LeftMiddle", XmlReader.Value) == 0)
                                         {
                                             ObjectToScan = 12;
                                             ObjToComp = NW_GBFINIMG_IMAGE_TYPES.NW_GBFINIMG_INPUT_IMAGE_TYPE_SINGLE_FINGER_FLAT;
                                         }
 
-                                        else if (string.Compare("LeftRing", XmlReader.Value.ToString()) == 0)
+                                        else if (string.Compare("LeftRing", XmlReader.Value) == 0)
                                         {
                                             ObjectToScan = 13;
                                             ObjToComp = NW_GBFINIMG_IMAGE_TYPES.NW_GBFINIMG_INPUT_IMAGE_TYPE_SINGLE_FINGER_FLAT;
                                         }
 
-                                        else if (string.Compare("LeftLittle", XmlReader.Value.ToString()) == 0)
+                                        else if (string.Compare("LeftLittle", XmlReader.Value) == 0)
                                         {
                                             ObjectToScan = 14;
                                             ObjToComp = NW_GBFINIMG_IMAGE_TYPES.NW_GBFINIMG_INPUT_IMAGE_TYPE_SINGLE_FINGER_FLAT;
@@ -1402,7 +1400,7 @@ namespace MelvoTra
                                     {
                                         if (XmlReader.HasAttributes)
                                         {
-                                            AutoCap = XmlReader.Value.ToString();
+                                            AutoCap = XmlReader.Value;
                                             if (string.Compare(AutoCap, "true") == 0)
                                             {
                                                 AutoCapture = true;
@@ -1429,25 +1427,25 @@ namespace MelvoTra
                                     XmlReader.MoveToAttribute(i);
                                     if (string.Compare(XmlReader.Name, "biometricPosition") == 0)
                                     {
-                                        if (string.Compare("RightIndex", XmlReader.Value.ToString()) == 0)
+                                        if (string.Compare("RightIndex", XmlReader.Value) == 0)
                                             MissingObject[MissingObjectCount] = 1;
-                                        else if (string.Compare("RightMiddle", XmlReader.Value.ToString()) == 0)
+                                        else if (string.Compare("RightMiddle", XmlReader.Value) == 0)
                                             MissingObject[MissingObjectCount] = 2;
-                                        else if (string.Compare("RightRing", XmlReader.Value.ToString()) == 0)
+                                        else if (string.Compare("RightRing", XmlReader.Value) == 0)
                                             MissingObject[MissingObjectCount] = 3;
-                                        else if (string.Compare("RightLittle", XmlReader.Value.ToString()) == 0)
+                                        else if (string.Compare("RightLittle", XmlReader.Value) == 0)
                                             MissingObject[MissingObjectCount] = 4;
-                                        else if (string.Compare("RightThumb", XmlReader.Value.ToString()) == 0)
+                                        else if (string.Compare("RightThumb", XmlReader.Value) == 0)
                                             MissingObject[MissingObjectCount] = 5;
-                                        else if (string.Compare("LeftIndex", XmlReader.Value.ToString()) == 0)
+                                        else if (string.Compare("LeftIndex", XmlReader.Value) == 0)
                                             MissingObject[MissingObjectCount] = 6;
-                                        else if (string.Compare("LeftMiddle", XmlReader.Value.ToString()) == 0)
+                                        else if (string.Compare("LeftMiddle", XmlReader.Value) == 0)
                                             MissingObject[MissingObjectCount] = 7;
-                                        else if (string.Compare("LeftRing", XmlReader.Value.ToString()) == 0)
+                                        else if (string.Compare("LeftRing", XmlReader.Value) == 0)
                                             MissingObject[MissingObjectCount] = 8;
-                                        else if (string.Compare("LeftLittle", XmlReader.Value.ToString()) == 0)
+                                        else if (string.Compare("LeftLittle", XmlReader.Value) == 0)
                                             MissingObject[MissingObjectCount] = 9;
-                                        else if (string.Compare("LeftThumb", XmlReader.Value.ToString()) == 0)
+                                        else if (string.Compare("LeftThumb", XmlReader.Value) == 0)
                                             MissingObject[MissingObjectCount] = 10;
 
                                     }
@@ -1495,7 +1493,7 @@ namespace MelvoTra
                                     if (string.Compare(XmlReader.Name, "requestId") == 0)
                                     {
                                         IsStartCapture = false;
-                                        responceid = XmlReader.Value.ToString();
+                                        responceid = XmlReader.Value;
                                     }
                                 }
                             }
@@ -1586,82 +1584,82 @@ namespace MelvoTra
                 {
                     switch (ObjectToScan)
                     {
-                        case (uint)0:
+                        case 0:
                             FingerPosition = 0;
                             ObjToComp = NW_GBFINIMG_IMAGE_TYPES.NW_GBFINIMG_INPUT_IMAGE_TYPE_SINGLE_FINGER_FLAT;
                             CaptureSlapForSingleFinger(Aadhaar_SlapNames.RIGHT_INDEX);
                             break;
-                        case (uint)1:
+                        case 1:
                             FingerPosition = 14;
                             ObjToComp = NW_GBFINIMG_IMAGE_TYPES.NW_GBFINIMG_INPUT_IMAGE_TYPE_LEFT_HAND_4;
                             CaptureSlap(Aadhaar_SlapNames.LEFT_HAND_FOUR_FINGERS);
                             break;
-                        case (uint)2:
+                        case 2:
                             FingerPosition = 13;
                             ObjToComp = NW_GBFINIMG_IMAGE_TYPES.NW_GBFINIMG_INPUT_IMAGE_TYPE_RIGHT_HAND_4;
                             CaptureSlap(Aadhaar_SlapNames.RIGHT_HAND_FOUR_FINGERS);
                             break;
-                        case (uint)3:
+                        case 3:
                             FingerPosition = 15;
                             ObjToComp = NW_GBFINIMG_IMAGE_TYPES.NW_GBFINIMG_INPUT_IMAGE_TYPE_THUMBS_2;
                             CaptureSlap(Aadhaar_SlapNames.TWO_THUMBS);
                             break;
-                        case (uint)4:
+                        case 4:
                             FingerPosition = 1;
                             ObjToComp = NW_GBFINIMG_IMAGE_TYPES.NW_GBFINIMG_INPUT_IMAGE_TYPE_SINGLE_FINGER_FLAT;
                             CaptureSlapForSingleFinger(Aadhaar_SlapNames.RIGHT_THUMB);
 
                             break;
-                        case (uint)5:
+                        case 5:
                             FingerPosition = 6;
                             ObjToComp = NW_GBFINIMG_IMAGE_TYPES.NW_GBFINIMG_INPUT_IMAGE_TYPE_SINGLE_FINGER_FLAT;
                             CaptureSlapForSingleFinger(Aadhaar_SlapNames.LEFT_THUMB);
                             break;
-                        case (uint)6:
+                        case 6:
                             FingerPosition = 0;
                             ObjToComp = NW_GBFINIMG_IMAGE_TYPES.NW_GBFINIMG_INPUT_IMAGE_TYPE_THUMBS_2;
                             CaptureSlapForSingleFinger(Aadhaar_SlapNames.RIGHT_MIDDLE);
                             break;
-                        case (uint)7:
+                        case 7:
                             FingerPosition = 2;
                             ObjToComp = NW_GBFINIMG_IMAGE_TYPES.NW_GBFINIMG_INPUT_IMAGE_TYPE_SINGLE_FINGER_FLAT;
                             CaptureSlapForSingleFinger(Aadhaar_SlapNames.RIGHT_INDEX);
 
                             break;
-                        case (uint)8:
+                        case 8:
                             FingerPosition = 7;
                             ObjToComp = NW_GBFINIMG_IMAGE_TYPES.NW_GBFINIMG_INPUT_IMAGE_TYPE_SINGLE_FINGER_FLAT;
                             CaptureSlapForSingleFinger(Aadhaar_SlapNames.LEFT_INDEX);
 
                             break;
-                        case (uint)9:
+                        case 9:
                             FingerPosition = 3;
                             ObjToComp = NW_GBFINIMG_IMAGE_TYPES.NW_GBFINIMG_INPUT_IMAGE_TYPE_SINGLE_FINGER_FLAT;
                             CaptureSlapForSingleFinger(Aadhaar_SlapNames.RIGHT_MIDDLE);
 
                             break;
-                        case (uint)10:
+                        case 10:
                             FingerPosition = 4;
                             ObjToComp = NW_GBFINIMG_IMAGE_TYPES.NW_GBFINIMG_INPUT_IMAGE_TYPE_SINGLE_FINGER_FLAT;
                             CaptureSlapForSingleFinger(Aadhaar_SlapNames.RIGHT_RING);
 
                             break;
-                        case (uint)11:
+                        case 11:
                             FingerPosition = 5;
                             ObjToComp = NW_GBFINIMG_IMAGE_TYPES.NW_GBFINIMG_INPUT_IMAGE_TYPE_SINGLE_FINGER_FLAT;
                             CaptureSlapForSingleFinger(Aadhaar_SlapNames.RIGHT_LITTLE);
                             break;
-                        case (uint)12:
+                        case 12:
                             FingerPosition = 8;
                             ObjToComp = NW_GBFINIMG_IMAGE_TYPES.NW_GBFINIMG_INPUT_IMAGE_TYPE_SINGLE_FINGER_FLAT;
                             CaptureSlapForSingleFinger(Aadhaar_SlapNames.LEFT_MIDDLE);
                             break;
-                        case (uint)13:
+                        case 13:
                             FingerPosition = 9;
                             ObjToComp = NW_GBFINIMG_IMAGE_TYPES.NW_GBFINIMG_INPUT_IMAGE_TYPE_SINGLE_FINGER_FLAT;
                             CaptureSlapForSingleFinger(Aadhaar_SlapNames.LEFT_RING);
                             break;
-                        case (uint)14:
+                        case 14:
                             FingerPosition = 10;
                             ObjToComp = NW_GBFINIMG_IMAGE_TYPES.NW_GBFINIMG_INPUT_IMAGE_TYPE_SINGLE_FINGER_FLAT;
                             CaptureSlapForSingleFinger(Aadhaar_SlapNames.LEFT_LITTLE);
@@ -1672,52 +1670,52 @@ namespace MelvoTra
                 {
                     switch (MissingObject[0])
                     {
-                        case (uint)1:
+                        case 1:
                             FingerPosition = 13;
                             ObjToComp = NW_GBFINIMG_IMAGE_TYPES.NW_GBFINIMG_INPUT_IMAGE_TYPE_RIGHT_HAND_4;
                             CaptureSlap3Objects(Aadhaar_SlapNames.AFIS_RIGHT_IRC);
                             break;
-                        case (uint)2:
+                        case 2:
                             FingerPosition = 13;
                             ObjToComp = NW_GBFINIMG_IMAGE_TYPES.NW_GBFINIMG_INPUT_IMAGE_TYPE_RIGHT_HAND_4;
                             CaptureSlap3Objects(Aadhaar_SlapNames.AFIS_RIGHT_IRM);
                             break;
-                        case (uint)3:
+                        case 3:
                             FingerPosition = 13;
                             ObjToComp = NW_GBFINIMG_IMAGE_TYPES.NW_GBFINIMG_INPUT_IMAGE_TYPE_RIGHT_HAND_4;
                             CaptureSlap3Objects(Aadhaar_SlapNames.AFIS_RIGHT_IRR);
                             break;
-                        case (uint)4:
+                        case 4:
                             FingerPosition = 13;
                             ObjToComp = NW_GBFINIMG_IMAGE_TYPES.NW_GBFINIMG_INPUT_IMAGE_TYPE_RIGHT_HAND_4;
                             CaptureSlap3Objects(Aadhaar_SlapNames.AFIS_RIGHT_IRL);
                             break;
-                        case (uint)5:
+                        case 5:
                             FingerPosition = 6;
                             ObjToComp = NW_GBFINIMG_IMAGE_TYPES.NW_GBFINIMG_INPUT_IMAGE_TYPE_SINGLE_FINGER_FLAT;
                             CaptureSlapForSingleFinger(Aadhaar_SlapNames.LEFT_THUMB);
                             break;
-                        case (uint)6:
+                        case 6:
                             FingerPosition = 14;
                             ObjToComp = NW_GBFINIMG_IMAGE_TYPES.NW_GBFINIMG_INPUT_IMAGE_TYPE_LEFT_HAND_4;
                             CaptureSlap3Objects(Aadhaar_SlapNames.AFIS_LEFT_LII);
                             break;
-                        case (uint)7:
+                        case 7:
                             FingerPosition = 14;
                             ObjToComp = NW_GBFINIMG_IMAGE_TYPES.NW_GBFINIMG_INPUT_IMAGE_TYPE_LEFT_HAND_4;
                             CaptureSlap3Objects(Aadhaar_SlapNames.AFIS_LEFT_LIM);
                             break;
-                        case (uint)8:
+                        case 8:
                             FingerPosition = 14;
                             ObjToComp = NW_GBFINIMG_IMAGE_TYPES.NW_GBFINIMG_INPUT_IMAGE_TYPE_LEFT_HAND_4;
                             CaptureSlap3Objects(Aadhaar_SlapNames.AFIS_LEFT_LIR);
                             break;
-                        case (uint)9:
+                        case 9:
                             FingerPosition = 14;
                             ObjToComp = NW_GBFINIMG_IMAGE_TYPES.NW_GBFINIMG_INPUT_IMAGE_TYPE_LEFT_HAND_4;
                             CaptureSlap3Objects(Aadhaar_SlapNames.AFIS_LEFT_LIL);
                             break;
-                        case (uint)10:
+                        case 10:
                             FingerPosition = 1;
                             ObjToComp = NW_GBFINIMG_IMAGE_TYPES.NW_GBFINIMG_INPUT_IMAGE_TYPE_SINGLE_FINGER_FLAT;
                             CaptureSlapForSingleFinger(Aadhaar_SlapNames.RIGHT_THUMB);
@@ -1728,122 +1726,122 @@ namespace MelvoTra
                 {
                     switch (MissingObject[0] * 10 + MissingObject[1])
                     {
-                        case (uint)67://Left All
+                        case 67://Left All
                             FingerPosition = 14;
                             ObjToComp = NW_GBFINIMG_IMAGE_TYPES.NW_GBFINIMG_INPUT_IMAGE_TYPE_LEFT_HAND_4;
                             CaptureSlap2Objects(Aadhaar_SlapNames.AFIS_LEFT_LII_LIM);
                             break;
-                        case (uint)68://Left AFIS_LEFT_LII_LIR
+                        case 68://Left AFIS_LEFT_LII_LIR
                             FingerPosition = 14;
                             ObjToComp = NW_GBFINIMG_IMAGE_TYPES.NW_GBFINIMG_INPUT_IMAGE_TYPE_LEFT_HAND_4;
                             CaptureSlap2Objects(Aadhaar_SlapNames.AFIS_LEFT_LII_LIR);
                             break;
-                        case (uint)69:
+                        case 69:
                             FingerPosition = 14;
                             ObjToComp = NW_GBFINIMG_IMAGE_TYPES.NW_GBFINIMG_INPUT_IMAGE_TYPE_LEFT_HAND_4;
                             CaptureSlap2Objects(Aadhaar_SlapNames.AFIS_LEFT_LII_LIL);
                             break;
-                        case (uint)76:
+                        case 76:
                             FingerPosition = 14;
                             ObjToComp = NW_GBFINIMG_IMAGE_TYPES.NW_GBFINIMG_INPUT_IMAGE_TYPE_LEFT_HAND_4;
                             CaptureSlap2Objects(Aadhaar_SlapNames.AFIS_LEFT_LII_LIM);
                             break;
-                        case (uint)78:
+                        case 78:
                             FingerPosition = 14;
                             ObjToComp = NW_GBFINIMG_IMAGE_TYPES.NW_GBFINIMG_INPUT_IMAGE_TYPE_LEFT_HAND_4;
                             CaptureSlap2Objects(Aadhaar_SlapNames.AFIS_LEFT_LIM_LIR);
                             break;
-                        case (uint)79:
+                        case 79:
                             FingerPosition = 14;
                             ObjToComp = NW_GBFINIMG_IMAGE_TYPES.NW_GBFINIMG_INPUT_IMAGE_TYPE_LEFT_HAND_4;
                             CaptureSlap2Objects(Aadhaar_SlapNames.AFIS_LEFT_LIM_LIL);
                             break;
-                        case (uint)86:
+                        case 86:
                             FingerPosition = 14;
                             ObjToComp = NW_GBFINIMG_IMAGE_TYPES.NW_GBFINIMG_INPUT_IMAGE_TYPE_LEFT_HAND_4;
                             CaptureSlap2Objects(Aadhaar_SlapNames.AFIS_LEFT_LII_LIR);
                             break;
-                        case (uint)87:
+                        case 87:
                             FingerPosition = 14;
                             ObjToComp = NW_GBFINIMG_IMAGE_TYPES.NW_GBFINIMG_INPUT_IMAGE_TYPE_LEFT_HAND_4;
                             CaptureSlap2Objects(Aadhaar_SlapNames.AFIS_LEFT_LIM_LIR);
                             break;
-                        case (uint)89:
+                        case 89:
                             FingerPosition = 14;
                             ObjToComp = NW_GBFINIMG_IMAGE_TYPES.NW_GBFINIMG_INPUT_IMAGE_TYPE_LEFT_HAND_4;
                             CaptureSlap2Objects(Aadhaar_SlapNames.AFIS_LEFT_LIR_LIL);
                             break;
-                        case (uint)96:
+                        case 96:
                             FingerPosition = 14;
                             ObjToComp = NW_GBFINIMG_IMAGE_TYPES.NW_GBFINIMG_INPUT_IMAGE_TYPE_LEFT_HAND_4;
                             CaptureSlap2Objects(Aadhaar_SlapNames.AFIS_LEFT_LII_LIL);
                             break;
-                        case (uint)97:
+                        case 97:
                             FingerPosition = 14;
                             ObjToComp = NW_GBFINIMG_IMAGE_TYPES.NW_GBFINIMG_INPUT_IMAGE_TYPE_LEFT_HAND_4;
                             CaptureSlap2Objects(Aadhaar_SlapNames.AFIS_LEFT_LIM_LIL);
                             break;
-                        case (uint)98:
+                        case 98:
                             FingerPosition = 14;
                             ObjToComp = NW_GBFINIMG_IMAGE_TYPES.NW_GBFINIMG_INPUT_IMAGE_TYPE_LEFT_HAND_4;
                             CaptureSlap2Objects(Aadhaar_SlapNames.AFIS_LEFT_LIR_LIL);
                             break;
-                        case (uint)12://Right All
+                        case 12://Right All
                             FingerPosition = 13;
                             ObjToComp = NW_GBFINIMG_IMAGE_TYPES.NW_GBFINIMG_INPUT_IMAGE_TYPE_RIGHT_HAND_4;
                             CaptureSlap2Objects(Aadhaar_SlapNames.AFIS_RIGHT_IRC_IRM);
                             break;
-                        case (uint)13:
+                        case 13:
                             FingerPosition = 13;
                             ObjToComp = NW_GBFINIMG_IMAGE_TYPES.NW_GBFINIMG_INPUT_IMAGE_TYPE_RIGHT_HAND_4;
                             CaptureSlap2Objects(Aadhaar_SlapNames.AFIS_RIGHT_IRC_IRR);
                             break;
-                        case (uint)14:
+                        case 14:
                             FingerPosition = 13;
                             ObjToComp = NW_GBFINIMG_IMAGE_TYPES.NW_GBFINIMG_INPUT_IMAGE_TYPE_RIGHT_HAND_4;
                             CaptureSlap2Objects(Aadhaar_SlapNames.AFIS_RIGHT_IRC_IRL);
                             break;
-                        case (uint)21:
+                        case 21:
                             FingerPosition = 13;
                             ObjToComp = NW_GBFINIMG_IMAGE_TYPES.NW_GBFINIMG_INPUT_IMAGE_TYPE_RIGHT_HAND_4;
                             CaptureSlap2Objects(Aadhaar_SlapNames.AFIS_RIGHT_IRC_IRM);
                             break;
-                        case (uint)23:
+                        case 23:
                             FingerPosition = 13;
                             ObjToComp = NW_GBFINIMG_IMAGE_TYPES.NW_GBFINIMG_INPUT_IMAGE_TYPE_RIGHT_HAND_4;
                             CaptureSlap2Objects(Aadhaar_SlapNames.AFIS_RIGHT_IRM_IRR);
                             break;
-                        case (uint)24:
+                        case 24:
                             FingerPosition = 13;
                             ObjToComp = NW_GBFINIMG_IMAGE_TYPES.NW_GBFINIMG_INPUT_IMAGE_TYPE_RIGHT_HAND_4;
                             CaptureSlap2Objects(Aadhaar_SlapNames.AFIS_RIGHT_IRM_IRL);
                             break;
-                        case (uint)31:
+                        case 31:
                             FingerPosition = 13;
                             ObjToComp = NW_GBFINIMG_IMAGE_TYPES.NW_GBFINIMG_INPUT_IMAGE_TYPE_RIGHT_HAND_4;
                             CaptureSlap2Objects(Aadhaar_SlapNames.AFIS_RIGHT_IRC_IRR);
                             break;
-                        case (uint)32:
+                        case 32:
                             FingerPosition = 13;
                             ObjToComp = NW_GBFINIMG_IMAGE_TYPES.NW_GBFINIMG_INPUT_IMAGE_TYPE_RIGHT_HAND_4;
                             CaptureSlap2Objects(Aadhaar_SlapNames.AFIS_RIGHT_IRM_IRR);
                             break;
-                        case (uint)34:
+                        case 34:
                             FingerPosition = 13;
                             ObjToComp = NW_GBFINIMG_IMAGE_TYPES.NW_GBFINIMG_INPUT_IMAGE_TYPE_RIGHT_HAND_4;
                             CaptureSlap2Objects(Aadhaar_SlapNames.AFIS_RIGHT_IRR_IRL);
                             break;
-                        case (uint)41:
+                        case 41:
                             FingerPosition = 13;
                             ObjToComp = NW_GBFINIMG_IMAGE_TYPES.NW_GBFINIMG_INPUT_IMAGE_TYPE_RIGHT_HAND_4;
                             CaptureSlap2Objects(Aadhaar_SlapNames.AFIS_RIGHT_IRC_IRL);
                             break;
-                        case (uint)42:
+                        case 42:
                             FingerPosition = 13;
                             ObjToComp = NW_GBFINIMG_IMAGE_TYPES.NW_GBFINIMG_INPUT_IMAGE_TYPE_RIGHT_HAND_4;
                             CaptureSlap2Objects(Aadhaar_SlapNames.AFIS_RIGHT_IRM_IRL);
                             break;
-                        case (uint)43:
+                        case 43:
                             FingerPosition = 13;
                             ObjToComp = NW_GBFINIMG_IMAGE_TYPES.NW_GBFINIMG_INPUT_IMAGE_TYPE_RIGHT_HAND_4;
                             CaptureSlap2Objects(Aadhaar_SlapNames.AFIS_RIGHT_IRR_IRL);
@@ -1855,235 +1853,235 @@ namespace MelvoTra
                     ObjToComp = NW_GBFINIMG_IMAGE_TYPES.NW_GBFINIMG_INPUT_IMAGE_TYPE_SINGLE_FINGER_FLAT;
                     switch (MissingObject[0] * 100 + MissingObject[1] * 10 + MissingObject[2])
                     {
-                        case (uint)0:
+                        case 0:
                             break;
-                        case (uint)123://All Left
+                        case 123://All Left
                             FingerPosition = 5;
                             CaptureSlapForSingleFinger(Aadhaar_SlapNames.RIGHT_LITTLE);
                             break;
-                        case (uint)124:
+                        case 124:
                             FingerPosition = 4;
                             CaptureSlapForSingleFinger(Aadhaar_SlapNames.RIGHT_RING);
                             break;
 
-                        case (uint)132:
+                        case 132:
                             FingerPosition = 5;
                             CaptureSlapForSingleFinger(Aadhaar_SlapNames.RIGHT_LITTLE);
                             break;
-                        case (uint)133:
+                        case 133:
                             break;
-                        case (uint)134:
+                        case 134:
                             FingerPosition = 3;
                             CaptureSlapForSingleFinger(Aadhaar_SlapNames.RIGHT_MIDDLE);
                             break;
 
-                        case (uint)142:
+                        case 142:
                             FingerPosition = 4;
                             CaptureSlapForSingleFinger(Aadhaar_SlapNames.RIGHT_RING);
                             break;
-                        case (uint)143:
+                        case 143:
                             FingerPosition = 3;
                             CaptureSlapForSingleFinger(Aadhaar_SlapNames.RIGHT_MIDDLE);
                             break;
 
-                        case (uint)213:
+                        case 213:
                             FingerPosition = 5;
                             CaptureSlapForSingleFinger(Aadhaar_SlapNames.RIGHT_LITTLE);
                             break;
-                        case (uint)214:
+                        case 214:
                             FingerPosition = 4;
                             CaptureSlapForSingleFinger(Aadhaar_SlapNames.RIGHT_RING);
                             break;
 
-                        case (uint)231:
+                        case 231:
                             FingerPosition = 5;
                             CaptureSlapForSingleFinger(Aadhaar_SlapNames.RIGHT_LITTLE);
                             break;
-                        case (uint)234:
+                        case 234:
                             FingerPosition = 2;
                             CaptureSlapForSingleFinger(Aadhaar_SlapNames.RIGHT_INDEX);
                             break;
 
-                        case (uint)241:
+                        case 241:
                             FingerPosition = 4;
                             CaptureSlapForSingleFinger(Aadhaar_SlapNames.RIGHT_RING);
                             break;
-                        case (uint)242:
+                        case 242:
                             break;
-                        case (uint)243:
+                        case 243:
                             FingerPosition = 2;
                             CaptureSlapForSingleFinger(Aadhaar_SlapNames.RIGHT_INDEX);
                             break;
 
-                        case (uint)312://All Research
+                        case 312://All Research
                             FingerPosition = 5;
                             CaptureSlapForSingleFinger(Aadhaar_SlapNames.RIGHT_LITTLE);
                             break;
-                        case (uint)313:
+                        case 313:
                             break;
-                        case (uint)314:
+                        case 314:
                             FingerPosition = 3;
                             CaptureSlapForSingleFinger(Aadhaar_SlapNames.RIGHT_MIDDLE);
                             break;
 
-                        case (uint)321:
+                        case 321:
                             FingerPosition = 5;
                             CaptureSlapForSingleFinger(Aadhaar_SlapNames.RIGHT_LITTLE);
                             break;
-                        case (uint)324:
+                        case 324:
                             FingerPosition = 2;
                             CaptureSlapForSingleFinger(Aadhaar_SlapNames.RIGHT_INDEX);
                             break;
 
-                        case (uint)341:
+                        case 341:
                             FingerPosition = 3;
                             CaptureSlapForSingleFinger(Aadhaar_SlapNames.RIGHT_MIDDLE);
                             break;
-                        case (uint)342:
+                        case 342:
                             FingerPosition = 2;
                             CaptureSlapForSingleFinger(Aadhaar_SlapNames.RIGHT_INDEX);
                             break;
 
-                        case (uint)412:
+                        case 412:
                             FingerPosition = 4;
                             CaptureSlapForSingleFinger(Aadhaar_SlapNames.RIGHT_RING);
                             break;
-                        case (uint)413:
+                        case 413:
                             FingerPosition = 3;
                             CaptureSlapForSingleFinger(Aadhaar_SlapNames.RIGHT_MIDDLE);
                             break;
 
-                        case (uint)421:
+                        case 421:
                             FingerPosition = 4;
                             CaptureSlapForSingleFinger(Aadhaar_SlapNames.RIGHT_RING);
                             break;
-                        case (uint)422:
+                        case 422:
                             break;
-                        case (uint)423:
+                        case 423:
                             FingerPosition = 2;
                             CaptureSlapForSingleFinger(Aadhaar_SlapNames.RIGHT_INDEX);
                             break;
 
-                        case (uint)431:
+                        case 431:
                             FingerPosition = 3;
                             CaptureSlapForSingleFinger(Aadhaar_SlapNames.RIGHT_MIDDLE);
                             break;
-                        case (uint)432:
+                        case 432:
                             FingerPosition = 2;
                             CaptureSlapForSingleFinger(Aadhaar_SlapNames.RIGHT_INDEX);
                             break;
 
-                        case (uint)678://All
+                        case 678://All
                             FingerPosition = 10;
                             CaptureSlapForSingleFinger(Aadhaar_SlapNames.LEFT_LITTLE);
                             break;
-                        case (uint)679:
+                        case 679:
                             FingerPosition = 9;
                             CaptureSlapForSingleFinger(Aadhaar_SlapNames.LEFT_RING);
                             break;
-                        case (uint)687:
+                        case 687:
                             FingerPosition = 10;
                             CaptureSlapForSingleFinger(Aadhaar_SlapNames.LEFT_LITTLE);
                             break;
-                        case (uint)689:
+                        case 689:
                             FingerPosition = 8;
                             CaptureSlapForSingleFinger(Aadhaar_SlapNames.LEFT_MIDDLE);
                             break;
-                        case (uint)688:
+                        case 688:
                             break;
-                        case (uint)697:
+                        case 697:
                             FingerPosition = 9;
                             CaptureSlapForSingleFinger(Aadhaar_SlapNames.LEFT_RING);
                             break;
-                        case (uint)698:
-                            FingerPosition = 8;
-                            CaptureSlapForSingleFinger(Aadhaar_SlapNames.LEFT_MIDDLE);
-                            break;
-
-                        case (uint)768:
-                            FingerPosition = 10;
-                            CaptureSlapForSingleFinger(Aadhaar_SlapNames.LEFT_LITTLE);
-                            break;
-                        case (uint)769:
-                            FingerPosition = 9;
-                            CaptureSlapForSingleFinger(Aadhaar_SlapNames.LEFT_RING);
-                            break;
-
-                        case (uint)786:
-                            FingerPosition = 10;
-                            CaptureSlapForSingleFinger(Aadhaar_SlapNames.LEFT_LITTLE);
-                            break;
-                        case (uint)789:
-                            FingerPosition = 7;
-                            CaptureSlapForSingleFinger(Aadhaar_SlapNames.LEFT_INDEX);
-                            break;
-
-                        case (uint)798:
-                            FingerPosition = 7;
-                            CaptureSlapForSingleFinger(Aadhaar_SlapNames.LEFT_INDEX);
-                            break;
-                        case (uint)796:
-                            FingerPosition = 9;
-                            CaptureSlapForSingleFinger(Aadhaar_SlapNames.LEFT_RING);
-                            break;
-                        case (uint)797:
-                            break;
-                        case (uint)867:
-                            FingerPosition = 10;
-                            CaptureSlapForSingleFinger(Aadhaar_SlapNames.LEFT_LITTLE);
-                            break;
-                        case (uint)869:
-                            FingerPosition = 8;
-                            CaptureSlapForSingleFinger(Aadhaar_SlapNames.LEFT_MIDDLE);
-                            break;
-                        case (uint)868:
-                            break;
-                        case (uint)876:
-                            FingerPosition = 10;
-                            CaptureSlapForSingleFinger(Aadhaar_SlapNames.LEFT_LITTLE);
-                            break;
-                        case (uint)879:
-                            FingerPosition = 7;
-                            CaptureSlapForSingleFinger(Aadhaar_SlapNames.LEFT_INDEX);
-                            break;
-
-
-                        case (uint)896:
-                            FingerPosition = 8;
-                            CaptureSlapForSingleFinger(Aadhaar_SlapNames.LEFT_MIDDLE);
-                            break;
-                        case (uint)897:
-                            FingerPosition = 7;
-                            CaptureSlapForSingleFinger(Aadhaar_SlapNames.LEFT_INDEX);
-                            break;
-
-                        case (uint)967:
-                            FingerPosition = 9;
-                            CaptureSlapForSingleFinger(Aadhaar_SlapNames.LEFT_RING);
-                            break;
-                        case (uint)968:
+                        case 698:
                             FingerPosition = 8;
                             CaptureSlapForSingleFinger(Aadhaar_SlapNames.LEFT_MIDDLE);
                             break;
 
-                        case (uint)976:
+                        case 768:
+                            FingerPosition = 10;
+                            CaptureSlapForSingleFinger(Aadhaar_SlapNames.LEFT_LITTLE);
+                            break;
+                        case 769:
                             FingerPosition = 9;
                             CaptureSlapForSingleFinger(Aadhaar_SlapNames.LEFT_RING);
                             break;
-                        case (uint)978:
+
+                        case 786:
+                            FingerPosition = 10;
+                            CaptureSlapForSingleFinger(Aadhaar_SlapNames.LEFT_LITTLE);
+                            break;
+                        case 789:
                             FingerPosition = 7;
                             CaptureSlapForSingleFinger(Aadhaar_SlapNames.LEFT_INDEX);
                             break;
 
-                        case (uint)987:
+                        case 798:
                             FingerPosition = 7;
                             CaptureSlapForSingleFinger(Aadhaar_SlapNames.LEFT_INDEX);
                             break;
-                        case (uint)986:
+                        case 796:
+                            FingerPosition = 9;
+                            CaptureSlapForSingleFinger(Aadhaar_SlapNames.LEFT_RING);
+                            break;
+                        case 797:
+                            break;
+                        case 867:
+                            FingerPosition = 10;
+                            CaptureSlapForSingleFinger(Aadhaar_SlapNames.LEFT_LITTLE);
+                            break;
+                        case 869:
                             FingerPosition = 8;
                             CaptureSlapForSingleFinger(Aadhaar_SlapNames.LEFT_MIDDLE);
                             break;
-                        case (uint)977:
+                        case 868:
+                            break;
+                        case 876:
+                            FingerPosition = 10;
+                            CaptureSlapForSingleFinger(Aadhaar_SlapNames.LEFT_LITTLE);
+                            break;
+                        case 879:
+                            FingerPosition = 7;
+                            CaptureSlapForSingleFinger(Aadhaar_SlapNames.LEFT_INDEX);
+                            break;
+
+
+                        case 896:
+                            FingerPosition = 8;
+                            CaptureSlapForSingleFinger(Aadhaar_SlapNames.LEFT_MIDDLE);
+                            break;
+                        case 897:
+                            FingerPosition = 7;
+                            CaptureSlapForSingleFinger(Aadhaar_SlapNames.LEFT_INDEX);
+                            break;
+
+                        case 967:
+                            FingerPosition = 9;
+                            CaptureSlapForSingleFinger(Aadhaar_SlapNames.LEFT_RING);
+                            break;
+                        case 968:
+                            FingerPosition = 8;
+                            CaptureSlapForSingleFinger(Aadhaar_SlapNames.LEFT_MIDDLE);
+                            break;
+
+                        case 976:
+                            FingerPosition = 9;
+                            CaptureSlapForSingleFinger(Aadhaar_SlapNames.LEFT_RING);
+                            break;
+                        case 978:
+                            FingerPosition = 7;
+                            CaptureSlapForSingleFinger(Aadhaar_SlapNames.LEFT_INDEX);
+                            break;
+
+                        case 987:
+                            FingerPosition = 7;
+                            CaptureSlapForSingleFinger(Aadhaar_SlapNames.LEFT_INDEX);
+                            break;
+                        case 986:
+                            FingerPosition = 8;
+                            CaptureSlapForSingleFinger(Aadhaar_SlapNames.LEFT_MIDDLE);
+                            break;
+                        case 977:
                             break;
 
                     }
@@ -2340,7 +2338,6 @@ namespace MelvoTra
                         // the client has disconnected from the server
                         break;
                     }
-                    string Samplemsgrcvd = Sampleencoder.GetString(message);
                     SampleReq.Deserialize(message);
                     SampleResp.RequestId = SampleReq.RequestId;
 
@@ -2462,7 +2459,6 @@ namespace MelvoTra
                     }
 
 
-                    string Videomsgrcvd = Sampleencoder.GetString(message);
                     VideoReq.Deserialize(message);
                     VideoResp.RequestId = VideoReq.RequestId;
 
