@@ -30,19 +30,19 @@ namespace ZalteRo
         {
 
         }
-        #region ResponeseXmls
+        #region ResponseXmls
 
         /// <summary>
-        /// Writes &lt;ResponeseName&gt;Response.xml. A null encoding gives UTF-8 output. No builder
+        /// Writes &lt;ResponseName&gt;Response.xml. A null encoding gives UTF-8 output. No builder
         /// here writes an XML declaration.
         /// </summary>
-        public void CreateDeviceManagerCommandResponse(String RequestID, string ResponeseName)
+        public void CreateDeviceManagerCommandResponse(String RequestID, string ResponseName)
         {
             try
             {
-                // ResponeseName becomes part of a file name, so it may hold only characters that
+                // ResponseName becomes part of a file name, so it may hold only characters that
                 // are legal in file names.
-                string filename = AppDomain.CurrentDomain.BaseDirectory+ResponeseName+"Response.xml";
+                string filename = AppDomain.CurrentDomain.BaseDirectory+ResponseName+"Response.xml";
                 XmlTextWriter writer = new XmlTextWriter(filename, null);
                 writer.WriteStartElement("DeviceManagerCommandResponse");
                 // XML attribute names are case-sensitive. This message uses requestID, Value and
@@ -192,13 +192,13 @@ namespace ZalteRo
         /// Only "Subcribe" and "StartCapture" add a child element, and Close() ends it. Any other
         /// name yields just Return. The video server keys are read on every call.
         /// </summary>
-        public void CreateDeviceResponse(string RequestId, string ResponeseName)
+        public void CreateDeviceResponse(string RequestId, string ResponseName)
         {
             try
             {
                 string VideoServerIp = IniRW.ReadSettingFromINI("VideoServerInfo", "VideoServerIp");
                 string VideoServerPort = IniRW.ReadSettingFromINI("VideoServerInfo", "VideoServerPort");
-                string filename = AppDomain.CurrentDomain.BaseDirectory + ResponeseName + "Response.xml";
+                string filename = AppDomain.CurrentDomain.BaseDirectory + ResponseName + "Response.xml";
                 XmlTextWriter writer = new XmlTextWriter(filename, null);
                 writer.WriteStartElement("DeviceCommandResponse");
                 writer.WriteAttributeString("requestId", RequestId);
@@ -208,12 +208,12 @@ namespace ZalteRo
                 writer.WriteEndElement();
                 // String.Compare here is case-sensitive and culture-aware. Callers must pass the
                 // name spelled exactly as this literal, which also names the output file.
-                if (String.Compare(ResponeseName,"Subcribe") == 0)
+                if (String.Compare(ResponseName,"Subcribe") == 0)
                 {
                     writer.WriteStartElement("State");
                     writer.WriteAttributeString("detected", "False");
                 }
-                else if (String.Compare(ResponeseName,"StartCapture")==0)
+                else if (String.Compare(ResponseName,"StartCapture")==0)
                 {
                     writer.WriteStartElement("Video");
                     writer.WriteAttributeString("videoURI", VideoServerIp + ":" + VideoServerPort);

@@ -34,10 +34,10 @@ namespace MelvoTra
         /// WritePrivateProfileString creates the file or section when missing. Its result is not
         /// checked, so a failed write is silent.
         /// </summary>
-        public static void WriteSettingFromINI(string Heder, string Subheder, string data)
+        public static void WriteSettingFromINI(string Section, string Key, string data)
         {
             ini_file = System.AppDomain.CurrentDomain.BaseDirectory + "\\Settings.ini";
-            WritePrivateProfileString(Heder, Subheder, data, ini_file);
+            WritePrivateProfileString(Section, Key, data, ini_file);
         }
 
 
@@ -46,11 +46,11 @@ namespace MelvoTra
         /// The empty default means a missing file, section or key all read as "". Values longer
         /// than the 500-character buffer come back truncated.
         /// </summary>
-        public static String ReadSettingFromINI(string Heder, string Subheder)
+        public static String ReadSettingFromINI(string Section, string Key)
         {
             string ini_file = System.AppDomain.CurrentDomain.BaseDirectory + "\\Settings.ini";
             System.Text.StringBuilder strTemp = new System.Text.StringBuilder(500);
-            GetPrivateProfileString(Heder, Subheder, "", strTemp, (UInt32)strTemp.Capacity, ini_file);
+            GetPrivateProfileString(Section, Key, "", strTemp, (UInt32)strTemp.Capacity, ini_file);
 
             return strTemp.ToString();
        }
@@ -58,11 +58,11 @@ namespace MelvoTra
         /// <summary>
         /// This works like ReadSettingFromINI but reads csvSettings.ini instead of Settings.ini.
         /// </summary>
-        public static String ReadSettingFromCSVINI(string Heder, string Subheder)
+        public static String ReadSettingFromCSVINI(string Section, string Key)
         {
             string ini_file = System.AppDomain.CurrentDomain.BaseDirectory + "\\csvSettings.ini";
             System.Text.StringBuilder strTemp = new System.Text.StringBuilder(500);
-            GetPrivateProfileString(Heder, Subheder, "", strTemp, (UInt32)strTemp.Capacity, ini_file);
+            GetPrivateProfileString(Section, Key, "", strTemp, (UInt32)strTemp.Capacity, ini_file);
 
             return strTemp.ToString();
         }

@@ -33,15 +33,15 @@ namespace MelvoTra
             // Constructor 
         }
         /// <summary>
-        /// The file name is built from ResponeseName, so "Connect" gives ConnectResponse.xml. A
+        /// The file name is built from ResponseName, so "Connect" gives ConnectResponse.xml. A
         /// null encoding makes XmlTextWriter write UTF-8 and leave out the encoding declaration.
         /// </summary>
-        public void CreateDeviceManagerCommandResponse(String RequestID, String ResponeseName)
+        public void CreateDeviceManagerCommandResponse(String RequestID, String ResponseName)
         {
             try
             {
 
-                XmlTextWriter xmParam = new XmlTextWriter(AppDomain.CurrentDomain.BaseDirectory + ResponeseName + "Response.xml", null);
+                XmlTextWriter xmParam = new XmlTextWriter(AppDomain.CurrentDomain.BaseDirectory + ResponseName + "Response.xml", null);
 
                 xmParam.WriteStartElement("DeviceManagerCommandResponse");
                 // XML is case-sensitive. This element uses "requestID" and "Value" while others
@@ -185,7 +185,7 @@ namespace MelvoTra
                 Program.Logs.AddErrorLog("Error Occured in CreateRemovalRequest() Function :" + ex.Message);
             }
         }
-        public void CreateDeviceResponse(String RequestId,String ResponeseName)
+        public void CreateDeviceResponse(String RequestId,String ResponseName)
         {
             try
             {
@@ -193,7 +193,7 @@ namespace MelvoTra
                 String ipAdd = IniRW.ReadSettingFromINI("VideoServerInfo", "VideoServerIp");
                 String Port = IniRW.ReadSettingFromINI("VideoServerInfo", "VideoServerPort"); ;
 
-                XmlTextWriter xmParam = new XmlTextWriter(AppDomain.CurrentDomain.BaseDirectory + ResponeseName+ "Response.xml", null);
+                XmlTextWriter xmParam = new XmlTextWriter(AppDomain.CurrentDomain.BaseDirectory + ResponseName+ "Response.xml", null);
 
                 xmParam.WriteStartElement("DeviceCommandResponse");
                 xmParam.WriteAttributeString("requestId", RequestId);
@@ -205,12 +205,12 @@ namespace MelvoTra
                 // String.Compare is case-sensitive here. Only the exact names "Subcribe" (spelled
                 // this way) and "StartCapture" add a child element. Any other name produces just
                 // the Return element.
-                if (String.Compare(ResponeseName, "Subcribe") == 0)
+                if (String.Compare(ResponseName, "Subcribe") == 0)
                 {
                     xmParam.WriteStartElement("State");
                     xmParam.WriteAttributeString("detected", "False");
                 }
-                else if (String.Compare(ResponeseName, "StartCapture") == 0)
+                else if (String.Compare(ResponseName, "StartCapture") == 0)
                 {
                     xmParam.WriteStartElement("Video");
                     xmParam.WriteAttributeString("videoURI", ipAdd + ":" + Port);
