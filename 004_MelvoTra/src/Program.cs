@@ -123,7 +123,6 @@ namespace MelvoTra
         public static bool RepeatAcquisition = true;
         public static bool IsStartCapture = false;
         public static bool p1 = false;
-        public static int i = 0;
         #endregion
 
         #region Video_Sample_Code
@@ -1255,7 +1254,7 @@ namespace MelvoTra
 
         public static void ReadXmlFromServer(Object path)
         {
-            bool Reqid = false;
+            bool CaptureFlg = false;
             // Each request is parsed on its own pool thread, with its own reader.
             XmlTextReader XmlReader = null;
             try
@@ -1309,14 +1308,14 @@ namespace MelvoTra
                             MissingObjectCount = 0;
                             if (XmlReader.HasAttributes)
                             {
-                                for (i = 0; i < XmlReader.AttributeCount; i++)
+                                for (int i = 0; i < XmlReader.AttributeCount; i++)
                                 {
                                     XmlReader.MoveToAttribute(i);
                                     if (string.Compare(XmlReader.Name, "biometricPosition") == 0)
                                     {
                                         AcqStarted = true;
                                         IsAcquisitionInProcess = true;
-                                        Reqid = true;
+                                        CaptureFlg = true;
                                         if (string.Compare("LeftSlap", XmlReader.Value) == 0)
                                         {
                                             ObjectToScan = 1;
@@ -1487,7 +1486,7 @@ namespace MelvoTra
                             isstreamingon = 0;
                             if (XmlReader.HasAttributes)
                             {
-                                for (i = 0; i < XmlReader.AttributeCount; i++)
+                                for (int i = 0; i < XmlReader.AttributeCount; i++)
                                 {
                                     XmlReader.MoveToAttribute(i);
                                     if (string.Compare(XmlReader.Name, "requestId") == 0)
@@ -1524,7 +1523,7 @@ namespace MelvoTra
                         "ForceCapturenew.xml");
                     SourceFile.Delete();
                 }
-                if (Reqid)
+                if (CaptureFlg)
                 {
                     #region Status_Code
                     foreach (string Reqstatus in lstreqid)
@@ -1540,7 +1539,7 @@ namespace MelvoTra
                                 "StartCapturenew.xml");
                             SourceFile.Delete();
                         }
-                        Reqid = false;
+                        CaptureFlg = false;
                         break;
                     }
                     lstreqid.Clear();
