@@ -51,30 +51,30 @@ namespace MelvoTra
                 {
                     CaptureGlobals.LastErrorCode = GetFrameErrorCode;
 
-                    String s = "";
+                    String ErrorString = "";
 
                     // Only the two USB cases below act on the device. The other codes just choose
                     // the text to log.
                     switch (CaptureGlobals.LastErrorCode)
                     {
-                        case (Int32)ErrorCodeConstants.ERROR_CODE_ACQUISITION_ALREADY_STARTED: s = "ERROR_CODE_ACQUISITION_ALREADY_STARTED"; break;
-                        case (Int32)ErrorCodeConstants.ERROR_CODE_ACQUISITION_THREAD: s = "ERROR_CODE_ACQUISITION_THREAD"; break;
-                        case (Int32)ErrorCodeConstants.ERROR_CODE_CURRENT_DEV_NOT_SET: s = "ERROR_CODE_CURRENT_DEV_NOT_SET"; break;
-                        case (Int32)ErrorCodeConstants.ERROR_CODE_DEVICE_NOT_FOUND: s = "ERROR_CODE_DEVICE_NOT_FOUND"; break;
-                        case (Int32)ErrorCodeConstants.ERROR_CODE_DEVICE_NOT_RESPONDING: s = "ERROR_CODE_DEVICE_NOT_RESPONDING"; break;
-                        case (Int32)ErrorCodeConstants.ERROR_CODE_EXCEPTION: s = "ERROR_CODE_EXCEPTION"; break;
-                        case (Int32)ErrorCodeConstants.ERROR_CODE_FEATURE_NOT_SUPPORTED: s = "ERROR_CODE_FEATURE_NOT_SUPPORTED"; break;
-                        case (Int32)ErrorCodeConstants.ERROR_CODE_GENERIC: s = "ERROR_CODE_GENERIC"; break;
-                        case (Int32)ErrorCodeConstants.ERROR_CODE_INTERNAL: s = "ERROR_CODE_INTERNAL"; break;
-                        case (Int32)ErrorCodeConstants.ERROR_CODE_MEMORY_ALLOCATION: s = "ERROR_CODE_MEMORY_ALLOCATION"; break;
-                        case (Int32)ErrorCodeConstants.ERROR_CODE_METHOD_NOT_SUPPORTED: s = "ERROR_CODE_METHOD_NOT_SUPPORTED"; break;
-                        case (Int32)ErrorCodeConstants.ERROR_CODE_OBJECT_TYPE_NOT_SUPPORTED: s = "ERROR_CODE_OBJECT_TYPE_NOT_SUPPORTED"; break;
-                        case (Int32)ErrorCodeConstants.ERROR_CODE_PARAMETER: s = "ERROR_CODE_PARAMETER"; break;
-                        case (Int32)ErrorCodeConstants.ERROR_CODE_SCAN_AREA_NOT_SUPPORTED: s = "ERROR_CODE_SCAN_AREA_NOT_SUPPORTED"; break;
-                        case (Int32)ErrorCodeConstants.ERROR_CODE_SCANNER_COMMUNICATION: s = "ERROR_CODE_SCANNER_COMMUNICATION"; break;
-                        case (Int32)ErrorCodeConstants.ERROR_CODE_SCANNER_NOT_CONFIGURED: s = "ERROR_CODE_SCANNER_NOT_CONFIGURED"; break;
-                        case (Int32)ErrorCodeConstants.ERROR_CODE_SPECIFIC_DLL_NOT_LOADED: s = "ERROR_CODE_SPECIFIC_DLL_NOT_LOADED"; break;
-                        case (Int32)ErrorCodeConstants.ERROR_CODE_UNAVAILABLE_OPTION: s = "ERROR_CODE_UNAVAILABLE_OPTION"; break;
+                        case (Int32)ErrorCodeConstants.ERROR_CODE_ACQUISITION_ALREADY_STARTED: ErrorString = "ERROR_CODE_ACQUISITION_ALREADY_STARTED"; break;
+                        case (Int32)ErrorCodeConstants.ERROR_CODE_ACQUISITION_THREAD: ErrorString = "ERROR_CODE_ACQUISITION_THREAD"; break;
+                        case (Int32)ErrorCodeConstants.ERROR_CODE_CURRENT_DEV_NOT_SET: ErrorString = "ERROR_CODE_CURRENT_DEV_NOT_SET"; break;
+                        case (Int32)ErrorCodeConstants.ERROR_CODE_DEVICE_NOT_FOUND: ErrorString = "ERROR_CODE_DEVICE_NOT_FOUND"; break;
+                        case (Int32)ErrorCodeConstants.ERROR_CODE_DEVICE_NOT_RESPONDING: ErrorString = "ERROR_CODE_DEVICE_NOT_RESPONDING"; break;
+                        case (Int32)ErrorCodeConstants.ERROR_CODE_EXCEPTION: ErrorString = "ERROR_CODE_EXCEPTION"; break;
+                        case (Int32)ErrorCodeConstants.ERROR_CODE_FEATURE_NOT_SUPPORTED: ErrorString = "ERROR_CODE_FEATURE_NOT_SUPPORTED"; break;
+                        case (Int32)ErrorCodeConstants.ERROR_CODE_GENERIC: ErrorString = "ERROR_CODE_GENERIC"; break;
+                        case (Int32)ErrorCodeConstants.ERROR_CODE_INTERNAL: ErrorString = "ERROR_CODE_INTERNAL"; break;
+                        case (Int32)ErrorCodeConstants.ERROR_CODE_MEMORY_ALLOCATION: ErrorString = "ERROR_CODE_MEMORY_ALLOCATION"; break;
+                        case (Int32)ErrorCodeConstants.ERROR_CODE_METHOD_NOT_SUPPORTED: ErrorString = "ERROR_CODE_METHOD_NOT_SUPPORTED"; break;
+                        case (Int32)ErrorCodeConstants.ERROR_CODE_OBJECT_TYPE_NOT_SUPPORTED: ErrorString = "ERROR_CODE_OBJECT_TYPE_NOT_SUPPORTED"; break;
+                        case (Int32)ErrorCodeConstants.ERROR_CODE_PARAMETER: ErrorString = "ERROR_CODE_PARAMETER"; break;
+                        case (Int32)ErrorCodeConstants.ERROR_CODE_SCAN_AREA_NOT_SUPPORTED: ErrorString = "ERROR_CODE_SCAN_AREA_NOT_SUPPORTED"; break;
+                        case (Int32)ErrorCodeConstants.ERROR_CODE_SCANNER_COMMUNICATION: ErrorString = "ERROR_CODE_SCANNER_COMMUNICATION"; break;
+                        case (Int32)ErrorCodeConstants.ERROR_CODE_SCANNER_NOT_CONFIGURED: ErrorString = "ERROR_CODE_SCANNER_NOT_CONFIGURED"; break;
+                        case (Int32)ErrorCodeConstants.ERROR_CODE_SPECIFIC_DLL_NOT_LOADED: ErrorString = "ERROR_CODE_SPECIFIC_DLL_NOT_LOADED"; break;
+                        case (Int32)ErrorCodeConstants.ERROR_CODE_UNAVAILABLE_OPTION: ErrorString = "ERROR_CODE_UNAVAILABLE_OPTION"; break;
                         // A USB driver or USB thread error is treated as the device being lost.
                         // The steps are: stop scanning, clear the good-frame streak, write and
                         // send the removal request, clear the arrival and in-progress flags so a
@@ -87,7 +87,7 @@ namespace MelvoTra
                             Program.IsArrivalSent = false;
                             Program.IsAcquisitionInProcess = false;
                             Program.FindAttachedDevices();
-                            s = "ERROR_CODE_USB_DRIVER";
+                            ErrorString = "ERROR_CODE_USB_DRIVER";
                             break;
                         case (Int32)ErrorCodeConstants.ERROR_CODE_USB_THREAD:
                             JALBELIX_LibraryFunctions.JALBELIX_ScanningRoutines.JALBELIX_StopAcquisition();
@@ -97,16 +97,15 @@ namespace MelvoTra
                             Program.IsArrivalSent = false;
                             Program.IsAcquisitionInProcess = false;
                             Program.FindAttachedDevices();
-                            s = "ERROR_CODE_USB_THREAD";
+                            ErrorString = "ERROR_CODE_USB_THREAD";
                             break;
                     }
 
-                    Console.WriteLine("-----------" + s + "-------------");
+                    Console.WriteLine("-----------" + ErrorString + "-------------");
                     // CONTINUE is returned even after a USB error has stopped acquisition.
                     return (Int32)AcquisitionCallbackResultConstants.ACQUISITION_CALLBACK_RESULT_CONTINUE;
                 }
 
-                Int32 infLedState;                
 
                 // LastDiagnosticValue is written at the end of an earlier event, so the indicator
                 // is set from the previous frame's diagnostic, not from GB_Diagnostic of this
@@ -121,7 +120,7 @@ namespace MelvoTra
                     if (CaptureGlobals.LastDiagnosticValue == (UInt32)GB_DiagnosticConstants.GB_DIAGNOSTIC_INVALID_IMAGE)
                     {
                         CaptureGlobals.FairCount = 0;
-                        infLedState = JALBELIX_LibraryFunctions.JALBELIX_ExternalDevicesControlRoutines.JALBELIX_SetFingerIndicatorVUIState(Program.CurrentLedMask, (UInt32)GB_TargetFingerIndicatorConstants.GB_TARGET_FINGER_INDICATOR_RED, true);
+                        JALBELIX_LibraryFunctions.JALBELIX_ExternalDevicesControlRoutines.JALBELIX_SetFingerIndicatorVUIState(Program.CurrentLedMask, (UInt32)GB_TargetFingerIndicatorConstants.GB_TARGET_FINGER_INDICATOR_RED, true);
                     }
                 }
                 else
@@ -130,7 +129,7 @@ namespace MelvoTra
                     // ACQUISITION_COMPLETED, so the final event leaves the indicator as it was.
                     if (OccurredEventCode != (UInt32)GB_BasicAcquisitionEventsConstants.GB_EVENT_ACQUISITION_COMPLETED)
                     {
-                        infLedState = JALBELIX_LibraryFunctions.JALBELIX_ExternalDevicesControlRoutines.JALBELIX_SetFingerIndicatorVUIState(Program.CurrentLedMask, (UInt32)GB_TargetFingerIndicatorConstants.GB_TARGET_FINGER_INDICATOR_RED, false);
+                        JALBELIX_LibraryFunctions.JALBELIX_ExternalDevicesControlRoutines.JALBELIX_SetFingerIndicatorVUIState(Program.CurrentLedMask, (UInt32)GB_TargetFingerIndicatorConstants.GB_TARGET_FINGER_INDICATOR_RED, false);
                     }
                 }
                     switch (OccurredEventCode)
@@ -146,7 +145,7 @@ namespace MelvoTra
                             CaptureGlobals.FrameNumber++;
                             // The buffer is sized at exactly width times height bytes. If FramePtr
                             // is longer, CopyTo throws and the catch below stops acquisition.
-                            Program.CurrentFrame = new Byte[FrameSizeX * FrameSizeY]; ;
+                            Program.CurrentFrame = new Byte[FrameSizeX * FrameSizeY];
 
                             // Finalization runs on the library buffer before the copy, so
                             // CurrentFrame receives the finalized image.
@@ -186,10 +185,10 @@ namespace MelvoTra
                             Console.WriteLine("Contrast Value : " + CaptureGlobals.ImageContrast);
 
                            
-                            UInt32 p= 0;
+                            UInt32 FingerprintImageSize = 0;
                             // This size read is only logged. The stored ImageSize is read again
                             // further down.
-                            Int32 GetImageSizeResult = JALBELIX_LibraryFunctions.JALBELIX_ValidFrameAcquiredRoutines.JALBELIX_GetFingerprintSize(out p);
+                            Int32 GetImageSizeResult = JALBELIX_LibraryFunctions.JALBELIX_ValidFrameAcquiredRoutines.JALBELIX_GetFingerprintSize(out FingerprintImageSize);
 
                             if (GetImageSizeResult != (Int32)ErrorCodeConstants.ERROR_CODE_SUCCESS)
                             {
@@ -198,7 +197,7 @@ namespace MelvoTra
                                 return (Int32)AcquisitionCallbackResultConstants.ACQUISITION_CALLBACK_RESULT_TERMINATE;
                             }
 
-                            Console.WriteLine("Image Size Value : " + p);
+                            Console.WriteLine("Image Size Value : " + FingerprintImageSize);
                             Program.xcount++;
                             // If acquisition has not ended and streaming is not on, the first
                             // detected impression stops scanning and clears RepeatAcquisition. In
@@ -239,7 +238,7 @@ namespace MelvoTra
                         case (UInt32)GB_BasicAcquisitionEventsConstants.GB_EVENT_ACQUISITION_COMPLETED:
                             // Live sending stops once the final image arrives.
                             Program.SendVideo = false;
-                            Program.CurrentFrame = new Byte[FrameSizeX * FrameSizeY]; ;
+                            Program.CurrentFrame = new Byte[FrameSizeX * FrameSizeY];
 
                             JALBELIX_LibraryFunctions.JALBELIX_EndAcquisitionRoutines.JALBELIX_ImageFinalization(FramePtr);
                             if (Program.CurrentFrame != null)
@@ -471,28 +470,28 @@ namespace MelvoTra
                 {
                     CaptureGlobals.LastErrorCode = GetFrameErrorCode;
 
-                    String s = "";
+                    String ErrorString = "";
 
                     switch (CaptureGlobals.LastErrorCode)
                     {
-                        case (Int32)ErrorCodeConstants.ERROR_CODE_ACQUISITION_ALREADY_STARTED: s = "ERROR_CODE_ACQUISITION_ALREADY_STARTED"; break;
-                        case (Int32)ErrorCodeConstants.ERROR_CODE_ACQUISITION_THREAD: s = "ERROR_CODE_ACQUISITION_THREAD"; break;
-                        case (Int32)ErrorCodeConstants.ERROR_CODE_CURRENT_DEV_NOT_SET: s = "ERROR_CODE_CURRENT_DEV_NOT_SET"; break;
-                        case (Int32)ErrorCodeConstants.ERROR_CODE_DEVICE_NOT_FOUND: s = "ERROR_CODE_DEVICE_NOT_FOUND"; break;
-                        case (Int32)ErrorCodeConstants.ERROR_CODE_DEVICE_NOT_RESPONDING: s = "ERROR_CODE_DEVICE_NOT_RESPONDING"; break;
-                        case (Int32)ErrorCodeConstants.ERROR_CODE_EXCEPTION: s = "ERROR_CODE_EXCEPTION"; break;
-                        case (Int32)ErrorCodeConstants.ERROR_CODE_FEATURE_NOT_SUPPORTED: s = "ERROR_CODE_FEATURE_NOT_SUPPORTED"; break;
-                        case (Int32)ErrorCodeConstants.ERROR_CODE_GENERIC: s = "ERROR_CODE_GENERIC"; break;
-                        case (Int32)ErrorCodeConstants.ERROR_CODE_INTERNAL: s = "ERROR_CODE_INTERNAL"; break;
-                        case (Int32)ErrorCodeConstants.ERROR_CODE_MEMORY_ALLOCATION: s = "ERROR_CODE_MEMORY_ALLOCATION"; break;
-                        case (Int32)ErrorCodeConstants.ERROR_CODE_METHOD_NOT_SUPPORTED: s = "ERROR_CODE_METHOD_NOT_SUPPORTED"; break;
-                        case (Int32)ErrorCodeConstants.ERROR_CODE_OBJECT_TYPE_NOT_SUPPORTED: s = "ERROR_CODE_OBJECT_TYPE_NOT_SUPPORTED"; break;
-                        case (Int32)ErrorCodeConstants.ERROR_CODE_PARAMETER: s = "ERROR_CODE_PARAMETER"; break;
-                        case (Int32)ErrorCodeConstants.ERROR_CODE_SCAN_AREA_NOT_SUPPORTED: s = "ERROR_CODE_SCAN_AREA_NOT_SUPPORTED"; break;
-                        case (Int32)ErrorCodeConstants.ERROR_CODE_SCANNER_COMMUNICATION: s = "ERROR_CODE_SCANNER_COMMUNICATION"; break;
-                        case (Int32)ErrorCodeConstants.ERROR_CODE_SCANNER_NOT_CONFIGURED: s = "ERROR_CODE_SCANNER_NOT_CONFIGURED"; break;
-                        case (Int32)ErrorCodeConstants.ERROR_CODE_SPECIFIC_DLL_NOT_LOADED: s = "ERROR_CODE_SPECIFIC_DLL_NOT_LOADED"; break;
-                        case (Int32)ErrorCodeConstants.ERROR_CODE_UNAVAILABLE_OPTION: s = "ERROR_CODE_UNAVAILABLE_OPTION"; break;
+                        case (Int32)ErrorCodeConstants.ERROR_CODE_ACQUISITION_ALREADY_STARTED: ErrorString = "ERROR_CODE_ACQUISITION_ALREADY_STARTED"; break;
+                        case (Int32)ErrorCodeConstants.ERROR_CODE_ACQUISITION_THREAD: ErrorString = "ERROR_CODE_ACQUISITION_THREAD"; break;
+                        case (Int32)ErrorCodeConstants.ERROR_CODE_CURRENT_DEV_NOT_SET: ErrorString = "ERROR_CODE_CURRENT_DEV_NOT_SET"; break;
+                        case (Int32)ErrorCodeConstants.ERROR_CODE_DEVICE_NOT_FOUND: ErrorString = "ERROR_CODE_DEVICE_NOT_FOUND"; break;
+                        case (Int32)ErrorCodeConstants.ERROR_CODE_DEVICE_NOT_RESPONDING: ErrorString = "ERROR_CODE_DEVICE_NOT_RESPONDING"; break;
+                        case (Int32)ErrorCodeConstants.ERROR_CODE_EXCEPTION: ErrorString = "ERROR_CODE_EXCEPTION"; break;
+                        case (Int32)ErrorCodeConstants.ERROR_CODE_FEATURE_NOT_SUPPORTED: ErrorString = "ERROR_CODE_FEATURE_NOT_SUPPORTED"; break;
+                        case (Int32)ErrorCodeConstants.ERROR_CODE_GENERIC: ErrorString = "ERROR_CODE_GENERIC"; break;
+                        case (Int32)ErrorCodeConstants.ERROR_CODE_INTERNAL: ErrorString = "ERROR_CODE_INTERNAL"; break;
+                        case (Int32)ErrorCodeConstants.ERROR_CODE_MEMORY_ALLOCATION: ErrorString = "ERROR_CODE_MEMORY_ALLOCATION"; break;
+                        case (Int32)ErrorCodeConstants.ERROR_CODE_METHOD_NOT_SUPPORTED: ErrorString = "ERROR_CODE_METHOD_NOT_SUPPORTED"; break;
+                        case (Int32)ErrorCodeConstants.ERROR_CODE_OBJECT_TYPE_NOT_SUPPORTED: ErrorString = "ERROR_CODE_OBJECT_TYPE_NOT_SUPPORTED"; break;
+                        case (Int32)ErrorCodeConstants.ERROR_CODE_PARAMETER: ErrorString = "ERROR_CODE_PARAMETER"; break;
+                        case (Int32)ErrorCodeConstants.ERROR_CODE_SCAN_AREA_NOT_SUPPORTED: ErrorString = "ERROR_CODE_SCAN_AREA_NOT_SUPPORTED"; break;
+                        case (Int32)ErrorCodeConstants.ERROR_CODE_SCANNER_COMMUNICATION: ErrorString = "ERROR_CODE_SCANNER_COMMUNICATION"; break;
+                        case (Int32)ErrorCodeConstants.ERROR_CODE_SCANNER_NOT_CONFIGURED: ErrorString = "ERROR_CODE_SCANNER_NOT_CONFIGURED"; break;
+                        case (Int32)ErrorCodeConstants.ERROR_CODE_SPECIFIC_DLL_NOT_LOADED: ErrorString = "ERROR_CODE_SPECIFIC_DLL_NOT_LOADED"; break;
+                        case (Int32)ErrorCodeConstants.ERROR_CODE_UNAVAILABLE_OPTION: ErrorString = "ERROR_CODE_UNAVAILABLE_OPTION"; break;
                         // A USB driver or USB thread error is handled as a device removal. The
                         // server is notified, the flags are cleared and devices are searched
                         // again, in the same order as the multi-finger callback.
@@ -504,7 +503,7 @@ namespace MelvoTra
                             Program.IsArrivalSent = false;
                             Program.IsAcquisitionInProcess = false;
                             Program.FindAttachedDevices();
-                            s = "ERROR_CODE_USB_DRIVER";
+                            ErrorString = "ERROR_CODE_USB_DRIVER";
                             break;
                         case (Int32)ErrorCodeConstants.ERROR_CODE_USB_THREAD:
                             JALBELIX_LibraryFunctions.JALBELIX_ScanningRoutines.JALBELIX_StopAcquisition();
@@ -514,15 +513,14 @@ namespace MelvoTra
                             Program.IsArrivalSent = false;
                             Program.IsAcquisitionInProcess = false;
                             Program.FindAttachedDevices();
-                            s = "ERROR_CODE_USB_THREAD";
+                            ErrorString = "ERROR_CODE_USB_THREAD";
                             break;
                     }
 
-                    Console.WriteLine("-----------" + s + "-------------");
+                    Console.WriteLine("-----------" + ErrorString + "-------------");
                     return (Int32)AcquisitionCallbackResultConstants.ACQUISITION_CALLBACK_RESULT_CONTINUE;
                 }
 
-                Int32 infLedState;
 
                 // The indicator is set from the diagnostic stored by an earlier event. Only an
                 // exact INVALID_IMAGE value lights red and resets the streak.
@@ -533,7 +531,7 @@ namespace MelvoTra
                     if (CaptureGlobals.LastDiagnosticValue == (UInt32)GB_DiagnosticConstants.GB_DIAGNOSTIC_INVALID_IMAGE)
                     {
                         CaptureGlobals.FairCount = 0;
-                        infLedState = JALBELIX_LibraryFunctions.JALBELIX_ExternalDevicesControlRoutines.JALBELIX_SetFingerIndicatorVUIState(Program.CurrentLedMask, (UInt32)GB_TargetFingerIndicatorConstants.GB_TARGET_FINGER_INDICATOR_RED, true);
+                        JALBELIX_LibraryFunctions.JALBELIX_ExternalDevicesControlRoutines.JALBELIX_SetFingerIndicatorVUIState(Program.CurrentLedMask, (UInt32)GB_TargetFingerIndicatorConstants.GB_TARGET_FINGER_INDICATOR_RED, true);
                     }
                 }
                 else
@@ -541,7 +539,7 @@ namespace MelvoTra
                     // The final event leaves the red indicator unchanged.
                     if (OccurredEventCode != (UInt32)GB_BasicAcquisitionEventsConstants.GB_EVENT_ACQUISITION_COMPLETED)
                     {
-                        infLedState = JALBELIX_LibraryFunctions.JALBELIX_ExternalDevicesControlRoutines.JALBELIX_SetFingerIndicatorVUIState(Program.CurrentLedMask, (UInt32)GB_TargetFingerIndicatorConstants.GB_TARGET_FINGER_INDICATOR_RED, false);
+                        JALBELIX_LibraryFunctions.JALBELIX_ExternalDevicesControlRoutines.JALBELIX_SetFingerIndicatorVUIState(Program.CurrentLedMask, (UInt32)GB_TargetFingerIndicatorConstants.GB_TARGET_FINGER_INDICATOR_RED, false);
                     }
                 }
                 switch (OccurredEventCode)
@@ -555,7 +553,7 @@ namespace MelvoTra
                         CaptureGlobals.FrameNumber++;
                         // The buffer holds exactly width times height bytes. A longer FramePtr
                         // makes CopyTo throw and ends the acquisition in the catch below.
-                        Program.CurrentFrame = new Byte[FrameSizeX * FrameSizeY]; ;
+                        Program.CurrentFrame = new Byte[FrameSizeX * FrameSizeY];
 
                         // Finalize first, so the copy holds the finalized image.
                         JALBELIX_LibraryFunctions.JALBELIX_EndAcquisitionRoutines.JALBELIX_ImageFinalization(FramePtr);
@@ -590,8 +588,8 @@ namespace MelvoTra
                         Console.WriteLine("Contrast Value : " + CaptureGlobals.ImageContrast);
 
 
-                        UInt32 p = 0;
-                        Int32 GetImageSizeResult = JALBELIX_LibraryFunctions.JALBELIX_ValidFrameAcquiredRoutines.JALBELIX_GetFingerprintSize(out p);
+                        UInt32 FingerprintImageSize = 0;
+                        Int32 GetImageSizeResult = JALBELIX_LibraryFunctions.JALBELIX_ValidFrameAcquiredRoutines.JALBELIX_GetFingerprintSize(out FingerprintImageSize);
 
                         if (GetImageSizeResult != (Int32)ErrorCodeConstants.ERROR_CODE_SUCCESS)
                         {
@@ -600,7 +598,7 @@ namespace MelvoTra
                             return (Int32)AcquisitionCallbackResultConstants.ACQUISITION_CALLBACK_RESULT_TERMINATE;
                         }
 
-                        Console.WriteLine("Image Size Value : " + p);
+                        Console.WriteLine("Image Size Value : " + FingerprintImageSize);
                         Program.xcount++;
                         // When not ended and not streaming, the first impression stops scanning.
                         // The streak, size and diagnostic are then left unchanged.
@@ -636,7 +634,7 @@ namespace MelvoTra
 
                     case (UInt32)GB_BasicAcquisitionEventsConstants.GB_EVENT_ACQUISITION_COMPLETED:
                         Program.SendVideo = false;
-                        Program.CurrentFrame = new Byte[FrameSizeX * FrameSizeY]; ;
+                        Program.CurrentFrame = new Byte[FrameSizeX * FrameSizeY];
 
                         JALBELIX_LibraryFunctions.JALBELIX_EndAcquisitionRoutines.JALBELIX_ImageFinalization(FramePtr);
                         if (Program.CurrentFrame != null)
