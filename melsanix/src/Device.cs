@@ -945,10 +945,10 @@ namespace melsanix
                 };
 
                 byte[] irh = hdr.GetBytes();
-                byte[] li = lsh.GetBytes();
-                byte[] li1 = lih.GetBytes();
-                byte[] ri = rsh.GetBytes();
-                byte[] ri1 = rih.GetBytes();
+                byte[] lshBytes = lsh.GetBytes();
+                byte[] lihBytes = lih.GetBytes();
+                byte[] rshBytes = rsh.GetBytes();
+                byte[] rihBytes = rih.GetBytes();
 
                 byte[] iir = new byte[hdr.RecordLength];
                 int i = 0;
@@ -956,15 +956,15 @@ namespace melsanix
 
                 if ((hasImg & WhichEye.LeftIris) != 0)
                 {
-                    li.CopyTo(iir, i); i += sizeIirSubtypeHeader;
-                    li1.CopyTo(iir, i); i += sizeIirImageHeader;
+                    lshBytes.CopyTo(iir, i); i += sizeIirSubtypeHeader;
+                    lihBytes.CopyTo(iir, i); i += sizeIirImageHeader;
                     ii2.L.Image.CopyTo(iir, i); i += imageSize;
                 }
 
                 if ((hasImg & WhichEye.RightIris) != 0)
                 {
-                    ri.CopyTo(iir, i); i += sizeIirSubtypeHeader;
-                    ri1.CopyTo(iir, i); i += sizeIirImageHeader;
+                    rshBytes.CopyTo(iir, i); i += sizeIirSubtypeHeader;
+                    rihBytes.CopyTo(iir, i); i += sizeIirImageHeader;
                     ii2.R.Image.CopyTo(iir, i); i += imageSize;
                 }
 

@@ -28,9 +28,9 @@ namespace melsanix
         {
             // kill previous instances of the program, this includes console and service
 
-            Process[] processList1 =
+            Process[] processList =
           System.Diagnostics.Process.GetProcesses();
-            foreach (Process process in processList1)
+            foreach (Process process in processList)
             {
                 if (process.ProcessName.Equals("melsanix_console"))
                 {
