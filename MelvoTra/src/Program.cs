@@ -210,10 +210,10 @@ namespace MelvoTra
                 Console.WriteLine("-------------------------------------------------------------");
                 Console.WriteLine("\nPRESS ENTER to EXIT From Console\n\n");
 
-                string ReadValue = IniRW.ReadSettingFromINI("CaptureOption", "Contrast");
-                Contrast = Convert.ToInt32(ReadValue);
-                string ReadValue1 = IniRW.ReadSettingFromINI("CaptureOption", "TargetRange");
-                TargetRange = Convert.ToInt32(ReadValue1);
+                string ContrastValue = IniRW.ReadSettingFromINI("CaptureOption", "Contrast");
+                Contrast = Convert.ToInt32(ContrastValue);
+                string TargetRangeValue = IniRW.ReadSettingFromINI("CaptureOption", "TargetRange");
+                TargetRange = Convert.ToInt32(TargetRangeValue);
 
                 PollDM = new Timer();
                 PollDM.Elapsed += new ElapsedEventHandler(CheckDMState);
