@@ -498,7 +498,7 @@ namespace melsanix
             }
 
             // The request is removed before dispatch, so a second response with the same id takes
-            // the ContainsKey branch above and closes the client.
+            // the unknown-request branch above and closes the client.
             this.pendingCommands.TryRemove(response.requestId, out _);
 
             // look to see if it is a cmd we're interested in
