@@ -345,9 +345,10 @@ namespace melsanix
         /// <returns>Stream connected to CMI DM</returns>
         public Stream RunConnect()
         {
-            // Only ConnectionRefused moves on to the next port. NotSocket and
-            // NullReferenceException give up with null, and any other socket error propagates out
-            // of RunConnectRead's try/finally and ends the connect thread.
+            // Only ConnectionRefused moves on to the next port. A client closed by Disconnect
+            // (NotSocket, Interrupted inside Connect, NullReferenceException or
+            // ObjectDisposedException) gives up with null, and any other socket error propagates
+            // out of RunConnectRead's try/finally and ends the connect thread.
             foreach (int port in this.Ports)
             {
                 Logger.WriteEntry(DateTime.Now.ToString() + ": Trying to connect to DM on the port " + port.ToString());
@@ -366,10 +367,11 @@ namespace melsanix
                     {
                         continue;
                     }
-                    else if (e.SocketErrorCode == SocketError.NotSocket)
+                    else if (e.SocketErrorCode == SocketError.NotSocket || e.SocketErrorCode == SocketError.Interrupted)
                     {
-                        // no need to attempt more ports; {App}.xml config file not deployed correctly
-                        Logger.WriteEntry(DateTime.Now.ToString() + ": e.SocketErrorCode == SocketError.NotSocket; abandoning DeviceManager.RunConnect");
+                        // no need to attempt more ports; NotSocket: {App}.xml config file not deployed correctly,
+                        // Interrupted: Disconnect closed the client inside Connect
+                        Logger.WriteEntry(DateTime.Now.ToString() + ": e.SocketErrorCode == SocketError." + e.SocketErrorCode + "; abandoning DeviceManager.RunConnect");
                         return null;
                     }
                     else
@@ -378,10 +380,11 @@ namespace melsanix
                         throw;
                     }
                 }
-                catch (NullReferenceException)
+                catch (Exception e) when (e is NullReferenceException || e is ObjectDisposedException)
                 {
                     // if Service is trying to disconnect after we've tried to connect but we don't really get connected but
                     // Disconnect causes CloseClient to cause this.client.Connect to throw a NullReferenceException 
+                    // or, when the client is closed before Connect, an ObjectDisposedException
                     return null;
                 }
             }
