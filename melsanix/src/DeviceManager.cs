@@ -552,9 +552,11 @@ namespace melsanix
             // The new CmiIris is added to components, which DisposeCmiIris later removes it from.
             Interlocked.Exchange(ref this.cmiIris, new CmiIris(this.components));
 
-            threadCmiDM = new Thread(new ThreadStart(this.ReadCmiDMEvents));
+            // The thread is stored only once started, so StopReadDmEvents never joins an unstarted one.
+            Thread thread = new Thread(new ThreadStart(this.ReadCmiDMEvents));
             Logger.WriteEntry(DateTime.Now.ToString() + ": threadCmiDM.Start()");
-            threadCmiDM.Start();
+            thread.Start();
+            threadCmiDM = thread;
         }
 
         /// <summary>
